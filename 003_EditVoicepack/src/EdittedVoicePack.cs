@@ -1,0 +1,1078 @@
+using System;
+using System.IO;
+using System.Collections;
+using System.Text;
+using System.Globalization;
+using System.Text.RegularExpressions;
+
+namespace EditVoicepack
+{
+    /// <summary>
+    /// Tools for working with the gvp voice collections (VoicePacks).
+    /// </summary>
+    public class GvpHandler
+    {
+        const int headerLength = 100;
+        private string fsDirectory;
+
+        /// <summary>
+        /// The end of the wave data in the file as it was loaded when the GvpHandler was created.
+        /// If the file changes while this object is around - this value will not change.
+        /// </summary>
+        public uint OriginalFileLength
+        {
+            get
+            {
+                return writeStartOffset;
+            }
+        }
+
+
+        private string fileName = null;
+        /// <summary>
+        /// The name of the gvp file that this gvp handler is handling
+        /// </summary>
+        public string FileName
+        {
+            get
+            {
+                return fileName;
+            }
+        }
+
+        /// <summary>
+        /// The location of the FS9/10 install directory. Used for loading the traffic overlay.
+        /// </summary>
+        public string FsDirectory
+        {
+            get
+            {
+                return fsDirectory;
+            }
+        }
+
+        /// <summary>
+        /// Write starts at the end of the wave data. Everything after it is
+        /// rewritten when the file is updated.
+        /// </summary>
+        private uint writeStartOffset;
+        /// <summary>
+        /// The header of the file is 100 bytes long and contains information about
+        /// the contents of the rest of the file.
+        /// </summary>
+        private byte[] headerData;
+        private GvbIdentifierCollection identifierCollection;
+        private GvbVoiceCollection voiceCollection;
+        private Hashtable existingEntriesFromIdentifier = new Hashtable();
+
+        public GvpHandler(string gvpFileName, string fsDirectory)
+        {
+            fileName = gvpFileName;
+            this.fsDirectory = fsDirectory;
+            // ReadData takes all its offsets and counts from headerData, so the header must be
+            // read first.
+            ReadHeader();
+            ReadData();
+            string noSpaceKey;
+            foreach (GvbIdentifier identifier in IdentifierCollection)
+            {
+                // Keys drop spaces and hyphens, so "K JFK" and "KJFK" collide. The first
+                // identifier enumerated keeps the key, and enumeration follows hashtable order,
+                // not id order.
+                noSpaceKey = identifier.Text.Replace(" ", "").Replace("-", "");
+                if (!existingEntriesFromIdentifier.Contains(noSpaceKey)) existingEntriesFromIdentifier.Add(noSpaceKey, identifier);
+            }
+        }
+
+        public GvbIdentifier LookupIdentifierNoSpace(string identifierText)
+        {
+            // Uses the same normalisation as the constructor and returns null when nothing
+            // matches.
+            string noSpaceKey = identifierText.Replace(" ", "").Replace("-", "");
+            return (GvbIdentifier) existingEntriesFromIdentifier[noSpaceKey];
+        }
+
+        private BinaryReader GetBinaryReader()
+        {
+            // Encoding.Unicode makes ReadChar consume two bytes per character, which matches the
+            // UTF-16 zero-terminated strings that WriteZeroTerminatedString writes.
+            return new BinaryReader(new FileStream(FileName, FileMode.Open, FileAccess.Read), Encoding.Unicode);
+        }
+
+        private bool CheckMagicValue(System.IO.BinaryReader br, string val)
+        {
+            bool retVal = true;
+            foreach (char c in val)
+            {
+                // Every byte of the magic value is read even after a mismatch, so the stream
+                // always advances by val.Length bytes. ReadHeader relies on this to read the 96
+                // bytes that follow.
+                if (br.ReadByte() != c) retVal = false;
+            }
+            return retVal;
+        }
+
+        /// <summary>
+        /// Access the header data byte array as a uint field located at offset
+        /// </summary>
+        private uint ReadHeaderUInt(uint offset)
+        {
+            // Fields are little-endian: bytes 10 00 00 00 at offset read as 16. offset + 3 must
+            // stay below 100.
+            uint retVal = (uint)headerData[offset];
+            retVal |= ((uint)headerData[offset + 1]) << 8;
+            retVal |= ((uint)headerData[offset + 2]) << 16;
+            retVal |= ((uint)headerData[offset + 3]) << 24;
+            return retVal;
+        }
+
+        private uint IdentifierNumEntries
+        {
+            get
+            {
+                return ReadHeaderUInt(40);
+            }
+        }
+
+        private uint IdentifierByteSize
+        {
+            get
+            {
+                return ReadHeaderUInt(44);
+            }
+        }
+
+        private uint IdentifierOffset
+        {
+            get
+            {
+                return ReadHeaderUInt(48);
+            }
+        }
+
+        /// <summary>
+        /// Read and store the 100byte header. If the file ends with a "GVP " block,
+        /// the last 96 bytes of the header are taken from there
+        /// </summary>
+        private void ReadHeader()
+        {
+            BinaryReader br = GetBinaryReader();
+            headerData = br.ReadBytes(headerLength);
+            // A trailing 100-byte block starting with "GVP " overrides header bytes 4 to 99. The
+            // first four bytes always come from the start of the file.
+            br.BaseStream.Seek(-1 * headerLength, SeekOrigin.End);
+            if (CheckMagicValue(br, "GVP "))
+            {
+                byte[] moreHeaderData = br.ReadBytes(96);
+                Array.Copy(moreHeaderData, 0, headerData, 4, moreHeaderData.Length);
+            }
+            // Everything past the wave data is regenerated on save. For example, wave data at
+            // offset 1000 with size 5000 gives 6000.
+            writeStartOffset = WaveDataOffset + WaveDataSize;
+            br.Close();
+        }
+
+        /// <summary>
+        /// Offset in the file where the wave data starts.
+        /// </summary>
+        private uint WaveDataOffset
+        {
+            get
+            {
+                return ReadHeaderUInt(88);
+            }
+        }
+
+        /// <summary>
+        /// the number of bytes that the riff files occupy in the file
+        /// </summary>
+        private uint WaveDataSize
+        {
+            get
+            {
+                return ReadHeaderUInt(84);
+            }
+        }
+
+        /// <summary>
+        /// The number of riff files in the file
+        /// </summary>
+        private uint NumberOfWaveFiles
+        {
+            get
+            {
+                return ReadHeaderUInt(80);
+            }
+        }
+
+        /// <summary>
+        /// The collection of identifiers ('LEFR', 'DEP', 'KIAD' etc) 
+        /// </summary>
+        public GvbIdentifierCollection IdentifierCollection 
+        {
+            get
+            {
+                return identifierCollection;
+            }
+        }
+        /// <summary>
+        /// The voices that the VoicePack contains
+        /// </summary>
+        public GvbVoiceCollection VoiceCollection 
+        {
+            get 
+            {
+                return voiceCollection;
+            }
+        }
+        /// <summary>
+        /// Read and interpret all the data in the file - except the riff files
+        /// </summary>
+        private void ReadData()
+        {
+            BinaryReader br = GetBinaryReader();
+
+            // Read the identifiers ('LEFR', 'DEP', 'KIAD' etc)
+            br.BaseStream.Seek(ReadHeaderUInt(48), SeekOrigin.Begin);
+            identifierCollection = new GvbIdentifierCollection(br, IdentifierNumEntries);
+            
+            // Read the voice names
+            br.BaseStream.Seek(ReadHeaderUInt(96), SeekOrigin.Begin);
+            voiceCollection =  new GvbVoiceCollection(br, ReadHeaderUInt(52));
+
+            /* The number of (different) identifiers (including the number 0 airport)    */
+            uint numEntries = ReadHeaderUInt(56);
+
+            /* The "use" index that maps from identifier number to a list of 16 sound
+             * offsets and 16 filename offsets.
+             */
+            br.BaseStream.Seek(ReadHeaderUInt(64), SeekOrigin.Begin);
+            uint[] names = new uint[numEntries];
+            int i;
+            for (i = 0; i < names.Length; i++)
+            {
+                names[i] = br.ReadUInt32();
+            }
+            // Skips the per-entry category offset table, which holds one uint per entry. The
+            // writer fills it with copies of a single category string offset.
+            br.BaseStream.Seek(numEntries*4, SeekOrigin.Current);
+
+            /* This is the offset to this byte array that is a map from combined sound index and voice index
+             * to the offset of the specific voice file.  
+             * 
+             */
+            uint[] offsetToSoundsArray = new uint[numEntries * 2 * VoiceCollection.Count];
+            // The table holds a (phrase offset, sound offset) pair for every entry and voice,
+            // entry by entry. With 3 voices, entry 2 voice 1 has its phrase offset at index 14 and
+            // its sound offset at 15.
+            for (int s = 0; s < offsetToSoundsArray.Length; s++)
+            {
+                offsetToSoundsArray[s] = br.ReadUInt32();               
+            }
+
+
+
+            for (int soundIdentifier=0; soundIdentifier < numEntries; soundIdentifier++) {
+                int soundOffset   = 2*soundIdentifier*VoiceCollection.Count;
+
+                GvbSoundAndPhrase[] soundAndPhraseList = new GvbSoundAndPhrase[VoiceCollection.Count];
+
+                for (int voiceId = 0; voiceId < VoiceCollection.Count; voiceId++) {
+                    br.BaseStream.Seek(offsetToSoundsArray[soundOffset++], SeekOrigin.Begin);
+
+                    string phrase = ReadZeroTerminatedString(br);
+                    soundAndPhraseList[voiceId] = new GvbSoundAndPhrase(phrase, offsetToSoundsArray[soundOffset++],this);
+                }
+                // Each name entry packs the identifier id and the variation. For example, id 1024
+                // with variation 2 is stored as 16386. Variations must arrive in ascending order
+                // per identifier or AddVariation throws.
+                uint identifier = names[soundIdentifier] >> 4;
+                uint variation  = names[soundIdentifier] & 0xF;
+                identifierCollection[identifier].AddVariation(variation, soundAndPhraseList);
+            }
+
+            br.Close();
+        }
+
+        /// <summary>
+        /// Read characters until a \0 
+        /// </summary>
+        internal static string ReadZeroTerminatedString(BinaryReader br)
+        {
+            // A stored offset of 0 means no phrase. The caller has just seeked to it, so position
+            // 0 yields an empty string.
+            if (br.BaseStream.Position == 0) return "";
+
+            StringBuilder builder = new StringBuilder();
+            char c;
+            while ((c = br.ReadChar()) != 0) {
+                builder.Append(c);
+            }
+            return builder.ToString();
+        }
+        /// <summary>
+        /// Read a RIFF file - return the file header
+        /// and all the actual wave data
+        /// </summary>
+        internal byte[] ReadRiffFile(uint offset)
+        {
+            BinaryReader br = GetBinaryReader();
+            br.BaseStream.Seek(offset, SeekOrigin.Begin);
+            if (!CheckMagicValue(br, "RIFF")) throw new FileLoadException("Parse error in the GVP file - wrong offset for WaveFile");
+            // The RIFF size field excludes the 8-byte tag and size, so a stored 36 means 44 bytes
+            // are read from offset.
+            int fileLength = (int) br.ReadUInt32();
+            br.BaseStream.Seek(offset, SeekOrigin.Begin);
+            byte[] fileData = br.ReadBytes(fileLength + 8);
+            br.Close();
+            return fileData;
+        }
+        /// <summary>
+        /// Get the raw data for a given segment - the unit is "sample" - that is,
+        /// mono, 16bit blocks
+        /// </summary>
+        public short[] GetSoundSegmentRawData(SoundSegment segment, string voiceName, ref uint samplesPerSecond)
+        {
+            GvbIdentifier identifier = IdentifierCollection[segment.Identifier];
+            // An unknown identifier yields no samples and leaves samplesPerSecond unchanged.
+            if (identifier == null) return new short[] {};
+
+            WaveFile file;
+            try {
+                file = new WaveFile(identifier[segment.Variation][VoiceCollection[voiceName]].WaveFileData);
+            } catch (Exception e) {
+                throw new Exception(e.Message, e);
+            }
+            uint startSample = segment.StartSample;
+            uint endSample   = segment.EndSample;
+            // Clamps the range to the recording: end to the last sample, and start to no later
+            // than end.
+            if (endSample > file.SampleLength - 1) endSample = file.SampleLength - 1;
+            if (startSample > endSample) startSample = endSample;
+            samplesPerSecond = file.SamplesPerSec;
+            return file.GetRawData(startSample, endSample);
+        }
+
+        /// <summary>
+        /// Concatenate all the sound segments together and get adpcmdata
+        /// </summary>
+
+        public byte[] GetAdpcmData(SoundSegments segments, string voiceName)
+        {
+            short[][] data = new short[segments.Count][];
+            uint samplesPerSecond = 0;
+            for (int i=0; i<segments.Count; i++) {
+                SoundSegment segment = segments[i];
+                // The sample rate comes from the last segment that had data and applies to the
+                // whole combined buffer. If no segment had data, it stays 0.
+                data[i] = GetSoundSegmentRawData(segment, voiceName, ref samplesPerSecond);
+            }
+            return WaveFile.GetAdpcmWaveData(samplesPerSecond, WaveFile.CombineRawWaveData(data));
+        }
+
+
+        /// <summary>
+        /// Make a number of mofications to the file
+        /// </summary>
+        public static void UpdateGvpFile(string gvpFileName, string fsDirectory, Modification[] modifications)
+        {
+            new GvpHandler(gvpFileName, fsDirectory).DoUpdateGvpFile(modifications);
+        }
+       
+
+        /// <summary>
+        /// Make a number of mofications to the file
+        /// </summary>
+        private void DoUpdateGvpFile(Modification[] modifications)
+        {
+            // this hashtable will keep a list of the binary updates that must be written at the end of the file.
+            // The keys are byte offsets and the values is the byte arrays to write at those byte offsets
+            Hashtable pendingWrites = new Hashtable();
+            uint currentEndOfFile = writeStartOffset;
+
+            // As we write we will be missing some fields in the header. we need to store up these structure updates and
+            // write them once we have done everything else. these structure updates are basically data structure nodes (referment to
+            // the names of stuff, or the combinations of sounds and names they are playing with.
+            ArrayList pendingStructureUpdates = new ArrayList(modifications.Length);
+
+
+            /*
+             * First, update the 'back' of the file - that is, create a number of new riff files and
+             * come up with identifier/sound/phrase structures.
+             * 
+             * This works like this:
+             * - For each identifier that needs to be updated
+             * - For each modification variation that must be made to that identifier
+             * - For each voice that is to be used in this variation
+             * - Look through the lists of segments inside that voice. 
+             *   If there is only one segment and it is a pointer to the beginning 
+             *   of a another segment - point this sound to that file
+             * - Otherwise, create a brand new wave file with the adpcm wave data inside
+             */
+            foreach (Modification mod in modifications) {
+                try {
+                    string identifierText = mod.Identifier.ToUpper().Trim();
+                    GvbIdentifier identifier = IdentifierCollection[identifierText];
+                    if (identifier == null) identifier = IdentifierCollection.Add(identifierText);
+                    // Variations are not changed yet. Later modifications that reuse recordings
+                    // must still find the identifiers as loaded, whose sounds are already in the
+                    // file.
+                    currentEndOfFile = PrepareDataStructureMerge(currentEndOfFile, identifier, mod, pendingWrites, pendingStructureUpdates);
+
+                    if (mod.IdentifierType == "AIRPORT") {
+                        // Airports also get aliases for their name and for the phrase of voice
+                        // "0". Names already in use keep their current target.
+                        identifierCollection.AddAlias("AGENT_NAME " + mod.IdentifierName, mod.Identifier);
+                        identifierCollection.AddAlias("AGENT_NAME " + mod.Voices["0"].Phrase.ToUpper().Trim(), mod.Identifier);
+                    }
+
+                } catch {
+                    // Any failure for this modification, such as an unknown voice or source
+                    // identifier, is reported as SourceDataNotAvailableException for that
+                    // modification. The original exception is not kept.
+                    throw new SourceDataNotAvailableException(mod);
+                }
+            }
+            /* this is kind of funny. we wait until we are done with our calculations before we
+             * actually update the variations in the identifioers.  This makes sure that all links
+             * work.
+             */
+            foreach (StupidMergeThingy thing in pendingStructureUpdates) {
+                // An index at or past the current count appends a new variation at the end. A
+                // smaller index replaces that variation for all voices.
+                if (thing.variation >= thing.identifier.Count) {
+                    thing.identifier.AddVariation(thing.soundAndPhraseList);
+                } else {
+                    thing.identifier[thing.variation] = new GvbVariation(thing.soundAndPhraseList);
+                }
+            }
+
+            /*
+             * Now write the file
+             */
+            FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.ReadWrite);
+            // Cuts off the phrase strings, identifier list, tables and any trailing header block.
+            // The code below writes them again when there are modifications.
+            fs.SetLength(writeStartOffset);
+            BinaryWriter bw = new BinaryWriter(fs, Encoding.Unicode);
+            bw.Write(headerData); // so we don't loose the fields not stored in the header structures
+
+            if (modifications.Length == 0) { // nothing special is being done - let's get out of here
+                bw.Close();
+                return;
+            }
+
+
+
+            // write the wave file data
+            bw.Seek((int) writeStartOffset, SeekOrigin.Begin);
+            uint leftToWrite = 0;
+            ArrayList keylist = new ArrayList(pendingWrites.Keys);
+            keylist.Sort();
+            foreach (uint offset in keylist) {
+                // New wave files were placed back to back starting at writeStartOffset, so after
+                // sorting each key must equal the current position. A gap or overlap stops the
+                // save with an exception.
+                if (offset != bw.BaseStream.Position) throw new Exception("Save failed - offsets are wrong.");
+                byte[] data = (byte[]) pendingWrites[offset];
+                bw.Write(data);
+                leftToWrite += (uint)data.Length;
+            }
+
+            Hashtable phraseOffsets = new Hashtable();
+            // Offset 0 is reserved for the empty phrase and nothing is written for it. The loader
+            // turns offset 0 back into an empty string.
+            phraseOffsets[""] = (uint)0;
+
+            // and write all the zero terminated strings, but more importantly - record the location of the strings
+            Hashtable variations = new Hashtable();
+            uint originalIdentifierListOffset = (uint)bw.BaseStream.Position;
+            foreach (GvbIdentifier identifier in IdentifierCollection) {
+                for (int i = 0; i < identifier.Count; i++) {
+                    GvbVariation variation = identifier[i];
+                    if (i >= 16) continue;
+                    // This is the same packing as on load, so a variation index above 15 cannot be
+                    // stored and is skipped above. Sorting these keys later groups each
+                    // identifier's variations in ascending order, which the loader requires.
+                    uint combinedKey = identifier.Id<<4 | (uint) i;
+                    variations[combinedKey] = variation;
+
+                    foreach (GvbSoundAndPhrase soundAndPhrase in variation) {
+                        if (phraseOffsets[soundAndPhrase.Phrase] != null) continue;
+                        phraseOffsets[soundAndPhrase.Phrase] = (uint) bw.BaseStream.Position;
+                        WriteZeroTerminatedString(bw, soundAndPhrase.Phrase);
+                    }
+                }
+            }
+            // Byte size of the phrase string block. Each distinct phrase is written once and
+            // shared by every entry that uses it.
+            uint extraSpace = ((uint)bw.BaseStream.Position) - originalIdentifierListOffset;
+            uint identifierOffset = (uint)bw.BaseStream.Position;
+            uint identifierByteSize = 0;
+            // Counts every name, aliases included. Each alias is written as its own record
+            // carrying its target's id.
+            uint identifierCount = (uint)IdentifierCollection.IdentifierTexts.Count;
+
+            // and finaly write all the identifier texts sorted by name, each preceded by its id
+            ArrayList identifierTexts = new ArrayList(IdentifierCollection.IdentifierTexts);
+            // Records are sorted by their lower-cased text compared ordinally.
+            identifierTexts.Sort(new LitteralComparer());
+            foreach (string identifierText in identifierTexts) {
+                GvbIdentifier identifier = IdentifierCollection[identifierText];
+                bw.Write(identifier.Id);
+                WriteZeroTerminatedString(bw, identifierText);
+            }
+            identifierByteSize = (uint) (bw.BaseStream.Position - identifierOffset);
+
+            uint categoryOffset = (uint)bw.BaseStream.Position;
+            // Every entry's category offset points at this one string.
+            WriteZeroTerminatedString(bw, "Sorry - the categories are not currently supported by EditVoicePack");
+             
+
+            ArrayList variationXrefList = new ArrayList(variations.Keys);
+            variationXrefList.Sort();
+            uint variationXrefOffset = (uint)bw.BaseStream.Position;
+            foreach (uint index in variationXrefList) {
+                bw.Write(index);
+            }
+
+            for (int i = 0; i < variationXrefList.Count; i++) {
+                bw.Write(categoryOffset);
+            }
+
+            /* And finalize the variations */
+            foreach (uint index in variationXrefList) {
+                GvbVariation variation = (GvbVariation)variations[index];
+                foreach (GvbSoundAndPhrase soundAndPhrase in variation) {
+                    bw.Write((uint)phraseOffsets[soundAndPhrase.Phrase]);
+                    bw.Write(soundAndPhrase.SoundOffset);
+                }
+            }
+            bw.Write(headerData);
+
+            // update the foreach identifier -> foreach variation - table
+            bw.Seek(40, SeekOrigin.Begin);
+            // Header fields 40, 44 and 48 hold the identifier count, byte size and offset, as
+            // ReadData reads them.
+            bw.Write(identifierCount);
+            bw.Write(identifierByteSize);
+            bw.Write(identifierOffset);
+
+            // update the xref-table
+            uint variationCount = (uint) variationXrefList.Count;
+            // Header fields from 56 on are consecutive uints: entry count, table byte size, table
+            // offset, string count, string block size, string block offset, wave file count and
+            // wave data size. The wave data offset at 88 keeps its value.
+            bw.Seek(56, SeekOrigin.Begin);
+            bw.Write(variationCount); // number of variations
+            // Each entry takes 4 bytes in the name table, 4 in the category table and 8 per voice.
+            // For example, 10 entries with 3 voices give 10 * (8 + 24) = 320.
+            bw.Write((uint)(variationCount*(8 + VoiceCollection.Count * 8))); // the byte size, or length that they all occupy
+            bw.Write(variationXrefOffset); // offset
+            bw.Write((uint)phraseOffsets.Count);  // the number of zero terminated strings
+            bw.Write(extraSpace); // the size of this extra space
+            bw.Write(originalIdentifierListOffset);  // the offset
+            // Each pending write is one new wave file.
+            bw.Write((uint)(NumberOfWaveFiles+pendingWrites.Count)); // the new number of wave files
+            bw.Write(WaveDataSize + leftToWrite); // the new length of the wave data
+            bw.Close();
+        }
+
+        private void WriteZeroTerminatedString(BinaryWriter bw, string text)
+        {
+            WriteString(bw, text);
+            bw.Write('\0');
+        }
+
+        private void WriteString(BinaryWriter bw, string text)
+        {
+            bw.Write(Encoding.Unicode.GetBytes(text));
+        }
+
+        private uint PrepareDataStructureMerge(uint currentEndOfFile, GvbIdentifier identifier, Modification m, Hashtable pendingWrites, ArrayList pendingStructureUpdates)
+        {
+            GvbSoundAndPhrase[] soundAndPhraseList = new GvbSoundAndPhrase[VoiceCollection.Count];
+            // Prepare the phrases and sound-file (or soundfile pointers) for all voices
+            for (int voiceId = 0; voiceId < VoiceCollection.Count; voiceId++) {
+                Voice source = m.Voices[VoiceCollection[voiceId]];
+                // A value of 0 means no reusable recording. Offset 0 lies in the header, so no
+                // wave file can start there.
+                uint soundOffset = 0;
+                // if the first (only) entry is the beginning of another wave-file, 
+                // then just copy over a pointer to that file rather than merge the data
+                if (source.SoundSegments.Count == 1) {
+                    SoundSegment wav = source.SoundSegments[0];
+                    // ok, this may be the beginning of a file
+                    if (wav.StartSample == 0) {
+                        // An unknown source identifier leaves id null, so the next line throws and
+                        // the caller reports the modification.
+                        GvbIdentifier id = IdentifierCollection[wav.Identifier];
+                        WaveFile f;
+                        try {
+                            f = new WaveFile(id[wav.Variation][VoiceCollection[source.Name]].WaveFileData);
+                        } catch (Exception e) {
+                            throw e;
+                        }
+                        if (f.SampleLength-1 <= wav.EndSample) {
+                            soundOffset = id[wav.Variation][VoiceCollection[source.Name]].SoundOffset;
+                        }
+                    }
+                }
+
+                // if we couldn't 'just use' an existing wav file, then create a new one
+                soundAndPhraseList[voiceId] = new GvbSoundAndPhrase(source.Phrase, soundOffset!=0 ? soundOffset : currentEndOfFile, this);
+                if (soundOffset == 0) {
+                    // New data goes at the running end of file, and the offset advances by its
+                    // length so the next file follows directly.
+                    byte[] data = GetAdpcmData(source.SoundSegments, source.Name);
+                    pendingWrites.Add(currentEndOfFile, data);
+                    currentEndOfFile += (uint)data.Length;
+                }
+            }
+            // remember to update the structure later when everything else is hunky dory
+            int variation = m.Variation;
+            // 0xff is at or beyond any variation count, so the deferred update appends a new
+            // variation.
+            if (!m.UseVariation) variation = 0xff;
+            pendingStructureUpdates.Add(new StupidMergeThingy(identifier, variation, soundAndPhraseList));
+            return currentEndOfFile;
+        }
+
+        /// <summary>
+        /// This method reads the traffic.bgl file, which is where the airport names from the overlay are
+        /// stored, and adds aliases for airports that share an entry with an identifier we already know.
+        /// </summary>
+        private void AddOverlayAliasList() {
+            BinaryReader br = null;
+            // A missing or unreadable Traffic.bgl is ignored through the IOException catch,
+            // leaving the aliases as they were.
+            try {
+                br = new BinaryReader(new FileStream(FsDirectory + @"\SCENEDB\ATC\Scenery\Traffic.bgl", FileMode.Open, FileAccess.Read));
+                // The object count is at byte 168, followed by records of five uints: airport
+                // count, two skipped values, object type and offset. Type 1 is the airport list.
+                br.BaseStream.Seek(168, SeekOrigin.Begin);
+                uint numObjects = br.ReadUInt32();
+                uint numAirports = 0;
+                uint id = 0;
+                uint airportOffset = 0;
+                bool foundAirportList = false;
+                for (int i = 0; i < numObjects; i++) {
+                    numAirports = br.ReadUInt32();
+                    br.ReadUInt32();
+                    br.ReadUInt32();
+                    id = br.ReadUInt32(); // this is the identifying key for the "airport object" - 1 indicates the airport object
+                    airportOffset = br.ReadUInt32(); // offset from beginning of file to the airports
+                    if (id == 1) {
+                        foundAirportList = true;
+                        break;
+                    }
+                }
+                if (foundAirportList) {
+                    Hashtable airports = new Hashtable((int)numAirports);
+                    br.BaseStream.Seek(airportOffset, SeekOrigin.Begin);
+                    ArrayList nameOffsets = new ArrayList((int)numAirports);
+                    for (int i = 0; i < numAirports; i++) {
+                        // Each airport record is 8 bytes: 4 skipped, then the offset of its name.
+                        br.BaseStream.Seek(4, SeekOrigin.Current);
+                        nameOffsets.Add(br.ReadUInt32());
+                    }
+                    foreach (uint offset in nameOffsets) {
+                        br.BaseStream.Seek(offset, SeekOrigin.Begin);
+                        // Four ASCII bytes form the code, and the following 8-byte value groups
+                        // airports. Only the first occurrence of a code is kept.
+                        string airportText = "AIRPORT " + Encoding.ASCII.GetString(br.ReadBytes(4)).Trim().ToUpper();
+                        if (!airports.ContainsKey(airportText))
+                            airports.Add(airportText, br.ReadUInt64());
+                    }
+                    Hashtable byOffset = new Hashtable(nameOffsets.Count);
+                    ArrayList missingIdentifiers = new ArrayList();
+                    foreach (string text in airports.Keys) {
+                        GvbIdentifier id1 = identifierCollection[text];
+                        if (id1 != null) {
+                            ulong offset = (ulong) airports[text];
+                            if (!byOffset.Contains(offset)) byOffset.Add(offset, id1);
+                        } else {
+                            missingIdentifiers.Add(text);
+                        }
+                       
+                    } 
+                    // A code with no identifier of its own becomes an alias of a known airport
+                    // that shares its 8-byte value. The first known airport seen for a value wins.
+                    foreach (string text in missingIdentifiers) {
+                        ulong offset = (ulong) airports[text];
+                        GvbIdentifier toId = (GvbIdentifier) byOffset[offset];
+                        if (toId != null) {
+                            identifierCollection.AddAlias(text, toId);
+                        }
+                    }
+                                              
+                    }
+            } catch (IOException) {
+            } finally {
+                if (br != null) br.Close();
+            }
+        }
+    }
+
+    #region Miscellanous classes
+
+    internal struct StupidMergeThingy
+    {
+        public GvbIdentifier identifier;
+        public int variation;
+        public GvbSoundAndPhrase[] soundAndPhraseList;
+
+        public StupidMergeThingy(GvbIdentifier identifier, int variation, GvbSoundAndPhrase[] soundAndPhraseList)
+        {
+            this.identifier = identifier;
+            this.variation = variation;
+            this.soundAndPhraseList = soundAndPhraseList;
+        }
+    }
+        
+    /// <summary>
+    /// Case-insensitive ordinal string comparer
+    /// </summary>
+    internal class LitteralComparer : IComparer
+    {
+        private static System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo("en-US");
+        #region IComparer Members
+
+        public int Compare(object o1, object o2)
+        {
+            // Both strings are lower-cased with the current culture, then compared ordinally.
+            return ci.CompareInfo.Compare(((string)o1).ToLower(), ((string)o2).ToLower(), System.Globalization.CompareOptions.Ordinal);
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// An identifier in GVP files is the 'FLIGHT_ATTENDANT.LEFR' etc, 'DEP' 'ASC' 'FLCA' file names.
+    /// Key is the numeric value of the identifier - a string isn't used because it could be one of
+    /// hundreds of characters long
+    /// </summary>
+    public class GvbIdentifierCollection : IEnumerable
+    {
+        Hashtable lookupFromId = new Hashtable();
+        Hashtable lookupFromName = new Hashtable();
+
+        /// <summary>
+        /// New ids start at 1024 and skip any id already taken.
+        /// </summary>
+        private uint nextAvailableId = 1024;
+        /// <summary>
+        /// Read the identifiers ('DEP' etc) from the GVP file
+        /// </summary>
+        /// <param name="br">The reader, positioned at the start of the identifier list</param>
+        /// <param name="numEntries">The number of identifiers to read</param>
+        public GvbIdentifierCollection(BinaryReader br, uint numEntries)
+        {
+            for (; numEntries-- > 0;) {
+                GvbIdentifier identifier = new GvbIdentifier(br.ReadUInt32(), GvpHandler.ReadZeroTerminatedString(br));
+                // A duplicate id or upper-cased text in the file makes Hashtable.Add throw.
+                lookupFromId.Add(identifier.Id, identifier);
+                lookupFromName.Add(identifier.Text.ToUpper(), identifier);
+            }
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return lookupFromId.Values.GetEnumerator();
+        }
+
+        /// <summary>
+        /// Create a brand new identifier with the given text. Automatically positions it properly.
+        /// </summary>
+        public GvbIdentifier Add(string identifierText)
+        {
+            while (this[nextAvailableId] != null) nextAvailableId++;
+            GvbIdentifier retVal = new GvbIdentifier(nextAvailableId++, identifierText);
+            lookupFromId.Add(retVal.Id, retVal);
+            lookupFromName.Add(retVal.Text.ToUpper(), retVal);
+            return retVal;
+        }
+
+        /// <summary>
+        /// Create a new alias that refers to an identifier that we already know.
+        /// </summary>
+        public void AddAlias(string from, string to)
+        {
+            GvbIdentifier id = this[to];
+            if (id == null) throw new ArgumentException("Trying to create an alias to an unknown identifier");
+            AddAlias(from, id);
+        }
+
+        /// <summary>
+        /// Create a new alias name for an identifier
+        /// </summary>
+        public void AddAlias(string from, GvbIdentifier to)
+        {
+
+            string text = from.ToUpper();
+            // Existing names, real or alias, are never redirected, so the first mapping wins.
+            if (lookupFromName.Contains(text))
+            {
+                return;
+            }
+
+            lookupFromName.Add(text, to);
+
+        }
+        /// <summary>
+        /// lookup using the numeric id
+        /// </summary>
+        public GvbIdentifier this[uint id] {
+            get {
+                return (GvbIdentifier)lookupFromId[id];
+            }
+        }
+
+        /// <summary>
+        /// lookup using the name
+        /// </summary>
+        public GvbIdentifier this[string text] {
+            get {
+                return (GvbIdentifier)lookupFromName[text.ToUpper()];
+            }
+        }
+
+        /// <summary>
+        /// Fetch all identifier texts, including aliases
+        /// </summary>
+        public ICollection IdentifierTexts {
+            get {
+                // Includes aliases, so this can be larger than Count, which counts ids only.
+                return lookupFromName.Keys;
+            }
+            
+        }
+
+        public int Count {
+            get {
+                return lookupFromId.Count;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A singel identifier (like LEFR or DEP), combined with the number and identify of this identifier (the id)
+    /// </summary>
+    public class GvbIdentifier : System.Collections.CollectionBase
+    {
+        private uint id;
+
+        /// <summary>
+        /// The id is the number that we have seen identified by names like 'LEFR'.  Use this number to combine
+        /// different data-sets into a single voicepack
+        /// </summary>
+        public uint Id
+        {
+            get
+            {
+                return id;
+            }
+        }
+        private string text;
+
+        /// <summary>
+        /// The text is the more readable identifier (like 'LEFR' or 'DEP'). Currently, this can contain spaces.
+        /// </summary>
+        public string Text
+        {
+            get
+            {
+                return text;
+            }
+
+        }
+        public GvbIdentifier(uint id, string text)
+        {
+            this.id = id;
+            this.text = text;
+
+        }
+
+        public GvbVariation this[int index]
+        {
+            get
+            {
+                try
+                {
+                    return (GvbVariation)InnerList[index];
+
+                }
+                catch (Exception e) {
+                    throw e;
+                
+                
+                }
+            }
+            set
+            {
+                InnerList[index] = value;
+            }
+        }
+
+        public void AddVariation(GvbSoundAndPhrase[] soundAndPhraseList)
+        {
+            AddVariation((uint)Count, soundAndPhraseList);
+        }
+
+        public void AddVariation(uint variation, GvbSoundAndPhrase[] soundAndPhraseList)
+        {
+            // Variations must be added as 0, 1, 2 and so on, so the index must equal the current
+            // count.
+            if (Count != variation) throw new FileLoadException("Parse error in GVP file - the variations were not stored in order");
+            InnerList.Add(new GvbVariation(soundAndPhraseList));
+        }
+    }
+
+    /// <summary>
+    /// One variation from a given identifier. Variations are for example "I have arrived in VLHJ", "I have arrived in KJFK" etc. The reason I simply
+    /// don't store translation from identifier to wave file is that you can't record one voice at a time, but only record one variation across all voices.
+    /// Don't confuse this with the actual phrase that the sentence is made up of - the variation is the index into the identifiers for the different phrases.
+    /// </summary>
+    public class GvbVariation : CollectionBase
+    {
+        #region GvbVariationCollection
+
+        public GvbSoundAndPhrase this[int voiceIdx]
+        {
+            get
+            {
+                return (GvbSoundAndPhrase)InnerList[voiceIdx];
+            }
+        }
+
+        public GvbVariation(GvbSoundAndPhrase[] soundAndPhraseList)
+        {
+            foreach (GvbSoundAndPhrase soundAndPhrase in soundAndPhraseList)
+            {
+                InnerList.Add(soundAndPhrase);
+            }
+        }
+
+
+        #endregion
+
+    }
+
+    /// <summary>
+    /// This is just a simple structure - containing the sound (wav-file) used for something
+    /// and the phrase text. One variation contains multiple sounds and multiple phrases.
+    /// The voice used is given in the gvb file, and are normally the same across a number of
+    /// different variation
+    /// </summary>
+    public class GvbSoundAndPhrase
+    {
+        private string phrase;
+        private uint soundOffset;
+        private byte[] waveFileData;
+
+        private GvpHandler gvpHandler;
+
+        public GvbSoundAndPhrase(string phrase, uint soundOffset, GvpHandler gvpHandler)
+        {
+            this.phrase = phrase;
+            this.soundOffset = soundOffset;
+            this.gvpHandler = gvpHandler;
+            waveFileData = null;
+        }
+
+        public GvbSoundAndPhrase(string phrase, byte[] waveFileData)
+        {
+            this.phrase = phrase;
+            this.waveFileData = waveFileData;
+            this.soundOffset = 0;
+        }
+
+        public string Phrase
+        {
+            get
+            {
+                return phrase;
+            }
+        }
+
+        public byte[] WaveFileData
+        {
+            get
+            {
+                // Data not held in memory is read from the file on every access, and offset 0
+                // means there is none.
+                if (waveFileData != null) return waveFileData;
+                if (soundOffset == 0) return null;
+                return gvpHandler.ReadRiffFile(soundOffset);
+            }
+        }
+
+        public uint SoundOffset
+        {
+            get
+            {
+                // In-memory data has no offset in the file, so asking for one throws.
+                if (soundOffset == 0 && waveFileData != null) throw new Exception("Oops, this wave file isn't on the disk");
+                return soundOffset;
+            }
+        }
+
+    }
+
+    /// <summary>
+    /// The VoiceCollection is an ordered collection of strings
+    /// </summary>
+    public class GvbVoiceCollection : CollectionBase
+    {
+        /// Read all the strings
+        public GvbVoiceCollection(BinaryReader br, uint numEntries)
+        {
+            for (; numEntries-- > 0;)
+            {
+                InnerList.Add(GvpHandler.ReadZeroTerminatedString(br));
+            }
+        }
+        /// <summary>
+        /// Get the voice at the given position.
+        /// </summary>
+        public string this[int idx] {
+            get {
+                return (string) InnerList[idx];
+            }
+        }
+
+        public int this[string name]
+        {
+            get
+            {
+                // The exact match ignores case and the requested name's surrounding spaces.
+                name = name.ToLower().Trim();
+                for (int i = 0; i < Count; i++)
+                {
+                    if (this[i].ToLower() == name) return i;
+                   
+                }
+
+                // ok, we haven't found the voice yet, and it seems we don't actually have that name.  We will check to see if we can match a number in the name
+                // the rational is that we currently still have Voice # 1, Voice # 2 etc from the previous GVP format.  
+                Match m = Regex.Match(name, @"(^|\D)(\d+)(\D|$)");
+                if (m.Success)
+                {
+                    Regex r = new Regex(@"(^|\D)" + m.Result("$2") + @"(\D|$)");
+                    for (int i = 0; i < Count; i++)
+                    {
+                        if (r.IsMatch(this[i])) return i;
+                        
+                    }
+                }
+                // Throws when neither the name nor a number matches.
+                throw new ArgumentOutOfRangeException("Unknow voice");
+            }
+        }
+        public string[] ToStringArray()
+        {
+            return (string[])InnerList.ToArray(typeof(string));
+        }
+    }
+    #endregion
+}

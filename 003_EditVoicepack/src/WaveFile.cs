@@ -1,0 +1,522 @@
+using System;
+using System.Text;
+using System.IO;
+
+namespace EditVoicepack
+{
+    /// <summary>
+    /// Decodes a mono 4-bit ADPCM wave into 16-bit samples, and writes plain 16-bit PCM or ADPCM
+    /// wave data.
+    /// </summary>
+    public class WaveFile
+    {
+        /// <summary>
+        /// Delta scaling per 4-bit error code, in 1/256 units: code 8 multiplies delta by 768/256 =
+        /// 3, code 0 by 230/256, about 0.9.
+        /// </summary>
+        private static short[] adaptationTable = {230, 230, 230, 230, 307, 409, 512, 614,
+            768, 614, 512, 409, 307, 230, 230, 230};
+        
+        private UInt32 samplesPerSec;
+        private UInt16 blockAlign;
+        private AdpcmCoef[] coefList;
+        private int samplesPerBlock;
+        private UInt32 sampleLength;
+        private Int16[] data;
+
+        private byte nibbleReadByte;
+        /// <summary>
+        /// Nibble state persists across blocks and calls; a block with an odd count of coded
+        /// samples shares a byte with the next.
+        /// </summary>
+        private bool firstNibbleRead = true;
+
+        public WaveFile(string path)
+        {
+            Stream file = new System.IO.FileStream(path, System.IO.FileMode.Open,
+                System.IO.FileAccess.Read);
+            LoadFromStream(file);
+            file.Close();
+        }
+
+        public WaveFile(byte[] fileData)
+        {
+            Stream file = new MemoryStream(fileData, false);
+            LoadFromStream(file);
+            file.Close();
+        }
+
+        public void LoadFromStream(Stream stream)
+        {
+            // The whole stream is read into memory first; the cast to int limits input to int
+            // range.
+            int fileSize = (int) stream.Length;
+            byte[] buffer = new byte[fileSize];
+
+            int ofs = 0;
+            while (ofs < fileSize)
+                ofs += stream.Read(buffer, ofs, fileSize - ofs);
+
+            BinaryReader br = new BinaryReader(new MemoryStream(buffer, false));
+
+            // FourCCs are compared as little-endian Int32, so "RIFF" reads as 0x46464952.
+            if (br.ReadInt32() != 0x46464952) // FourCC="RIFF"
+                throw new FileLoadException("The stream does not contain wave data");
+            // A declared size below the actual length is accepted; only a larger one fails.
+            if (br.ReadInt32() > fileSize - 8) // File size
+                throw new FileLoadException("The stream is corrupted - file sizes do not match.");
+            if (br.ReadInt32() != 0x45564157) // FourCC="WAVE"
+                throw new FileLoadException("The stream does not contain wave data");
+
+            // Chunks must appear in exactly this order, fmt then fact then data; any other chunk
+            // fails the load.
+            this.ReadFmtChunk(br);
+            this.ReadFactChunk(br);
+            this.ReadDataChunk(br);
+
+            br.Close();
+        }
+
+        public UInt32 SamplesPerSec { get { return samplesPerSec; } }
+
+        private void ReadFmtChunk(BinaryReader br)
+        {
+            if (br.ReadInt32() != 0x20746d66) // FourCC="fmt "
+                throw new FileLoadException("Unhandled wave format");
+
+            if (br.ReadInt32() != 50) // Always 50
+                throw new FileLoadException("Unhandled wave format");
+
+            if (br.ReadInt16() != 2) // ADPCM identifier
+                throw new FileLoadException("Unhandled wave format");
+            if (br.ReadUInt16() != 1) // Mono
+                throw new FileLoadException("Unhandled wave format");
+            samplesPerSec = br.ReadUInt32(); // Usually 22050
+            br.ReadUInt32(); // Average bytes per second, ignored
+            blockAlign = br.ReadUInt16(); // Size of block
+            if (br.ReadUInt16() != 4) // 4 bits per sample
+                throw new FileLoadException("Unhandled wave format");
+            br.ReadUInt16(); // WaveFormatExSize, always 32
+            samplesPerBlock = br.ReadUInt16(); // 500 samples per block
+            int coefCount = br.ReadUInt16(); // 7 ADPCM coefficients
+            coefList = new AdpcmCoef[coefCount];
+            for (int i = 0; i < coefCount; i++)
+            {
+                coefList[i] = new AdpcmCoef();
+                coefList[i].coef1 = br.ReadInt16();
+                coefList[i].coef2 = br.ReadInt16();
+            }
+        }
+
+        public UInt32 SampleLength { get { return sampleLength; } }
+
+        public Int16[] Data
+        {
+            get { return (Int16[])data.Clone(); }
+        }
+
+        private void ReadFactChunk(BinaryReader br)
+        {
+            if (br.ReadInt32() != 0x74636166) // FourFC="fact"
+                throw new FileLoadException("Unhandled wave format");
+
+            int factSize = br.ReadInt32(); // Size of fact chunk, always 4
+            sampleLength = br.ReadUInt32(); // Total amount of samples
+
+            // Every encoded byte holds at most two samples
+            long remainingBytes = br.BaseStream.Length - br.BaseStream.Position;
+            // Example: 1000 samples need at least 500 remaining bytes; this check comes before
+            // allocating data.
+            if (sampleLength > remainingBytes * 2)
+                throw new FileLoadException("The stream is corrupted - sample length does not match the data.");
+
+            data = new Int16[sampleLength];
+
+            if (factSize > 4)
+                br.ReadBytes(factSize - 4); // Just in case there's more info
+        }
+
+        private void ReadDataChunk(BinaryReader br)
+        {
+            if (br.ReadInt32() != 0x61746164) // FourCC="data"
+                throw new FileLoadException("Unhandled wave format");
+
+            br.ReadInt32(); // Size of data, not used.
+
+            int pDataFlush = 0;
+
+            // Decodes whole blocks until sampleLength samples are stored; surplus samples in the
+            // last block are decoded but dropped.
+            while (pDataFlush < SampleLength)
+            {
+                // Header
+                byte predictor = br.ReadByte();
+                if (predictor >= coefList.Length)
+                    throw new FileLoadException("Something went wrong reading the file");
+                Int16 delta = br.ReadInt16();
+                Int16 samp1 = br.ReadInt16();
+                Int16 samp2 = br.ReadInt16();
+
+                // The header holds samp2 before samp1 in stream order, and the earlier sample
+                // comes out first.
+                if (pDataFlush < SampleLength)
+                    data[pDataFlush++] = samp2;
+                if (pDataFlush < SampleLength)
+                    data[pDataFlush++] = samp1;
+
+                for (int i = 0; i < samplesPerBlock - 2; i++)
+                {
+                    // Calculate prediction
+                    int predictedValue = (samp1 * coefList[predictor].coef1 + samp2 * coefList[predictor].coef2) / 256;
+
+                    // Read error                    
+                    short error = ReadNibble(br);
+                    // Sign-extends the nibble, so 8..15 becomes -8..-1.
+                    if ((error & 8) != 0)
+                        error |= unchecked((short)0xfff0);
+
+                    // Calculate result
+                    int result = predictedValue + delta * error;
+                    if (result > 32767)
+                        result = 32767;
+                    if (result < -32768)
+                        result = -32768;
+
+                    // Update delta
+                    delta = (short)(delta * adaptationTable[error & 15] / 256);
+                    // Delta never falls below 16, so it can always grow again.
+                    if (delta < 16)
+                        delta = 16;
+
+                    if (pDataFlush < SampleLength)
+                        data[pDataFlush++] = (short)result;
+
+                    samp2 = samp1;
+                    samp1 = (short)result;
+                }
+            }
+        }
+
+        private short ReadNibble(BinaryReader br)
+        {
+            if (firstNibbleRead)
+            {
+                nibbleReadByte = br.ReadByte();
+                firstNibbleRead = false;
+                return (short)(nibbleReadByte >> 4);
+            }
+            else
+            {
+                firstNibbleRead = true;
+                return (short)(nibbleReadByte & 0xf);
+            }
+        }
+
+        public byte[] GetPCMWaveData()
+        {
+            // An empty wave gives 0 - 1, which wraps to UInt32.MaxValue.
+            return GetPCMWaveData(0, SampleLength - 1);
+        }
+
+        public byte[] GetPCMWaveData(UInt32 startSample, UInt32 endSample)
+        {
+    	    return GetPCMWaveData(samplesPerSec, this.data, startSample, endSample);
+        }
+
+        public Int16[] GetRawData()
+        {
+            return data;
+        }
+
+        public Int16[] GetRawData(UInt32 startSample, UInt32 endSample)
+        {
+            // Both bounds are inclusive: start 10, end 19 copies 10 samples.
+            Int16[] rawData = new Int16[endSample - startSample + 1];
+            Array.Copy(data, (int) startSample, rawData, 0, (int)(endSample-startSample)+1);
+            return rawData;
+        }
+
+        public static byte[] GetPCMWaveData(UInt32 samplesPerSec, Int16[] rawData)
+        {
+            return GetPCMWaveData(samplesPerSec, rawData, 0, (UInt32) rawData.Length-1);
+        }
+
+        public static byte[] GetPCMWaveData(UInt32 samplesPerSec, Int16[] rawData,
+            UInt32 startSample, UInt32 endSample)
+        {
+            // 44 header bytes plus 2 per sample, bounds inclusive: 100 samples gives 244 bytes.
+            byte[] buffer = new byte[((endSample - startSample + 1) * 2) + 44];
+
+            BinaryWriter w = new BinaryWriter(new MemoryStream(buffer, true),
+                System.Text.Encoding.ASCII);
+
+            // Chars are written through ASCII encoding, so each takes one byte.
+            w.Write((char)'R');
+            w.Write((char)'I');
+            w.Write((char)'F');
+            w.Write((char)'F');
+
+            w.Write((int) (buffer.Length - 8));
+
+            w.Write((char)'W');
+            w.Write((char)'A');
+            w.Write((char)'V');
+            w.Write((char)'E');
+
+            w.Write((char)'f');
+            w.Write((char)'m');
+            w.Write((char)'t');
+            w.Write((char)' '); // fmt
+
+            w.Write(16); // Size of fmt chunk
+
+            w.Write((short) 1); // No compression
+            w.Write((short) 1); // Mono
+            w.Write(samplesPerSec); // Sample rate
+            w.Write(samplesPerSec * 2); // Nr of bytes per second
+            w.Write((short) 2); // Block align
+            w.Write((short) 16); // Bits per sample
+
+            w.Write((char)'d');
+            w.Write((char)'a');
+            w.Write((char)'t');
+            w.Write((char)'a');
+
+            int dataSize = (int)(endSample - startSample + 1) * 2;
+
+            w.Write(dataSize); // Data size
+
+            for (uint i=startSample; i <= endSample; i++)
+                w.Write((short)rawData[i]);
+
+            w.Close();
+
+            return buffer;
+        }
+
+        public static Int16[] CombineRawWaveData(Int16[][] rawData)
+        {
+            return CombineRawWaveData(rawData, true);
+        }
+
+        public static Int16[] CombineRawWaveData(Int16[][] rawData, bool avoidNoice)
+        {
+            UInt32[] startSample = new uint[rawData.Length], endSample = new uint[rawData.Length];
+            Int16[][] newRawData = new Int16[rawData.Length][];
+
+            UInt32 totalSize = 0;
+
+            for (int i = 0; i < rawData.Length; i++)
+            {
+                if (rawData[i].Length == 0)
+                    continue; // Nothing in this audio segment
+
+                startSample[i] = 0;
+                endSample[i] = (UInt32) (rawData[i].Length - 1);
+
+                if (avoidNoice)
+                {
+                    // Remove potential noice from beginning and end
+
+                    for (uint j = startSample[i]; j < rawData[i].Length - 1 &&
+                        j - startSample[i] < 50; j++)
+                    {
+                        bool good = false; // Good start sample
+
+                        short item = rawData[i][j],
+                            nextItem = 0;
+
+                        // The next sample is read only for segments before the last and not from
+                        // the final pair; otherwise 0 is used.
+                        if (i < rawData.Length - 1 && j + 1 < rawData[i].Length - 1)
+                            nextItem = rawData[i][j + 1];
+
+                        if (item < 100 && item > -100 && nextItem < 100 && nextItem > -100)
+                            good = true; // Flat on both sides must mean not noice
+                        else if (item > 0 && nextItem < 0)
+                            good = true; // Start of a wave
+
+                        if (good)
+                        {
+                            startSample[i] = j;
+                            break;
+                        }
+                    }
+
+                    // Moves the end back at most 50 samples, to a quiet pair or a rise from
+                    // negative to positive; index 0 is never tested.
+                    for (uint j = endSample[i]; j > 0 &&
+                        endSample[i] - j < 50; j--)
+                    {
+                        bool good = false; // Good end sample
+
+                        short item = rawData[i][j],
+                            prevItem = rawData[i][j - 1];
+
+                        if (item < 100 && item > -100 && prevItem < 100 && prevItem > -100)
+                            good = true; // Flat on both sides must mean not noice
+                        else if (item < 0 && prevItem > 0)
+                            good = true; // End of a wave
+
+                        if (good)
+                        {
+                            endSample[i] = j;
+                            break;
+                        }
+                    }
+                }
+
+                totalSize += endSample[i] - startSample[i] + 1;
+            }
+
+            Int16[] combineData = new Int16[totalSize];
+            int p = 0;
+
+            for (int i = 0; i < newRawData.Length; i++)
+            {
+                // Empty segments contribute nothing and keep default bounds of 0..0, so they must
+                // be skipped here as in the sizing pass.
+                if (rawData[i].Length == 0)
+                    continue;
+
+                int size = (int)(endSample[i] - startSample[i]) + 1;
+                Array.Copy(rawData[i], (int)startSample[i], combineData, p, size);
+                p += size;
+            }
+
+            return combineData;
+        }
+
+        /// <summary>
+        /// Get ADPCM data using same encoding as used in Microsoft Flight Simulator 2004.
+        /// </summary>
+        public static byte[] GetAdpcmWaveData(UInt32 samplesPerSec, Int16[] data)
+        {
+            // The first ~90 bytes is always the same, except for dynamic samplesPerSec
+
+            int dataSize = 12;
+            // 12 RIFF header bytes, 58 for the fmt chunk (8 plus 50), 12 for fact.
+            dataSize += 58;
+            dataSize += 12;
+            int samplesPerBlock = 500; // Fixed amount for flight sim
+            int samplesPerHalfByte = (samplesPerBlock - 2) / 2;
+            // Blocks round up: 1001 samples at 500 per block gives 3 blocks, the tail padded with
+            // zeros.
+            int blockCount = (data.Length + samplesPerBlock-1) / samplesPerBlock;
+            // Each block is 256 bytes: 7 header bytes plus 498 nibbles in 249 bytes; the 8 is the
+            // data chunk header.
+            dataSize += blockCount * 256 + 8;
+
+            byte[] buffer = new byte[dataSize];
+            BinaryWriter w = new BinaryWriter(new MemoryStream(buffer, true),
+                System.Text.Encoding.ASCII);
+
+            w.Write((char)'R');
+            w.Write((char)'I');
+            w.Write((char)'F');
+            w.Write((char)'F');
+
+            w.Write(buffer.Length - 8);
+
+            w.Write((char)'W');
+            w.Write((char)'A');
+            w.Write((char)'V');
+            w.Write((char)'E');
+
+            w.Write((UInt32)0x20746d66); // FourCC="fmt "
+            w.Write((UInt32)50); // Size of fmt chunk, always 50
+            w.Write((Int16)2); // ADPCM identifier
+            w.Write((Int16)1); // Mono 
+            w.Write(samplesPerSec); // Samples per second
+            // 256 bytes per 500 samples is about half a byte per sample.
+            w.Write(samplesPerSec / 2); // Average bytes per second
+            w.Write((Int16)256); // Block size in bytes
+            w.Write((Int16)4); // Bits per sample
+            w.Write((Int16)32); // WaveFormatExSize, always 32
+            w.Write((Int16)samplesPerBlock); // Always 500
+            w.Write((Int16)7); // Always 7 ADPCM ceofficients
+
+            // Seven coefficient pairs in 1/256 units, matching the count written above.
+            Int16[] adpcmCoef = { 256, 0, 512, unchecked((Int16)(-256)),
+                    0, 0, 192, 64,
+                    240, 0, 460, unchecked((Int16)(-208)),
+                    392, unchecked((Int16)(-232))
+            };
+
+            foreach (Int16 c in adpcmCoef)
+                w.Write(c);
+
+            w.Write((UInt32)0x74636166); // FourCC="fact"
+            w.Write((UInt32)4); // Size of fact chunk (4)
+            w.Write((UInt32)data.Length); // Sample length
+
+            w.Write((UInt32)0x61746164); // FourCC="data"
+            w.Write((UInt32)(blockCount * 256)); // Data size
+
+            // Every block uses coefficient pair 6 (392, -232).
+            byte predictor = 6; // Always 6
+            // Delta carries over between blocks rather than restarting at 16; each header records
+            // the current value.
+            Int16 delta = 16; // Initial delta
+            uint pData = 0;
+            for (int blocks = 0; blocks < blockCount; blocks++)
+            {
+                // Header
+                w.Write(predictor);
+                w.Write(delta);
+                // The first sample is written as samp2 in the header, so the decoder reads it back
+                // first.
+                Int16 samp1 = pData < data.Length ? data[pData++] : (Int16)0;
+                Int16 samp2 = pData < data.Length ? data[pData++] : (Int16)0;
+                w.Write(samp2); // samp2
+                w.Write(samp1); // samp1
+
+                byte hByte = 0;
+
+                for (int i = 0; i < samplesPerHalfByte * 2; i++)
+                {
+                    Int16 thisSamp = pData < data.Length ? data[pData++] : (Int16)0;
+
+                    int predictedValue = (samp2 *
+                        adpcmCoef[predictor * 2] +
+                        samp1 * adpcmCoef[predictor * 2 + 1]) / 256;
+
+                    // Integer division truncates toward zero, then the code is clamped to the
+                    // signed 4-bit range -8..7.
+                    int error = (thisSamp - predictedValue) / delta;
+                    if (error > 7) error = 7;
+                    if (error < -8) error = -8;
+
+                    // The even sample goes in the high nibble, matching ReadNibble, which returns
+                    // the high nibble first.
+                    if ((i & 1) == 0)
+                        hByte = (byte)(error & 0xf);
+                    else
+                     w.Write((byte)((hByte << 4) | (error & 0xf)));
+
+                    delta = (short)(delta * adaptationTable[error & 15] / 256);
+                    if (delta < 16) delta = 16;
+
+                    samp1 = samp2;
+                    samp2 = thisSamp;
+                }
+            }
+
+            // Written bytes must fill the buffer exactly, or the size arithmetic and chunk sizes
+            // disagree.
+            if (w.BaseStream.Position != buffer.Length)
+                throw new Exception("Ups, wave encoder messed up");
+            w.Close();
+
+            return buffer;
+        }
+    }
+
+    /// <summary>
+    /// One ADPCM predictor coefficient pair, in 1/256 units.
+    /// </summary>
+    struct AdpcmCoef
+    {
+        public Int16 coef1, coef2;
+    }
+}
