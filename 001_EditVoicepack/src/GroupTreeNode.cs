@@ -3,8 +3,6 @@ using System.Drawing;
 using System.Web;
 using System.Windows.Forms;
 
-using DataHandler;
-
 
 namespace EditVoicepack
 {
@@ -85,17 +83,17 @@ namespace EditVoicepack
 		/// </summary>
 		protected override IncludedStates SetNextIncludedState()
 		{
-			// Cycle through Included -> Mixed -> Excluded -> Included
+			// Cycle through Included -> Default (mixed) -> Excluded -> Included
 			IncludedStates state;
 			if(group.IncludedState == IncludedStates.Excluded)
 				state = IncludedStates.Included;
-			else if(group.IncludedState == IncludedStates.Mixed)
+			else if(group.IncludedState == IncludedStates.Default)
 				state = IncludedStates.Excluded;
 			else // Included
-				state = IncludedStates.Mixed;
+				state = IncludedStates.Default;
 			
 			// Except, a root node is never mixed.
-			if(state == IncludedStates.Mixed && Parent == null)
+			if(state == IncludedStates.Default && Parent == null)
 				state = IncludedStates.Excluded;
 
 			group.IncludedState = state;

@@ -1663,7 +1663,7 @@ namespace EditVoicepack
 						{
 							throw new System.Exception("Check has failed - there is a pending request in here!");
 						}
-						else if (mod.Request.Type == Types.Deletion)
+						else if (mod.Request.Type == Types.Delete)
 						{
 							toBeRemovedFromFile.Add(mod);
 						}

@@ -69,11 +69,11 @@ namespace EditVoicepack
 
         protected override IncludedStates SetNextIncludedState()
         {
-            // Cycles include, then exclude, then always, then back to include. Any other state
-            // also goes to include.
+            // Cycles Default (included with its groups), then Excluded, then Included (always), then
+            // back to Default.
             IncludedStates nextState =
-                modification.IncludedState == IncludedStates.include? IncludedStates.exclude: (
-                modification.IncludedState == IncludedStates.exclude? IncludedStates.always: IncludedStates.include);
+                modification.IncludedState == IncludedStates.Default? IncludedStates.Excluded: (
+                modification.IncludedState == IncludedStates.Excluded? IncludedStates.Included: IncludedStates.Default);
             modification.IncludedState = nextState;
             
             // Every edit stamps the modification with the current UTC time and marks local storage

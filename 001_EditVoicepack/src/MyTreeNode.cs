@@ -58,7 +58,7 @@ namespace EditVoicepack
 			// checkbox images in that order.
 			if(isIncluded)
 				index++;
-			if(includedState == IncludedStates.Mixed)
+			if(includedState == IncludedStates.Default)
 				index+=2;
 			ImageIndex = index;
 			SelectedImageIndex = index;

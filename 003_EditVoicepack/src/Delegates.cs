@@ -8,4 +8,14 @@ namespace EditVoicepack
     public delegate void ModificationCollectionChangedDelegate(object sender);
 
     public delegate void ValidationStateChangedDelegate(object sender);
+
+    /// <summary>
+    /// Progress of a voicepack update: what is being done and how far it is, in percent.
+    /// </summary>
+    public delegate void GvpProgressDelegate(string actionText, int progressPercentage);
+
+    /// <summary>
+    /// Asked during a voicepack update; true stops the update.
+    /// </summary>
+    public delegate bool GvpCancelRequestedDelegate();
 }

@@ -37,6 +37,23 @@ namespace EditVoicepack
 		{
 			Add((DeletedModification) modification);
 		}
+
+		public void Remove(DeletedModification modification)
+		{
+			list.Remove(modification);
+		}
+
+		public void Clear()
+		{
+			list.Clear();
+		}
+
+		public int Count
+		{
+			get { return list.Count; }
+		}
+
+		public DeletedModification this[int index] { get { return (DeletedModification) list[index]; } }
 		
 		#endregion
 	}

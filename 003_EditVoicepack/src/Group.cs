@@ -1,3 +1,4 @@
+using System;
 using System.Xml;
 using System.Xml.Serialization;
 
@@ -22,6 +23,12 @@ namespace EditVoicepack
 		private string             identifierPrefix  = null;
 		private Groups             groups            = new Groups();
 		private IncludedStates     includedState     = IncludedStates.Default;
+		private DateTime           timestamp         = DateTime.UtcNow;
+		private Modifications      modifications     = new Modifications();
+		private Group              parent            = null;
+
+		public event IncludeStateChangedDelegate    IncludeStateChanged;
+		public event ValidationStateChangedDelegate ValidationStateChanged;
 
 		public Group() {}
 		
@@ -70,8 +77,99 @@ namespace EditVoicepack
 		[XmlAttribute("included")]
 		public IncludedStates IncludedState {
 			get { return includedState;      }
-			set { includedState = value; }
+			set {
+				includedState = value;
+				OnIncludeStateChanged();
+			}
 		}
+
+		[XmlIgnore()]
+		public DateTime Timestamp {
+			get { return timestamp; }
+			set { timestamp = value; }
+		}
+
+		[XmlAttribute("timestamp")]
+		public string TimestampText {
+			get { return Timestamp.ToString("yyyy-MM-ddTHH_mm_ssZ").Replace("_", ":"); }
+			set { Timestamp = Convert.ToDateTime(value).ToUniversalTime(); }
+		}
+
+		/// <summary>
+		/// The modifications that refer to this group, filled by LocalDataStorage.ResetGroupAssignment.
+		/// </summary>
+		[XmlIgnore()]
+		public Modifications Modifications {
+			get { return modifications; }
+		}
+
+		[XmlIgnore()]
+		public Group Parent {
+			get { return parent; }
+			set { parent = value; }
+		}
+
+		/// <summary>
+		/// Default inherits the state of the parent group; a top-level group in Default is not
+		/// included.
+		/// </summary>
+		[XmlIgnore()]
+		public bool IsIncluded {
+			get {
+				if (includedState == IncludedStates.Default)
+					return parent != null && parent.IsIncluded;
+				return includedState == IncludedStates.Included;
+			}
+		}
+
+		/// <summary>
+		/// True when a modification in this group or in one of its sub-groups has a validation error.
+		/// </summary>
+		[XmlIgnore()]
+		public bool ValidationError {
+			get {
+				foreach (Modification modification in modifications)
+					if (modification.ValidationError)
+						return true;
+				foreach (Group group in groups)
+					if (group.ValidationError)
+						return true;
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// The state of this group decides that of its sub-groups and modifications, so all of them
+		/// are told.
+		/// </summary>
+		internal void OnIncludeStateChanged()
+		{
+			if (IncludeStateChanged != null)
+				IncludeStateChanged(this);
+			foreach (Group group in groups)
+				group.OnIncludeStateChanged();
+			foreach (Modification modification in modifications)
+				modification.OnIncludeStateChanged();
+		}
+
+		internal void OnValidationStateChanged()
+		{
+			if (ValidationStateChanged != null)
+				ValidationStateChanged(this);
+			if (parent != null)
+				parent.OnValidationStateChanged();
+		}
+
+		internal void ClearItems()
+		{
+			groups = new Groups();
+		}
+
+		internal void ClearModifications()
+		{
+			modifications = new Modifications();
+		}
+
 		public int Count { get { return Items.Count; } }
 		public Group this[int index] { get { return Items[index];  } }
 	}

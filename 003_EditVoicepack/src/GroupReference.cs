@@ -8,6 +8,7 @@ namespace EditVoicepack
 	public class GroupReference
 	{
 		private GuidId guidId;
+		private Group  group;
 
 		#region Constructors
 		
@@ -16,6 +17,7 @@ namespace EditVoicepack
 		public GroupReference(Group group)
 		{
 			this.guidId = group.GuidId;
+			this.group  = group;
 		}
 
 		#endregion
@@ -32,6 +34,16 @@ namespace EditVoicepack
 		public string GuidIdText {
 			get { return guidId.ToString();       }
 			set { guidId = new GuidId(new Guid(value.Substring(2))); }
+		}
+
+		/// <summary>
+		/// The group referred to; set by LocalDataStorage.ResetGroupAssignment, null while the id is
+		/// not found among the groups.
+		/// </summary>
+		[XmlIgnore()]
+		public Group Group {
+			get { return group; }
+			set { group = value; }
 		}
 
 		#endregion

@@ -36,6 +36,28 @@ namespace EditVoicepack
 			list.Remove(group);
 		}
 
+		/// <summary>
+		/// The groups from this level down to the group with the given id, that group last. Empty
+		/// when no group has the id.
+		/// </summary>
+		public Group[] GetPathToGroup(GuidId guidId)
+		{
+			foreach (Group group in list)
+			{
+				if (group.GuidId.Equals(guidId))
+					return new Group[] { group };
+				Group[] path = group.Items.GetPathToGroup(guidId);
+				if (path.Length > 0)
+				{
+					Group[] result = new Group[path.Length + 1];
+					result[0] = group;
+					path.CopyTo(result, 1);
+					return result;
+				}
+			}
+			return new Group[0];
+		}
+
 		public int Count { get { return list.Count; } }
 		public Group this[int index]  { get { return (Group) list[index]; } }
 	}

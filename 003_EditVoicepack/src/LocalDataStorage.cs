@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Xml;
@@ -75,9 +76,10 @@ namespace EditVoicepack
 			xsc.Add("html://voicepack.example/FlightSimulator/EditVoicepack", schemaFileName);
 			
 			XmlTextReader xmlReader        = new XmlTextReader(stream);
+			// Refusing DTDs stops external entities and DTDs from being fetched. (A null resolver
+			// would too, but under Mono it also keeps the schema below from being used.)
+			xmlReader.DtdProcessing        = DtdProcessing.Prohibit;
 			XmlValidatingReader validator  = new XmlValidatingReader(xmlReader);
-			// A null resolver stops external entities and DTDs from being fetched.
-			validator.XmlResolver          = null;
 			validator.Schemas.Add(xsc);
 			validator.ValidationEventHandler += new ValidationEventHandler(ValidationCallback);
 			validator.ValidationType       = System.Xml.ValidationType.Schema;
@@ -94,6 +96,7 @@ namespace EditVoicepack
 				if (group.IncludedState == IncludedStates.Default)
 					group.IncludedState = IncludedStates.Included;
 			}
+			lds.ResetGroupAssignment();
 			
 			return lds;
 		}
@@ -108,8 +111,12 @@ namespace EditVoicepack
 
 		private Modifications modifications = new Modifications();
 		private DeletedModifications deletedModifications = new DeletedModifications();
+		private DeletedGroupCollection deletedGroups = new DeletedGroupCollection();
+		private DiviatingCallsignCollection diviatingCallsigns = new DiviatingCallsignCollection();
+		private DeletedDiviatingCallsignCollection deletedDiviatingCallsigns = new DeletedDiviatingCallsignCollection();
 		private bool               ignoreSetDirty;
 		private bool               dirty;
+		private bool               updateVoicepackDirty;
 
 		public LocalDataStorage() {}
 		
@@ -136,9 +143,165 @@ namespace EditVoicepack
 		public DeletedModifications DeletedModifications {
 			get { return deletedModifications; }
 		}
+
+		[XmlArray("deletedgroups"), XmlArrayItem("group", typeof(DeletedGroup))]
+		public DeletedGroupCollection DeletedGroups {
+			get { return deletedGroups; }
+		}
+
+		[XmlArray("diviatingcallsigns"), XmlArrayItem("callsign", typeof(DiviatingCallsign))]
+		public DiviatingCallsignCollection DiviatingCallsigns {
+			get { return diviatingCallsigns; }
+		}
+
+		[XmlArray("deleteddiviatingcallsigns"), XmlArrayItem("callsign", typeof(DeletedDiviatingCallsign))]
+		public DeletedDiviatingCallsignCollection DeletedDiviatingCallsigns {
+			get { return deletedDiviatingCallsigns; }
+		}
+
+		/// <summary>
+		/// The group tree in flat form, parents before their sub-groups. Setting it rebuilds the
+		/// tree; a group whose parent is not in the list goes to the top level.
+		/// </summary>
+		[XmlIgnore()]
+		public GroupFlatSerializable[] GroupsSerializable {
+			get {
+				ArrayList list = new ArrayList();
+				AddFlatGroups(GroupsRoot.Items, null, list);
+				return (GroupFlatSerializable[]) list.ToArray(typeof(GroupFlatSerializable));
+			}
+			set {
+				Hashtable byId = new Hashtable();
+				foreach (GroupFlatSerializable flat in value) {
+					flat.Group.ClearItems();
+					byId[flat.Group.GuidId] = flat.Group;
+				}
+				GroupsRoot root = new GroupsRoot();
+				root.Timestamp = GroupsRoot.Timestamp;
+				foreach (GroupFlatSerializable flat in value) {
+					Group parent = (flat.ParentGuidId == null) ? null : (Group) byId[flat.ParentGuidId];
+					if (parent != null)
+						parent.Items.Add(flat.Group);
+					else
+						root.Items.Add(flat.Group);
+				}
+				GroupsRoot = root;
+				ResetGroupAssignment();
+			}
+		}
+
+		private static void AddFlatGroups(Groups groups, Group parent, ArrayList list)
+		{
+			foreach (Group group in groups) {
+				list.Add(new GroupFlatSerializable(group, parent == null ? null : parent.GuidId));
+				AddFlatGroups(group.Items, group, list);
+			}
+		}
+
+		/// <summary>
+		/// The modifications that go into the voicepack: those whose own include state, or whose
+		/// groups' include states, include them.
+		/// </summary>
+		[XmlIgnore()]
+		public Modification[] IncludedModifications {
+			get {
+				ArrayList list = new ArrayList();
+				foreach (Modification modification in modifications)
+					if (modification.IsIncluded)
+						list.Add(modification);
+				return (Modification[]) list.ToArray(typeof(Modification));
+			}
+		}
+
+		/// <summary>
+		/// Links the groups to their parents, and each modification to the groups its references
+		/// name; the groups' modification lists are built anew.
+		/// </summary>
+		public void ResetGroupAssignment()
+		{
+			Hashtable groupsById = new Hashtable();
+			AssignParents(GroupsRoot.Items, null, groupsById);
+			foreach (Modification modification in modifications) {
+				foreach (GroupReference reference in modification.GroupReferences) {
+					reference.Group = (Group) groupsById[reference.GuidId];
+					if (reference.Group != null && reference.Group.Modifications[modification.GuidId] == null)
+						reference.Group.Modifications.Add(modification);
+				}
+			}
+		}
+
+		private static void AssignParents(Groups groups, Group parent, Hashtable groupsById)
+		{
+			foreach (Group group in groups) {
+				group.Parent = parent;
+				group.ClearModifications();
+				groupsById[group.GuidId] = group;
+				AssignParents(group.Items, group, groupsById);
+			}
+		}
+
+		/// <summary>
+		/// Records as deleted every modification and group found in the older data files (*.xml)
+		/// under the given folder that is neither here any more nor recorded as deleted already.
+		/// </summary>
+		public void ValidateDeletions(string oldDataFilesDir)
+		{
+			Hashtable known = new Hashtable();
+			foreach (Modification modification in modifications)
+				known[modification.GuidIdText] = true;
+			foreach (DeletedModification deleted in deletedModifications)
+				known[deleted.GuidIdText] = true;
+			foreach (GroupFlatSerializable flat in GroupsSerializable)
+				known[flat.Group.GuidIdText] = true;
+			foreach (DeletedGroup deleted in deletedGroups)
+				known[deleted.GuidIdText] = true;
+
+			bool changed = false;
+			foreach (string fileName in Directory.GetFiles(oldDataFilesDir, "*.xml", SearchOption.AllDirectories)) {
+				XmlDocument document = new XmlDocument();
+				document.XmlResolver = null;
+				document.Load(fileName);
+				foreach (XmlElement element in document.GetElementsByTagName("modification", "html://voicepack.example/FlightSimulator/EditVoicepack")) {
+					string id = element.GetAttribute("id");
+					if (id != "" && !known.ContainsKey(id)) {
+						DeletedModification deleted = new DeletedModification();
+						deleted.GuidIdText = id;
+						deletedModifications.Add(deleted);
+						known[id] = true;
+						changed = true;
+					}
+				}
+				foreach (XmlElement element in document.GetElementsByTagName("group", "html://voicepack.example/FlightSimulator/EditVoicepack")) {
+					string id = element.GetAttribute("id");
+					if (id != "" && !known.ContainsKey(id)) {
+						DeletedGroup deleted = new DeletedGroup();
+						deleted.GuidIdText = id;
+						deletedGroups.Add(deleted);
+						known[id] = true;
+						changed = true;
+					}
+				}
+			}
+			if (changed)
+				SetDirty(true);
+		}
 		
 		public bool Dirty {
 			get { return dirty; }
+		}
+
+		/// <summary>
+		/// True when the data has changes that "Update Voicepack" has not yet written into the
+		/// voicepack.
+		/// </summary>
+		[XmlIgnore()]
+		public bool UpdateVoicepackDirty {
+			get { return updateVoicepackDirty; }
+		}
+
+		public void ClearUpdateVoicepackDirty()
+		{
+			updateVoicepackDirty = false;
 		}
 
 		[XmlIgnore()]
@@ -156,6 +319,21 @@ namespace EditVoicepack
 			if (!ignoreSetDirty)
 			{
 				this.GroupsRoot.Timestamp = DateTime.UtcNow;
+				SetDirty();
+			}
+		}
+
+		/// <summary>
+		/// With setUpdateVoicepackDirty, the change also needs "Update Voicepack" to reach the
+		/// voicepack (include states, contents); without it, only the data file changes (names,
+		/// comments).
+		/// </summary>
+		public void SetDirty(bool setUpdateVoicepackDirty)
+		{
+			if (!ignoreSetDirty)
+			{
+				if (setUpdateVoicepackDirty)
+					updateVoicepackDirty = true;
 				SetDirty();
 			}
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Serialization;
@@ -18,6 +19,12 @@ namespace EditVoicepack
 		private int                variation;
 		private GroupReferences    groupReferences   = new GroupReferences();
 		private Voices             voices            = new Voices();
+		private Request            request           = null;
+		private string[]           ignoredValidations = new string[0];
+		private Validator[]        validationViolations = new Validator[0];
+
+		public event IncludeStateChangedDelegate    IncludeStateChanged;
+		public event ValidationStateChangedDelegate ValidationStateChanged;
 
 		#region Constructors
 		public Modification() {}
@@ -40,7 +47,26 @@ namespace EditVoicepack
 		[XmlAttribute("included")]
 		public IncludedStates IncludedState {
 			get { return includedState;      }
-			set { includedState = value; }
+			set {
+				includedState = value;
+				OnIncludeStateChanged();
+			}
+		}
+
+		/// <summary>
+		/// Included puts the modification into the voicepack whatever its groups say, Excluded keeps
+		/// it out, and Default follows its groups: it is included when one of them is.
+		/// </summary>
+		[XmlIgnore()]
+		public bool IsIncluded {
+			get {
+				if (includedState != IncludedStates.Default)
+					return includedState == IncludedStates.Included;
+				foreach (GroupReference reference in groupReferences)
+					if (reference.Group != null && reference.Group.IsIncluded)
+						return true;
+				return false;
+			}
 		}
 		
 		[XmlIgnore()]
@@ -119,10 +145,69 @@ namespace EditVoicepack
 			get { return voices;      }
 			set { voices = value; }
 		}
+
+		/// <summary>
+		/// The upload request this modification came from; only the review of uploads sets it.
+		/// </summary>
+		[XmlElement("request")]
+		public Request Request {
+			get { return request; }
+			set { request = value; }
+		}
+
+		/// <summary>
+		/// The codes of the validation errors that the user chose to ignore.
+		/// </summary>
+		[XmlArray("ignoredvalidations"), XmlArrayItem("code", typeof(string))]
+		public string[] IgnoredValidations {
+			get { return ignoredValidations; }
+			set { ignoredValidations = value; }
+		}
+
+		/// <summary>
+		/// Set by Validator.Validate; empty when nothing fails.
+		/// </summary>
+		[XmlIgnore()]
+		public Validator[] ValidationViolations {
+			get { return validationViolations; }
+			set {
+				validationViolations = value;
+				if (ValidationStateChanged != null)
+					ValidationStateChanged(this);
+				foreach (GroupReference reference in groupReferences)
+					if (reference.Group != null)
+						reference.Group.OnValidationStateChanged();
+			}
+		}
+
+		/// <summary>
+		/// The violations that are not ignored. One that cannot be overridden is never ignored.
+		/// </summary>
+		[XmlIgnore()]
+		public Validator[] ActiveValidationViolations {
+			get {
+				ArrayList active = new ArrayList();
+				foreach (Validator validator in validationViolations)
+					if (!validator.CanOverride || Array.IndexOf(ignoredValidations, validator.Code) < 0)
+						active.Add(validator);
+				return (Validator[]) active.ToArray(typeof(Validator));
+			}
+		}
+
+		[XmlIgnore()]
+		public bool ValidationError {
+			get { return ActiveValidationViolations.Length > 0; }
+		}
 		
 		#endregion
 		
 		#region Methods
+
+		internal void OnIncludeStateChanged()
+		{
+			if (IncludeStateChanged != null)
+				IncludeStateChanged(this);
+		}
 		
 		/// <summary>
 		/// Timestamp and IncludedState are not copied: the clone takes the current UTC time and
@@ -217,8 +302,15 @@ namespace EditVoicepack
 			xmlElement.AppendChild(xmlDoc.CreateElement(elementName.ToLower())).InnerText = val.ToString();
 		}
 		
-		public void ReadFromV10Format(XmlNode xmlNode, LocalDataStorage lds)
+		public void ReadFromV10Format(XmlNode xmlNode, LocalDataStorage lds, GvpHandler gvpHandler)
 		{
+			// Every voice of the voicepack starts out empty; the voices in the file replace them.
+			foreach (string voiceName in gvpHandler.VoiceCollection)
+			{
+				Voice emptyVoice = new Voice();
+				emptyVoice.Name = voiceName;
+				this.Voices.Add(emptyVoice);
+			}
 			// Throws if the identifier attribute is missing, because null.ToUpper() fails.
 			// use_variation may be missing (it converts to false), and variation defaults to 0.
 			this.Identifier = GetXmlAttribute(xmlNode, "identifier").ToUpper();

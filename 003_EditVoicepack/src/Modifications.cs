@@ -43,6 +43,11 @@ namespace EditVoicepack
 			table.Remove(modification.GuidId);
 		}
 
+		public int Count
+		{
+			get { return table.Count; }
+		}
+
 		#endregion
 	}
 }

@@ -69,6 +69,12 @@ namespace EditVoicepack
 		/// Appends a decision without checking for an existing entry with the same identifier.
 		/// Callers can use Contains to check first.
 		/// </summary>
+		public void Add( States state, string identifier, string guidIdText, string comment )
+		{
+			Add( state, identifier, comment );
+			((ReviewUpdateRequestFeedback) list[list.Count - 1]).guidIdText = guidIdText;
+		}
+
 		public void Add( States state, string identifier, string comment )
 		{
 			ReviewUpdateRequestFeedback u = new ReviewUpdateRequestFeedback();
@@ -94,6 +100,7 @@ namespace EditVoicepack
 	{
 		public States state;
 		public string identifier;
+		public string guidIdText;
 		public string comment;
 		public string reviewer;
 	}

@@ -8,6 +8,7 @@ namespace EditVoicepack
 		private string             name              = "";
 		private string             phrase            = "";
 		private SoundSegments      soundSegments     = new SoundSegments();
+		private WaveMarkerCollection waveMarkers     = new WaveMarkerCollection();
 
 		#region Constructors
 		public Voice() {}
@@ -33,6 +34,11 @@ namespace EditVoicepack
 			set { soundSegments = value; }
 		}
 
+		[XmlArray("markers"), XmlArrayItem("marker", typeof(WaveMarker))]
+		public WaveMarkerCollection WaveMarkers {
+			get { return waveMarkers; }
+		}
+
 		#endregion
 
 		public Voice Clone()
@@ -42,6 +48,8 @@ namespace EditVoicepack
 			clone.Phrase    = Phrase;
 			// The segments are deep-copied, so editing the clone leaves this voice unchanged.
 			clone.SoundSegments    = this.SoundSegments.Clone();
+			foreach (WaveMarker marker in WaveMarkers)
+				clone.WaveMarkers.Add(new WaveMarker(marker.Position, marker.Name));
 			return clone;
 		}
 	}
