@@ -69,6 +69,11 @@ namespace EditVoicepack
         {
             fileName = gvpFileName;
             this.fsDirectory = fsDirectory;
+            // MainForm constructs a handler on the increased speed file only to leave a file that
+            // marks increased speed as enabled. A missing file is created empty, and an empty file
+            // is not read.
+            if (!File.Exists(gvpFileName)) File.Create(gvpFileName).Close();
+            if (new FileInfo(gvpFileName).Length == 0) return;
             // ReadData takes all its offsets and counts from headerData, so the header must be
             // read first.
             ReadHeader();
@@ -354,10 +359,10 @@ namespace EditVoicepack
         }
 
         /// <summary>
-        /// Concatenate all the sound segments together and get adpcmdata
+        /// Concatenate all the sound segments together and get adpcmdata, with the markers
         /// </summary>
 
-        public byte[] GetAdpcmData(SoundSegments segments, string voiceName)
+        public byte[] GetAdpcmData(SoundSegments segments, string voiceName, WaveMarkerCollection markers)
         {
             short[][] data = new short[segments.Count][];
             uint samplesPerSecond = 0;
@@ -367,7 +372,7 @@ namespace EditVoicepack
                 // whole combined buffer. If no segment had data, it stays 0.
                 data[i] = GetSoundSegmentRawData(segment, voiceName, ref samplesPerSecond);
             }
-            return WaveFile.GetAdpcmWaveData(samplesPerSecond, WaveFile.CombineRawWaveData(data));
+            return WaveFile.GetAdpcmWaveData(samplesPerSecond, WaveFile.CombineRawWaveData(data), markers);
         }
 
 
@@ -376,14 +381,120 @@ namespace EditVoicepack
         /// </summary>
         public static void UpdateGvpFile(string gvpFileName, string fsDirectory, Modification[] modifications)
         {
-            new GvpHandler(gvpFileName, fsDirectory).DoUpdateGvpFile(modifications);
+            GvpHandler handler = new GvpHandler(gvpFileName, fsDirectory);
+            handler.DoUpdateGvpFile(modifications, handler, false, null, null);
+        }
+
+        /// <summary>
+        /// Make a number of modifications to the file targetFile, building the new sounds from the
+        /// sounds of source. With useIncreasedSpeed the new sounds are written as in an increased
+        /// speed file (see CreateIncreasedSpeedGvpFile).
+        /// </summary>
+        public static void UpdateGvpFile(bool useIncreasedSpeed, GvpHandler source, string targetFile, string fsDir, Modification[] modifications)
+        {
+            UpdateGvpFile(useIncreasedSpeed, source, targetFile, fsDir, modifications, null, null);
+        }
+
+        /// <summary>
+        /// As above, reporting progress and asking cancel before each modification. A cancelled
+        /// update leaves targetFile as it was.
+        /// </summary>
+        public static void UpdateGvpFile(bool useIncreasedSpeed, GvpHandler source, string targetFile, string fsDir, Modification[] modifications, GvpProgressDelegate progress, GvpCancelRequestedDelegate cancel)
+        {
+            // An empty increased speed file is only the mark MainForm leaves; it is filled from
+            // source first.
+            if (useIncreasedSpeed && new FileInfo(targetFile).Length == 0) {
+                CreateIncreasedSpeedGvpFile(source.FileName, targetFile, fsDir, progress, cancel);
+                if (cancel != null && cancel()) return;
+            }
+            new GvpHandler(targetFile, fsDir).DoUpdateGvpFile(modifications, source, useIncreasedSpeed, progress, cancel);
+        }
+
+        /// <summary>
+        /// Write the increased speed copy of the voicepack srcGvp to dstGvp: the same voicepack
+        /// with every sound stored "full sized", as plain 16 bit PCM decoded from its ADPCM data,
+        /// so the simulator does not have to decode it. The entries are those of srcGvp as
+        /// loaded, without earlier modifications. A cancel deletes dstGvp.
+        /// </summary>
+        public static void CreateIncreasedSpeedGvpFile(string srcGvp, string dstGvp, string fsDir, GvpProgressDelegate progress, GvpCancelRequestedDelegate cancel)
+        {
+            new GvpHandler(srcGvp, fsDir).WriteIncreasedSpeedGvpFile(dstGvp, progress, cancel);
+        }
+
+        private void WriteIncreasedSpeedGvpFile(string dstGvp, GvpProgressDelegate progress, GvpCancelRequestedDelegate cancel)
+        {
+            // Everything before the wave data (header, voice names, phrases, identifiers and the
+            // tables) is copied; only the sound offsets in the table of phrase and sound offsets
+            // change. That table follows the entry names and category offsets (see ReadData).
+            uint numEntries = ReadHeaderUInt(56);
+            uint soundTableOffset = ReadHeaderUInt(64) + numEntries * 8;
+            BinaryReader br = GetBinaryReader();
+            byte[] dataBeforeWaves = br.ReadBytes((int) WaveDataOffset);
+            br.BaseStream.Seek(soundTableOffset, SeekOrigin.Begin);
+            uint[] soundTable = new uint[numEntries * 2 * VoiceCollection.Count];
+            for (int i = 0; i < soundTable.Length; i++) {
+                soundTable[i] = br.ReadUInt32();
+            }
+            br.Close();
+
+            // Each sound in use is converted once, in the order of the original offsets. Offset 0
+            // means no sound and stays 0.
+            Hashtable newSoundOffsets = new Hashtable();
+            newSoundOffsets[(uint) 0] = (uint) 0;
+            ArrayList soundOffsets = new ArrayList();
+            for (int i = 1; i < soundTable.Length; i += 2) {
+                if (soundTable[i] == 0 || newSoundOffsets.Contains(soundTable[i])) continue;
+                newSoundOffsets[soundTable[i]] = (uint) 0;
+                soundOffsets.Add(soundTable[i]);
+            }
+            soundOffsets.Sort();
+
+            BinaryWriter bw = new BinaryWriter(new FileStream(dstGvp, FileMode.Create, FileAccess.Write));
+            bw.Write(dataBeforeWaves);
+            for (int i = 0; i < soundOffsets.Count; i++) {
+                if (cancel != null && cancel()) {
+                    bw.Close();
+                    File.Delete(dstGvp);
+                    return;
+                }
+                if (progress != null) progress("Creating accelerated voicepack...", i * 100 / soundOffsets.Count);
+                newSoundOffsets[soundOffsets[i]] = (uint) bw.BaseStream.Position;
+                bw.Write(GetIncreasedSpeedWaveData(ReadRiffFile((uint) soundOffsets[i])));
+            }
+            uint waveDataSize = (uint) bw.BaseStream.Position - WaveDataOffset;
+
+            bw.Seek((int) soundTableOffset, SeekOrigin.Begin);
+            for (int i = 0; i < soundTable.Length; i += 2) {
+                bw.Write(soundTable[i]);
+                bw.Write((uint) newSoundOffsets[soundTable[i + 1]]);
+            }
+            // The header as loaded, with the new number and size of the wave files. The wave data
+            // starts where it did.
+            bw.Seek(0, SeekOrigin.Begin);
+            bw.Write(headerData);
+            bw.Seek(80, SeekOrigin.Begin);
+            bw.Write((uint) soundOffsets.Count);
+            bw.Write(waveDataSize);
+            bw.Close();
+            if (progress != null) progress("Creating accelerated voicepack...", 100);
+        }
+
+        /// <summary>
+        /// The sound as it is stored in an increased speed file: plain 16 bit PCM with the markers
+        /// of the ADPCM sound.
+        /// </summary>
+        private static byte[] GetIncreasedSpeedWaveData(byte[] adpcmWaveData)
+        {
+            WaveFile waveFile = new WaveFile(adpcmWaveData);
+            return WaveFile.GetPCMWaveData(waveFile.SamplesPerSec, waveFile.GetRawData(), waveFile.WaveMarkers);
         }
        
 
         /// <summary>
-        /// Make a number of mofications to the file
+        /// Make a number of mofications to the file. New sounds are built from the sounds of
+        /// soundSource, and written as in an increased speed file when useIncreasedSpeed is set.
         /// </summary>
-        private void DoUpdateGvpFile(Modification[] modifications)
+        private void DoUpdateGvpFile(Modification[] modifications, GvpHandler soundSource, bool useIncreasedSpeed, GvpProgressDelegate progress, GvpCancelRequestedDelegate cancel)
         {
             // this hashtable will keep a list of the binary updates that must be written at the end of the file.
             // The keys are byte offsets and the values is the byte arrays to write at those byte offsets
@@ -408,8 +519,13 @@ namespace EditVoicepack
              *   If there is only one segment and it is a pointer to the beginning 
              *   of a another segment - point this sound to that file
              * - Otherwise, create a brand new wave file with the adpcm wave data inside
+             *   (PCM data in an increased speed file)
              */
-            foreach (Modification mod in modifications) {
+            for (int i = 0; i < modifications.Length; i++) {
+                Modification mod = modifications[i];
+                // Nothing has been written yet, so a cancel leaves the file as it was.
+                if (cancel != null && cancel()) return;
+                if (progress != null) progress("Updating voicepack...", i * 100 / modifications.Length);
                 try {
                     string identifierText = mod.Identifier.ToUpper().Trim();
                     GvbIdentifier identifier = IdentifierCollection[identifierText];
@@ -417,7 +533,7 @@ namespace EditVoicepack
                     // Variations are not changed yet. Later modifications that reuse recordings
                     // must still find the identifiers as loaded, whose sounds are already in the
                     // file.
-                    currentEndOfFile = PrepareDataStructureMerge(currentEndOfFile, identifier, mod, pendingWrites, pendingStructureUpdates);
+                    currentEndOfFile = PrepareDataStructureMerge(currentEndOfFile, identifier, mod, pendingWrites, pendingStructureUpdates, soundSource, useIncreasedSpeed);
 
                     if (mod.IdentifierType == "AIRPORT") {
                         // Airports also get aliases for their name and for the phrase of voice
@@ -576,6 +692,7 @@ namespace EditVoicepack
             bw.Write((uint)(NumberOfWaveFiles+pendingWrites.Count)); // the new number of wave files
             bw.Write(WaveDataSize + leftToWrite); // the new length of the wave data
             bw.Close();
+            if (progress != null) progress("Updating voicepack...", 100);
         }
 
         private void WriteZeroTerminatedString(BinaryWriter bw, string text)
@@ -589,7 +706,7 @@ namespace EditVoicepack
             bw.Write(Encoding.Unicode.GetBytes(text));
         }
 
-        private uint PrepareDataStructureMerge(uint currentEndOfFile, GvbIdentifier identifier, Modification m, Hashtable pendingWrites, ArrayList pendingStructureUpdates)
+        private uint PrepareDataStructureMerge(uint currentEndOfFile, GvbIdentifier identifier, Modification m, Hashtable pendingWrites, ArrayList pendingStructureUpdates, GvpHandler soundSource, bool useIncreasedSpeed)
         {
             GvbSoundAndPhrase[] soundAndPhraseList = new GvbSoundAndPhrase[VoiceCollection.Count];
             // Prepare the phrases and sound-file (or soundfile pointers) for all voices
@@ -599,22 +716,25 @@ namespace EditVoicepack
                 // wave file can start there.
                 uint soundOffset = 0;
                 // if the first (only) entry is the beginning of another wave-file, 
-                // then just copy over a pointer to that file rather than merge the data
-                if (source.SoundSegments.Count == 1) {
+                // then just copy over a pointer to that file rather than merge the data.
+                // A voice with markers gets a new file, which carries them.
+                if (source.SoundSegments.Count == 1 && source.WaveMarkers.Count == 0) {
                     SoundSegment wav = source.SoundSegments[0];
                     // ok, this may be the beginning of a file
                     if (wav.StartSample == 0) {
                         // An unknown source identifier leaves id null, so the next line throws and
                         // the caller reports the modification.
-                        GvbIdentifier id = IdentifierCollection[wav.Identifier];
+                        GvbIdentifier id = soundSource.IdentifierCollection[wav.Identifier];
                         WaveFile f;
                         try {
-                            f = new WaveFile(id[wav.Variation][VoiceCollection[source.Name]].WaveFileData);
+                            f = new WaveFile(id[wav.Variation][soundSource.VoiceCollection[source.Name]].WaveFileData);
                         } catch (Exception e) {
                             throw e;
                         }
+                        // The pointer is to this file's own copy of the recording; in an increased
+                        // speed file it is the PCM copy of the sound measured in soundSource.
                         if (f.SampleLength-1 <= wav.EndSample) {
-                            soundOffset = id[wav.Variation][VoiceCollection[source.Name]].SoundOffset;
+                            soundOffset = IdentifierCollection[wav.Identifier][wav.Variation][VoiceCollection[source.Name]].SoundOffset;
                         }
                     }
                 }
@@ -624,7 +744,8 @@ namespace EditVoicepack
                 if (soundOffset == 0) {
                     // New data goes at the running end of file, and the offset advances by its
                     // length so the next file follows directly.
-                    byte[] data = GetAdpcmData(source.SoundSegments, source.Name);
+                    byte[] data = soundSource.GetAdpcmData(source.SoundSegments, source.Name, source.WaveMarkers);
+                    if (useIncreasedSpeed) data = GetIncreasedSpeedWaveData(data);
                     pendingWrites.Add(currentEndOfFile, data);
                     currentEndOfFile += (uint)data.Length;
                 }

@@ -1,12 +1,13 @@
 using System;
 using System.Text;
 using System.IO;
+using System.Collections;
 
 namespace EditVoicepack
 {
     /// <summary>
     /// Decodes a mono 4-bit ADPCM wave into 16-bit samples, and writes plain 16-bit PCM or ADPCM
-    /// wave data.
+    /// wave data. Markers are read and written as cue points with labels.
     /// </summary>
     public class WaveFile
     {
@@ -23,6 +24,7 @@ namespace EditVoicepack
         private int samplesPerBlock;
         private UInt32 sampleLength;
         private Int16[] data;
+        private WaveMarkerCollection waveMarkers = new WaveMarkerCollection();
 
         private byte nibbleReadByte;
         /// <summary>
@@ -63,18 +65,99 @@ namespace EditVoicepack
             if (br.ReadInt32() != 0x46464952) // FourCC="RIFF"
                 throw new FileLoadException("The stream does not contain wave data");
             // A declared size below the actual length is accepted; only a larger one fails.
-            if (br.ReadInt32() > fileSize - 8) // File size
+            int riffSize = br.ReadInt32();
+            if (riffSize > fileSize - 8) // File size
                 throw new FileLoadException("The stream is corrupted - file sizes do not match.");
             if (br.ReadInt32() != 0x45564157) // FourCC="WAVE"
                 throw new FileLoadException("The stream does not contain wave data");
 
-            // Chunks must appear in exactly this order, fmt then fact then data; any other chunk
-            // fails the load.
-            this.ReadFmtChunk(br);
-            this.ReadFactChunk(br);
-            this.ReadDataChunk(br);
+            // fmt and fact must come before data. The markers are read from the "cue " chunk and
+            // the "labl" chunks of a LIST chunk of type "adtl"; any other chunk is skipped.
+            Hashtable cuePositions = new Hashtable();
+            Hashtable cueNames = new Hashtable();
+            while (br.BaseStream.Position + 8 <= riffSize + 8)
+            {
+                long chunkStart = br.BaseStream.Position;
+                int chunkId = br.ReadInt32();
+                int chunkSize = br.ReadInt32();
+                br.BaseStream.Seek(chunkStart, SeekOrigin.Begin);
+                if (chunkId == 0x20746d66) // FourCC="fmt "
+                    this.ReadFmtChunk(br);
+                else if (chunkId == 0x74636166) // FourCC="fact"
+                    this.ReadFactChunk(br);
+                else if (chunkId == 0x61746164) // FourCC="data"
+                {
+                    if (coefList == null || data == null)
+                        throw new FileLoadException("Unhandled wave format");
+                    this.ReadDataChunk(br);
+                }
+                else if (chunkId == 0x20657563) // FourCC="cue "
+                    ReadCueChunk(br, cuePositions);
+                else if (chunkId == 0x5453494c) // FourCC="LIST"
+                    ReadListChunk(br, chunkSize, cueNames);
+                // Chunks are padded to an even size.
+                br.BaseStream.Seek(chunkStart + 8 + chunkSize + (chunkSize & 1), SeekOrigin.Begin);
+            }
+            if (data == null)
+                throw new FileLoadException("The stream does not contain wave data");
+
+            // Markers are added in the order of their cue point ids, which keeps markers at the
+            // same position in the order they were written. A cue point without a label gets an
+            // empty name.
+            ArrayList cueIds = new ArrayList(cuePositions.Keys);
+            cueIds.Sort();
+            foreach (uint cueId in cueIds)
+            {
+                string name = cueNames.Contains(cueId) ? (string)cueNames[cueId] : "";
+                waveMarkers.Add(new WaveMarker((uint)cuePositions[cueId], name));
+            }
 
             br.Close();
+        }
+
+        /// <summary>
+        /// The markers of the wave: positions in samples, with names.
+        /// </summary>
+        public WaveMarkerCollection WaveMarkers { get { return waveMarkers; } }
+
+        private void ReadCueChunk(BinaryReader br, Hashtable cuePositions)
+        {
+            br.ReadInt32(); // FourCC="cue "
+            br.ReadInt32(); // Size of chunk
+            uint count = br.ReadUInt32();
+            for (uint i = 0; i < count; i++)
+            {
+                uint cueId = br.ReadUInt32();
+                br.ReadUInt32(); // Position in play order
+                br.ReadUInt32(); // FourCC of the chunk holding the sample, "data"
+                br.ReadUInt32(); // Chunk start, 0 with one data chunk
+                br.ReadUInt32(); // Block start, 0 with one data chunk
+                cuePositions[cueId] = br.ReadUInt32(); // Sample offset
+            }
+        }
+
+        private void ReadListChunk(BinaryReader br, int chunkSize, Hashtable cueNames)
+        {
+            long listEnd = br.BaseStream.Position + 8 + chunkSize;
+            br.ReadInt32(); // FourCC="LIST"
+            br.ReadInt32(); // Size of chunk
+            if (br.ReadInt32() != 0x6c746461) // FourCC="adtl"
+                return;
+            while (br.BaseStream.Position + 8 <= listEnd)
+            {
+                long subChunkStart = br.BaseStream.Position;
+                int subChunkId = br.ReadInt32();
+                int subChunkSize = br.ReadInt32();
+                if (subChunkId == 0x6c62616c) // FourCC="labl"
+                {
+                    uint cueId = br.ReadUInt32();
+                    // The text is zero terminated and may be followed by padding.
+                    string text = Encoding.UTF8.GetString(br.ReadBytes(subChunkSize - 4));
+                    int end = text.IndexOf('\0');
+                    cueNames[cueId] = end >= 0 ? text.Substring(0, end) : text;
+                }
+                br.BaseStream.Seek(subChunkStart + 8 + subChunkSize + (subChunkSize & 1), SeekOrigin.Begin);
+            }
         }
 
         public UInt32 SamplesPerSec { get { return samplesPerSec; } }
@@ -294,6 +377,18 @@ namespace EditVoicepack
             return buffer;
         }
 
+        /// <summary>
+        /// Plain 16 bit PCM wave data of all the samples, with the markers.
+        /// </summary>
+        public static byte[] GetPCMWaveData(UInt32 samplesPerSec, Int16[] rawData, WaveMarkerCollection markers)
+        {
+            // The inclusive range 0 to Length - 1 cannot describe an empty wave; start 1, end 0
+            // gives a data chunk with no samples.
+            if (rawData.Length == 0)
+                return AddMarkerChunks(GetPCMWaveData(samplesPerSec, rawData, 1, 0), markers);
+            return AddMarkerChunks(GetPCMWaveData(samplesPerSec, rawData), markers);
+        }
+
         public static Int16[] CombineRawWaveData(Int16[][] rawData)
         {
             return CombineRawWaveData(rawData, true);
@@ -509,6 +604,69 @@ namespace EditVoicepack
             w.Close();
 
             return buffer;
+        }
+
+        /// <summary>
+        /// ADPCM data as GetAdpcmWaveData, with the markers.
+        /// </summary>
+        public static byte[] GetAdpcmWaveData(UInt32 samplesPerSec, Int16[] data, WaveMarkerCollection markers)
+        {
+            return AddMarkerChunks(GetAdpcmWaveData(samplesPerSec, data), markers);
+        }
+
+        /// <summary>
+        /// Append the markers to the wave data as a "cue " chunk with one cue point per marker
+        /// (ids 1, 2, 3 and so on, in marker order) and a LIST chunk of type "adtl" holding a
+        /// "labl" chunk with each marker's name, and correct the RIFF size. Without markers the
+        /// wave data is returned as it is.
+        /// </summary>
+        private static byte[] AddMarkerChunks(byte[] waveData, WaveMarkerCollection markers)
+        {
+            if (markers.Count == 0)
+                return waveData;
+
+            MemoryStream stream = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(stream, System.Text.Encoding.ASCII);
+            w.Write(waveData);
+
+            w.Write((UInt32)0x20657563); // FourCC="cue "
+            w.Write((UInt32)(4 + markers.Count * 24)); // Size of cue chunk
+            w.Write((UInt32)markers.Count);
+            for (int i = 0; i < markers.Count; i++)
+            {
+                w.Write((UInt32)(i + 1)); // Cue point id
+                w.Write(markers[i].Position); // Position in play order
+                w.Write((UInt32)0x61746164); // FourCC="data"
+                w.Write((UInt32)0); // Chunk start
+                w.Write((UInt32)0); // Block start
+                w.Write(markers[i].Position); // Sample offset
+            }
+
+            // Each name is zero terminated, and a chunk of odd size is followed by a pad byte.
+            byte[][] names = new byte[markers.Count][];
+            int listSize = 4;
+            for (int i = 0; i < markers.Count; i++)
+            {
+                names[i] = Encoding.UTF8.GetBytes(markers[i].Name + "\0");
+                listSize += 12 + names[i].Length + (names[i].Length & 1);
+            }
+            w.Write((UInt32)0x5453494c); // FourCC="LIST"
+            w.Write((UInt32)listSize); // Size of LIST chunk
+            w.Write((UInt32)0x6c746461); // FourCC="adtl"
+            for (int i = 0; i < markers.Count; i++)
+            {
+                w.Write((UInt32)0x6c62616c); // FourCC="labl"
+                w.Write((UInt32)(4 + names[i].Length)); // Size of labl chunk
+                w.Write((UInt32)(i + 1)); // Cue point id
+                w.Write(names[i]);
+                if ((names[i].Length & 1) != 0)
+                    w.Write((byte)0);
+            }
+
+            w.Seek(4, SeekOrigin.Begin);
+            w.Write((Int32)(stream.Length - 8)); // File size
+            w.Close();
+            return stream.ToArray();
         }
     }
 
