@@ -33,6 +33,14 @@ namespace EditVoicepack.Tests
 			get { return gvpFile; }
 		}
 
+		/// <summary>
+		/// The Mono registry folder whose value points at the stand-in simulator folder.
+		/// </summary>
+		public string RegistryPath
+		{
+			get { return Path.Combine(directory, "registry"); }
+		}
+
 		public void Dispose()
 		{
 			Directory.Delete(directory, true);

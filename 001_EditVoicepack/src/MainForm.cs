@@ -715,7 +715,9 @@ namespace EditVoicepack
 					"EditVoicepack", 
 					MessageBoxButtons.OK, 
 					MessageBoxIcon.Error);
-				Application.Exit();
+				// The load still counts as a task in progress, so MainForm_Closing would refuse the
+				// close that Application.Exit asks for: the program ends here instead.
+				Environment.Exit(0);
 			}
 		}
 

@@ -5,7 +5,7 @@ namespace EditVoicepack {
     using System.Windows.Forms;
 
     public class SendModReqWizard : Wizard	{
-        private DataStores.Modification modification;
+        private Modification modification;
         private bool isCustom;
         private SendModReqWizardPageStandardDeleteOrSetGroup standardDeleteOrSetGroupPage;
         private SendModReqWizardPageComment commentPage;
@@ -14,7 +14,7 @@ namespace EditVoicepack {
         private System.ComponentModel.IContainer components;
         private SendModReqWizardPageUserInfo userInfoPage;
 
-        public DataStores.Modification Modification {
+        public Modification Modification {
             get {
                 return this.modification;
             }
@@ -43,12 +43,12 @@ namespace EditVoicepack {
         }
 
         /// <param name="modification">The modification to send as a request</param>
-        public SendModReqWizard(DataStores.Modification modification, bool isCustom) {
+        public SendModReqWizard(Modification modification, bool isCustom) {
             this.InitializeComponent();
             this.Text = "Server Update Wizard";
             // The pages work on this copy, so changes made during the wizard never alter the
             // instance the caller passed in. The Modification property exposes the copy.
-            this.modification = (DataStores.Modification)modification.Clone();
+            this.modification = (Modification)modification.Clone();
             this.isCustom = isCustom;
 
             // Add all wizard pages, in the correct order.

@@ -6,13 +6,6 @@ using System.Windows.Forms;
 namespace EditVoicepack
 {
 	/// <summary>
-	/// This is raised whenever the selection start or end changes, including during a drag.
-	/// </summary>
-	public delegate void WaveSelectionChangedDelegate(WaveDisplayControl control);
-	public delegate void WaveControlContextMenuPopupDelegate(ContextMenu contextMenu);
-	public delegate void WaveSelectedMarkerChangedDelegate(WaveDisplayControl control);
-
-	/// <summary>
 	/// A control that displays a wave file and optionally allows for user
 	/// selection of part of the wave file, selection of a wave marker, and
 	/// adding new markers to a wave file..

@@ -512,7 +512,7 @@ namespace EditVoicepack
 				MainForm.LocalDataStorage.SetDirty(true);
 
 				MainForm.TheMainForm.MainTreeView.Populate();
-				DataHandler.Validator.Validate(MainForm.GvpHandler, MainForm.LocalDataStorage);
+				Validator.Validate(MainForm.GvpHandler, MainForm.LocalDataStorage);
 
 				voicepackUpdate = null;
 

@@ -1,0 +1,240 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace EditVoicepack.Tests
+{
+	/// <summary>
+	/// Runs the program as it is started (MainForm.Main) in a process of its own, in a folder of its
+	/// own, on the stand-in simulator. This assembly is that process's entry point: it starts the
+	/// program's Main and, on a second thread, a step of the tests (a static method taking the
+	/// ProgramRun) that acts on the program. Message boxes are recorded and answered.
+	/// </summary>
+	public class ProgramRun
+	{
+		/// <summary>
+		/// What a run printed: the texts of its message boxes and the step's result.
+		/// </summary>
+		public class Outcome
+		{
+			public ArrayList Messages = new ArrayList();
+			public string Result = null;
+			public string Error = null;
+			public string Output = "";
+		}
+
+		/// <summary>
+		/// Copies the built program and the tests into folder, starts the program there with the
+		/// Mono registry registryPath, runs the step (a public static method of type stepType taking
+		/// a ProgramRun and returning a string) and returns what it printed. Files already in folder
+		/// are kept, so a test may put its own data file there first.
+		/// </summary>
+		public static Outcome Drive(string folder, string registryPath, Type stepType, string step, params string[] environment)
+		{
+			string built = AppDomain.CurrentDomain.BaseDirectory;
+			Directory.CreateDirectory(folder);
+			foreach (string file in Directory.GetFiles(built))
+			{
+				string target = Path.Combine(folder, Path.GetFileName(file));
+				if (!File.Exists(target))
+					File.Copy(file, target);
+			}
+			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(folder, Path.GetFileName(typeof(ProgramRun).Assembly.Location)) + "\" " + stepType.FullName + " " + step);
+			startInfo.UseShellExecute = false;
+			startInfo.RedirectStandardOutput = true;
+			startInfo.WorkingDirectory = folder;
+			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = registryPath;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			startInfo.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(folder, "userdata");
+			for (int i = 0; i + 1 < environment.Length; i += 2)
+				startInfo.EnvironmentVariables[environment[i]] = environment[i + 1];
+			Process process = Process.Start(startInfo);
+			Outcome outcome = new Outcome();
+			string line;
+			while ((line = process.StandardOutput.ReadLine()) != null)
+			{
+				outcome.Output += line + "\n";
+				if (line.StartsWith("MESSAGE:"))
+					outcome.Messages.Add(Decode(line.Substring(8)));
+				else if (line.StartsWith("RESULT:"))
+					outcome.Result = Decode(line.Substring(7));
+				else if (line.StartsWith("ERROR:"))
+					outcome.Error = Decode(line.Substring(6));
+			}
+			process.WaitForExit();
+			if (outcome.Error != null)
+				throw new Exception("The step failed in the program's process:\n" + outcome.Error);
+			return outcome;
+		}
+
+		private static string Encode(string text)
+		{
+			return text == null ? "" : text.Replace("\\", "\\\\").Replace("\r", "\\r").Replace("\n", "\\n");
+		}
+
+		private static string Decode(string text)
+		{
+			return text.Replace("\\n", "\n").Replace("\\r", "\r").Replace("\\\\", "\\");
+		}
+
+		/// <summary>
+		/// The program's process: args are the step's type and method.
+		/// </summary>
+		[STAThread]
+		public static int Main(string[] args)
+		{
+			ProgramRun run = new ProgramRun();
+			MethodInfo step = Type.GetType(args[0]).GetMethod(args[1]);
+			new Thread(run.Watch).Start();
+			Thread stepThread = new Thread(delegate() {
+				try
+				{
+					Print("RESULT:", (string) step.Invoke(null, new object[] { run }));
+				}
+				catch (Exception e)
+				{
+					Print("ERROR:", (e.InnerException != null ? e.InnerException : e).ToString());
+					run.Close();
+				}
+			});
+			stepThread.Start();
+			Assembly program = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EditVoicepack.exe"));
+			program.GetType("EditVoicepack.MainForm").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+			run.ended = true;
+			stepThread.Join();
+			return 0;
+		}
+
+		private static void Print(string kind, string text)
+		{
+			lock (typeof(ProgramRun))
+			{
+				Console.WriteLine(kind + Encode(text));
+				Console.Out.Flush();
+			}
+		}
+
+		private ArrayList answers = new ArrayList();
+		private ArrayList seen = new ArrayList();
+		private Form mainForm;
+		private volatile bool ended;
+
+		/// <summary>
+		/// Message boxes are printed with their text and closed with the next queued answer, or
+		/// with OK.
+		/// </summary>
+		private void Watch()
+		{
+			while (!ended)
+			{
+				Thread.Sleep(100);
+				Form[] forms;
+				try
+				{
+					forms = new Form[Application.OpenForms.Count];
+					((ICollection) Application.OpenForms).CopyTo(forms, 0);
+				}
+				catch (Exception)
+				{
+					continue;
+				}
+				foreach (Form form in forms)
+				{
+					if (form == null)
+						continue;
+					if (form.GetType().FullName == "EditVoicepack.MainForm")
+						mainForm = form;
+					if (form.GetType().Name != "MessageBoxForm" || seen.Contains(form))
+						continue;
+					seen.Add(form);
+					Print("MESSAGE:", (string) form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
+					DialogResult answer = DialogResult.OK;
+					lock (answers)
+					{
+						if (answers.Count > 0)
+						{
+							answer = (DialogResult) answers[0];
+							answers.RemoveAt(0);
+						}
+					}
+					Form box = form;
+					form.BeginInvoke(new MethodInvoker(delegate { box.DialogResult = answer; }));
+				}
+			}
+		}
+
+		/// <summary>
+		/// The answer to give the next message box (OK when none is queued).
+		/// </summary>
+		public void Answer(DialogResult answer)
+		{
+			lock (answers)
+				answers.Add(answer);
+		}
+
+		/// <summary>
+		/// Waits until the main window is loaded: "Ready" in its status bar and File > Exit enabled.
+		/// </summary>
+		public void WaitUntilReady()
+		{
+			for (int i = 0; i < 600; i++)
+			{
+				if (mainForm != null && mainForm.IsHandleCreated && (bool) OnUiThread(delegate { return StatusText() == "Ready" && ((MenuItem) Field("menuItemExit")).Enabled; }))
+					return;
+				Thread.Sleep(100);
+			}
+			throw new TimeoutException("The main window did not get ready.");
+		}
+
+		public delegate object Step();
+
+		/// <summary>
+		/// Runs a step on the program's UI thread and returns its result.
+		/// </summary>
+		public object OnUiThread(Step step)
+		{
+			return mainForm.Invoke(step);
+		}
+
+		public string StatusText()
+		{
+			return ((StatusBar) Field("statusBar")).Text;
+		}
+
+		/// <summary>
+		/// A private field of the main window, such as one of its menu items.
+		/// </summary>
+		public object Field(string name)
+		{
+			return mainForm.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mainForm);
+		}
+
+		public Form MainForm
+		{
+			get { return mainForm; }
+		}
+
+		/// <summary>
+		/// Closes the main window, as File > Exit does.
+		/// </summary>
+		public void Close()
+		{
+			if (mainForm != null && !ended)
+				mainForm.BeginInvoke(new MethodInvoker(mainForm.Close));
+		}
+
+		/// <summary>
+		/// Waits until the program's Main has returned.
+		/// </summary>
+		public void WaitForExit()
+		{
+			for (int i = 0; i < 300 && !ended; i++)
+				Thread.Sleep(100);
+		}
+	}
+}
