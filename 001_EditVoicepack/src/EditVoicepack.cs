@@ -164,6 +164,7 @@ namespace EditVoicepack
 			this.toolBar.ShowToolTips = true;
 			this.toolBar.Size = new System.Drawing.Size(24, 26);
 			this.toolBar.TabIndex = 2;
+			this.toolBar.Wrappable = false;
 			this.toolBar.ButtonClick += new System.Windows.Forms.ToolBarButtonClickEventHandler(this.toolBar_ButtonClick);
 			// 
 			// toolBarButtonLockPhrase
@@ -510,6 +511,7 @@ namespace EditVoicepack
 			voice.SoundSegments.Swap(firstIndex);
 
 			SetDirty();
+			UpdateMarkerWaveDisplay();
 		}
 
 		private void toolBar_ButtonClick(object sender, System.Windows.Forms.ToolBarButtonClickEventArgs e)

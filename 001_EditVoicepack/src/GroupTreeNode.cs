@@ -225,6 +225,10 @@ namespace EditVoicepack
 
 		private void OnCreateNew(object sender, EventArgs e)
 		{
+			// The children of a group never opened are built first; otherwise the expansion that
+			// selecting the new node causes would rebuild them and drop the new node.
+			PopulateChildren();
+
 			Modification mod = new Modification();
 
 			// The new modification gets one empty Voice per known voice name, so every voice has

@@ -384,12 +384,13 @@ namespace EditVoicepack
             }
 
             // The text is only set when it changes, because resetting on every mouse move would
-            // restart the tooltip. Toggling Active around the change makes the new text appear.
+            // restart the tooltip. Toggling Active before the change makes the new text appear
+            // (Mono shows the new text only when it is set while the tooltip is active).
             if (toolTip.GetToolTip(this) != toolTipText)
             {
                 toolTip.Active = false;
-                toolTip.SetToolTip(this, toolTipText);
                 toolTip.Active = true;
+                toolTip.SetToolTip(this, toolTipText);
             }
         }
 
@@ -411,8 +412,10 @@ namespace EditVoicepack
             }
 
             MyTreeNode node = (MyTreeNode)e.Node;
-            // The node applies the new text to its own data.
+            // The node applies the new text to its own data and sets its own label (upper case
+            // for a modification), so the edited text is not put over it.
             node.ChangeText(s);
+            e.CancelEdit = true;
         }
 
         private void MainTreeView_AfterSelect(object sender, System.Windows.Forms.TreeViewEventArgs e)
