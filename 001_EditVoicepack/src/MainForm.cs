@@ -510,8 +510,10 @@ namespace EditVoicepack
 			}
 			else
 			{
-				// Cancel on the import prompt ends the application without loading anything.
-				Application.Exit();
+				// Cancel on the import prompt ends the application without loading anything. With
+				// no data loaded, MainForm_Closing (which Application.Exit raises) cannot run: the
+				// program ends here instead.
+				Environment.Exit(0);
 			}
 
 		}
@@ -1111,7 +1113,13 @@ namespace EditVoicepack
 			try
 			{
 				UpdateTimeStamp();
+				bool dirty = localDataStorage.Dirty;
 				localDataStorage.Serialize(asyncSaveFileName);
+				// A backup (Create Backup) leaves the data file unsaved, so dirty data stays dirty.
+				if (dirty && (asyncSaveFileName != XmlDirectory + @"\EditVoicepackData.xml"))
+				{
+					localDataStorage.SetDirty(false);
+				}
 				EnableMenues();
 				OnDirtyChanged(localDataStorage.Dirty);
 			}
@@ -1138,12 +1146,7 @@ namespace EditVoicepack
 			dlg.Filter = "EditVoicepack Backup (*.evpbackup)|*.evpbackup|All Files (*.*)|*.*";
 			if (dlg.ShowDialog() == DialogResult.OK)
 			{
-				bool dirty = localDataStorage.Dirty;
 				Save(dlg.FileName);
-				if (dirty)
-				{
-					localDataStorage.SetDirty(false);
-				}
 			}
 		}
 
@@ -1254,7 +1257,6 @@ namespace EditVoicepack
 			Thread thread = new Thread(new ThreadStart(AsyncUpdateVoicepack));
 			thread.Name = "UpdateVoicepack";
 			thread.Priority = ThreadPriority.BelowNormal;
-			localDataStorage.ClearUpdateVoicepackDirty();
 			thread.Start();
 		}
 		private void updateVoicepackProgressForm_Cancel(object sender, EventArgs e)
@@ -1320,6 +1322,11 @@ namespace EditVoicepack
 						LocalDataStorage.IncludedModifications,
 						new GvpProgressDelegate(UpdateGvpFileProgressCallback),
 						new GvpCancelRequestedDelegate(UpdateGvpFileCancelCallback));
+					// Only a finished update brings the voicepack up to the data.
+					if (!updateVoicepackCancel)
+					{
+						localDataStorage.ClearUpdateVoicepackDirty();
+					}
 				}
 			}
 			catch (System.Exception e)

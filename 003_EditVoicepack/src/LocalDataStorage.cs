@@ -55,7 +55,8 @@ namespace EditVoicepack
 			LocalDataStorage result;
 			Stream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read);
 			try {
-				result = DeSerialize(Path.GetDirectoryName(fileName), stream, numberOfVoices);
+				// The schema is the one beside the program, wherever the file is, such as a backup.
+				result = DeSerialize(AppDomain.CurrentDomain.BaseDirectory, stream, numberOfVoices);
 			} finally {
 				stream.Close();
 			}
@@ -68,8 +69,7 @@ namespace EditVoicepack
 			// array from NumberOfVoices.
 			LocalDataStorage.numberOfVoices = numberOfVoices;
 			
-			// The schema has to sit next to the data file. The backslash separator is
-			// Windows-specific.
+			// The schema has to sit in directory. The backslash separator is Windows-specific.
 			string schemaFileName = directory + "\\EditVoicepackData.xsd";
 			
 			XmlSchemaCollection xsc = new XmlSchemaCollection();
