@@ -54,6 +54,8 @@ namespace EditVoicepack.Tests
 			for (int i = 0; i + 1 < environment.Length; i += 2)
 				startInfo.EnvironmentVariables[environment[i]] = environment[i + 1];
 			Process process = Process.Start(startInfo);
+			// A run that hangs is ended, so that its test fails instead of the whole test run hanging.
+			System.Threading.Timer watchdog = new System.Threading.Timer(delegate { try { process.Kill(); } catch (Exception) {} }, null, 300000, Timeout.Infinite);
 			Outcome outcome = new Outcome();
 			string line;
 			while ((line = process.StandardOutput.ReadLine()) != null)
@@ -67,6 +69,7 @@ namespace EditVoicepack.Tests
 					outcome.Error = Decode(line.Substring(6));
 			}
 			process.WaitForExit();
+			watchdog.Dispose();
 			if (outcome.Error != null)
 				throw new Exception("The step failed in the program's process:\n" + outcome.Error);
 			return outcome;
