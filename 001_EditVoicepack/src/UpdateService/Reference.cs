@@ -12,10 +12,17 @@ namespace EditVoicepack.UpdateService {
     public class Update : System.Web.Services.Protocols.SoapHttpClientProtocol {
         
         /// <summary>
-        /// Default endpoint. Assigning Url on an instance sends its requests to another server.
+        /// Default endpoint, unless the program's .config has the setting EditVoicepack.UpdateService.Update.
+        /// Assigning Url on an instance sends its requests to another server.
         /// </summary>
         public Update() {
-            this.Url = "http://localhost/FlightSimulator/EditVoicepack/Update.asmx";
+            string urlSetting = System.Configuration.ConfigurationSettings.AppSettings["EditVoicepack.UpdateService.Update"];
+            if ((urlSetting != null)) {
+                this.Url = urlSetting;
+            }
+            else {
+                this.Url = "http://localhost/FlightSimulator/EditVoicepack/Update.asmx";
+            }
         }
         
         /// <remarks/>
