@@ -3,11 +3,13 @@
 # under Mono on it, with the stand-in servers running in the background until the program ends.
 # Everything the run writes besides the program's own data (beside the exe) goes to .run/: the
 # simulator folder, the Mono registry, the last sound played (EVP_SOUND_OUT), what was handed to
-# the desktop opener (EVP_OPENED_LOG) and the servers' output (servers.log).
+# the desktop opener (EVP_OPENED_LOG), the upload server's requests (ModReqData.xml) and the
+# servers' output (servers.log).
 set -e
 cd "$(dirname "$0")"
 dotnet build -v q -nologo 001_EditVoicepack/EditVoicepack.csproj
 dotnet build -v q -nologo stubs/UpdateServer/UpdateServer.csproj
+dotnet build -v q -nologo stubs/UploadServer/UploadServer.csproj
 mkdir -p .run
 if [ ! -d .run/fs ]; then
 	python3 stubs/make_simulator.py "$PWD/.run/fs" "$PWD/.run/registry"
@@ -19,6 +21,8 @@ export EVP_OPENED_LOG="$PWD/.run/opened.log"
 export PATH="$PWD/stubs/bin:$PATH"
 servers=""
 mono stubs/UpdateServer/bin/Debug/net48/UpdateServer.exe 18731 >> .run/servers.log 2>&1 &
+servers="$servers $!"
+mono stubs/UploadServer/bin/Debug/net48/UploadServer.exe 18732 .run/ModReqData.xml >> .run/servers.log 2>&1 &
 servers="$servers $!"
 trap 'kill $servers' EXIT
 mono 001_EditVoicepack/bin/Debug/net48/EditVoicepack.exe "$@"

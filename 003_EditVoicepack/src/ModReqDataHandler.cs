@@ -22,7 +22,10 @@ namespace EditVoicepack
 		/// requests with other identifiers have been counted.
 		/// </summary>
 		const int maxPending = 50; // Arbitrary number
-		static string dataPath = "C:\\Inetpub\\WriteableDataForWWW\\FlightSimulator\\EditVoicepack\\ModReqData.xml";
+		/// <summary>
+		/// The store's file; the server may set another before the first Initialize.
+		/// </summary>
+		public static string dataPath = "C:\\Inetpub\\WriteableDataForWWW\\FlightSimulator\\EditVoicepack\\ModReqData.xml";
 		/// <summary>
 		/// The single shared instance. Initialize creates it once, and every method locks on the
 		/// type object, not on this instance.

@@ -16,9 +16,16 @@ namespace EditVoicepack.SendModificationService {
     public class SendModificationRequest : System.Web.Services.Protocols.SoapHttpClientProtocol {
 
         public SendModificationRequest() {
-            // Default endpoint. Assigning Url on an instance redirects all of that instance's
-            // calls.
-            this.Url = "http://service.example/SendModificationRequest.asmx";
+            // Default endpoint, unless the program's .config has the setting
+            // EditVoicepack.SendModificationService.SendModificationRequest. Assigning Url on an
+            // instance redirects all of that instance's calls.
+            string urlSetting = System.Configuration.ConfigurationSettings.AppSettings["EditVoicepack.SendModificationService.SendModificationRequest"];
+            if ((urlSetting != null)) {
+                this.Url = urlSetting;
+            }
+            else {
+                this.Url = "http://service.example/SendModificationRequest.asmx";
+            }
         }
         
         /// <summary>

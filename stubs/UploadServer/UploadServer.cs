@@ -1,0 +1,141 @@
+// Stand-in for the maker's upload web service (SendModificationRequest.asmx), which
+// 001_EditVoicepack/src/SendModificationService/SendModificationRequest.cs calls and which is
+// absent here. A small HTTP server on 127.0.0.1 that answers the proxy's two calls of the upload
+// wizard, SOAP 1.1 document/literal with Wrapped parameters, by handing them on to the project's
+// own request store, ModReqDataHandler (003_EditVoicepack/src/ModReqDataHandler.cs):
+//   CanSendRequest(identifier, gvpFilename, gvpFileLength)
+//     ModReqDataHandler.CanUpload(identifier): "" when the request may be sent, else the reason
+//   Upload(type, comment, name, email, evpVersion, gvpFilename, gvpFileLength, modification)
+//     ModReqDataHandler.NewRequest(...): stores the request (pending) in the data file and
+//     answers its message
+// An error (an unknown type, say) is answered as a SOAP fault with its message. The SOAP bodies
+// are read and written by XmlSerializer from the same attributes as the proxy's.
+//
+// Usage: mono UploadServer.exe <port> <data file>   (the data file is the store's, made on the
+// first upload; prints one line once it listens, then serves until it is stopped)
+namespace EditVoicepack.UploadServer
+{
+	using System;
+	using System.IO;
+	using System.Net;
+	using System.Text;
+	using System.Xml;
+	using System.Xml.Serialization;
+
+	public class UploadServer
+	{
+		private const string ServiceNamespace = "http://service.example/FlightSimulator/EditVoicepack/";
+		private const string SoapNamespace = "http://schemas.xmlsoap.org/soap/envelope/";
+
+		// The parameters and results of the two methods, as the proxy's attributes give them.
+		private static XmlSerializer canSendRequestIn = Members("CanSendRequest",
+			Member("identifier", typeof(string)), Member("gvpFilename", typeof(string)),
+			Member("gvpFileLength", typeof(uint)));
+		private static XmlSerializer canSendRequestOut = Members("CanSendRequestResponse", Member("CanSendRequestResult", typeof(string)));
+		private static XmlSerializer uploadIn = Members("Upload",
+			Member("type", typeof(string)), Member("comment", typeof(string)), Member("name", typeof(string)),
+			Member("email", typeof(string)), Member("evpVersion", typeof(string)), Member("gvpFilename", typeof(string)),
+			Member("gvpFileLength", typeof(uint)), Member("modification", typeof(Modification)));
+		private static XmlSerializer uploadOut = Members("UploadResponse", Member("UploadResult", typeof(string)));
+
+		public static void Main(string[] args)
+		{
+			string port = args[0];
+			ModReqDataHandler.dataPath = Path.GetFullPath(args[1]);
+
+			HttpListener listener = new HttpListener();
+			listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+			listener.Start();
+			Console.WriteLine("Upload server listening on http://127.0.0.1:" + port + "/, requests in " + ModReqDataHandler.dataPath);
+			Console.Out.Flush();
+			while (true)
+			{
+				HttpListenerContext context = listener.GetContext();
+				MemoryStream body = new MemoryStream();
+				try
+				{
+					Soap(("" + context.Request.Headers["SOAPAction"]).Trim('"'), context.Request.InputStream, body);
+				}
+				catch (Exception e)
+				{
+					Console.Error.WriteLine(e);
+					context.Response.StatusCode = 500;
+					body.SetLength(0);
+					Envelope(body, null, (e.InnerException != null ? e.InnerException : e).Message);
+				}
+				context.Response.ContentType = "text/xml; charset=utf-8";
+				context.Response.ContentLength64 = body.Length;
+				context.Response.OutputStream.Write(body.ToArray(), 0, (int) body.Length);
+				context.Response.Close();
+			}
+		}
+
+		private static void Soap(string action, Stream input, Stream output)
+		{
+			XmlDocument request = new XmlDocument();
+			request.Load(input);
+			XmlReader parameters = new XmlNodeReader(request.GetElementsByTagName("Body", SoapNamespace)[0]);
+			parameters.ReadStartElement("Body", SoapNamespace);
+
+			if (action == ServiceNamespace + "CanSendRequest")
+			{
+				object[] p = (object[]) canSendRequestIn.Deserialize(parameters);
+				Envelope(output, canSendRequestOut, ModReqDataHandler.Initialize().CanUpload((string) p[0]));
+			}
+			else if (action == ServiceNamespace + "Upload")
+			{
+				object[] p = (object[]) uploadIn.Deserialize(parameters);
+				Envelope(output, uploadOut, ModReqDataHandler.Initialize().NewRequest((string) p[0], (string) p[1], (string) p[2],
+					(string) p[3], (string) p[4], (string) p[5], (uint) p[6], (Modification) p[7]));
+			}
+			else
+			{
+				throw new Exception("Unknown SOAPAction: " + action);
+			}
+		}
+
+		/// <summary>
+		/// Writes a SOAP envelope whose body is the result written by serializer, or, when
+		/// serializer is null, a fault with the text in result.
+		/// </summary>
+		private static void Envelope(Stream output, XmlSerializer serializer, string result)
+		{
+			XmlTextWriter writer = new XmlTextWriter(output, new UTF8Encoding(false));
+			writer.WriteStartDocument();
+			writer.WriteStartElement("soap", "Envelope", SoapNamespace);
+			writer.WriteStartElement("soap", "Body", SoapNamespace);
+			if (serializer != null)
+			{
+				serializer.Serialize(writer, new object[] { result });
+			}
+			else
+			{
+				writer.WriteStartElement("soap", "Fault", SoapNamespace);
+				writer.WriteElementString("faultcode", "soap:Server");
+				writer.WriteElementString("faultstring", result);
+				writer.WriteEndElement();
+			}
+			writer.WriteEndElement();
+			writer.WriteEndElement();
+			writer.Flush();
+		}
+
+		private static XmlReflectionMember Member(string name, Type type)
+		{
+			XmlReflectionMember member = new XmlReflectionMember();
+			member.MemberName = name;
+			member.MemberType = type;
+			return member;
+		}
+
+		/// <summary>
+		/// A serializer of the members as the elements of a Wrapped body: inside an element of the
+		/// given name, all in the service's namespace.
+		/// </summary>
+		private static XmlSerializer Members(string wrapper, params XmlReflectionMember[] members)
+		{
+			XmlMembersMapping mapping = new XmlReflectionImporter().ImportMembersMapping(wrapper, ServiceNamespace, members, true);
+			return XmlSerializer.FromMappings(new XmlMapping[] { mapping })[0];
+		}
+	}
+}
