@@ -349,8 +349,10 @@ namespace EditVoicepack.Tests
 		[Fact]
 		public void CancelledUpdateLeavesTheVoicepackAndTheReminder()
 		{
-			WriteData(NewModification("AIRLINE NEWAIR", "Newair", IncludedStates.Default),
-				NewModification("AIRLINE OTHERAIR", "Otherair", IncludedStates.Default));
+			Modification[] modifications = new Modification[12];
+			for (int i = 0; i < modifications.Length; i++)
+				modifications[i] = NewModification("AIRLINE NEWAIR" + (char) ('A' + i), "Newair", IncludedStates.Default);
+			WriteData(modifications);
 			ProgramRun.Outcome outcome = Drive("CancelUpdate");
 			Assert.Equal("True", outcome.Result);
 			Assert.Equal(File.ReadAllBytes(originalGvp), File.ReadAllBytes(GvpFile));
@@ -362,32 +364,22 @@ namespace EditVoicepack.Tests
 			run.OnUiThread(delegate { MainForm.LocalDataStorage.SetDirty(true); return null; });
 			IAsyncResult update = Click(run, "menuItemUpdateVoicepack");
 			Form form = WaitForForm(run, "UpdateVoicepackForm");
-			run.OnUiThread(delegate {
-				PressCancelOnProgress();
-				((IButtonControl) form.AcceptButton).PerformClick();
-				return null;
-			});
+			run.OnUiThread(delegate { ((IButtonControl) form.AcceptButton).PerformClick(); return null; });
+			// Cancel as soon as the progress window is there: the update asks for it before each
+			// modification and writes the file only after the last one.
+			Form progress = null;
+			for (int i = 0; i < 5000 && progress == null; i++)
+			{
+				Thread.Sleep(2);
+				try { progress = FindForm("ProgressForm"); } catch (InvalidOperationException) {}
+			}
+			progress.Invoke(new MethodInvoker(((Button) progress.GetType().GetField("buttonCancel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(progress)).PerformClick));
 			Wait(update);
 			run.WaitUntilReady();
 			string result = MainForm.LocalDataStorage.UpdateVoicepackDirty.ToString();
 			run.Answer(DialogResult.No);
 			run.Close();
 			return result;
-		}
-
-		/// <summary>
-		/// Presses Cancel as soon as the progress window is open, before the first modification is
-		/// written (the update reports its progress through the UI thread, after this).
-		/// </summary>
-		private static void PressCancelOnProgress()
-		{
-			MainForm.TheMainForm.BeginInvoke(new MethodInvoker(delegate {
-				Form progress = FindForm("ProgressForm");
-				if (progress == null)
-					PressCancelOnProgress();
-				else
-					((Button) progress.GetType().GetField("buttonCancel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(progress)).PerformClick();
-			}));
 		}
 
 		// File > Restore Original Voicepack
