@@ -463,6 +463,7 @@ namespace EditVoicepack.Tests
 			string preferences = Path.Combine(folder, "userdata/EditVoicepack/UserPreferences.xml");
 			ProgramRun.Outcome first = Drive("ExitCancelThenYes");
 			Assert.Equal("open True", first.Result);
+			Assert.Equal(0, first.ExitCode);
 			Assert.Equal(2, first.Messages.Count);
 			Assert.Contains("Save before proceding?", (string) first.Messages[0]);
 			Assert.Contains("Until you run \"Update Voicepack\"", (string) first.Messages[0]);
@@ -473,8 +474,9 @@ namespace EditVoicepack.Tests
 
 			ProgramRun.Outcome second = Drive("SizeAtStartThenExitNo");
 
-			Assert.Equal("Excluded " + ScaledAsAForm(700, 520, 250), second.Result);
+			Assert.Equal("Excluded 700x520 250", second.Result);
 			Assert.Equal(saved, File.ReadAllText(DataFile));
+			Assert.Equal("Excluded 700x520 250", Drive("SizeAtStartThenExitNo").Result);
 		}
 
 		public static string ExitCancelThenYes(ProgramRun run)
@@ -504,25 +506,6 @@ namespace EditVoicepack.Tests
 			run.Answer(DialogResult.No);
 			run.Close();
 			return result;
-		}
-
-		/// <summary>
-		/// The size a window of the program's kind gets, started at the stored size: Mono scales a
-		/// form designed for another font (AutoScaleBaseSize) when it loads.
-		/// </summary>
-		private static string ScaledAsAForm(int width, int height, int treeWidth)
-		{
-			Form form = new Form();
-			form.AutoScaleBaseSize = new Size(5, 13);
-			Panel tree = new Panel();
-			tree.Dock = DockStyle.Left;
-			form.Controls.Add(tree);
-			form.Size = new Size(width, height);
-			tree.Width = treeWidth;
-			form.Show();
-			string size = form.Width + "x" + form.Height + " " + tree.Width;
-			form.Close();
-			return size;
 		}
 
 		// Start: the data file of a previous version

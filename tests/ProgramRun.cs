@@ -26,6 +26,7 @@ namespace EditVoicepack.Tests
 			public string Result = null;
 			public string Error = null;
 			public string Output = "";
+			public int ExitCode;
 		}
 
 		/// <summary>
@@ -69,6 +70,7 @@ namespace EditVoicepack.Tests
 					outcome.Error = Decode(line.Substring(6));
 			}
 			process.WaitForExit();
+			outcome.ExitCode = process.ExitCode;
 			watchdog.Dispose();
 			if (outcome.Error != null)
 				throw new Exception("The step failed in the program's process:\n" + outcome.Error);

@@ -70,6 +70,7 @@ namespace EditVoicepack
 		private bool closeRequestedWhenBusy = false;
 		private string asyncSaveFileName = null;						
 		private bool uinterruptableTaskInProgress = false;
+		private bool closeAfterSave = false;
 		private ArrayList enabledMenuItems = new ArrayList();
 		private ProgressForm updateVoicepackProgressForm = null;
 		private bool updateVoicepackCancel = false;
@@ -89,31 +90,6 @@ namespace EditVoicepack
 			InitializeComponent();
 			Validator.RunAdminClientValidators = MainForm.AdminMode;
 
-			// A value of -1 means no size was stored, and the designer size is kept.
-			if ((MainForm.UserPreferences.MainFormWidth != -1) &&
-				(MainForm.UserPreferences.MainFormHeight != -1))
-			{
-				this.Size = new System.Drawing.Size(MainForm.UserPreferences.MainFormWidth,
-					MainForm.UserPreferences.MainFormHeight);
-			}
-			if (MainForm.UserPreferences.Maximized)
-			{
-				this.WindowState = FormWindowState.Maximized;
-			}
-			else
-			{
-				this.WindowState = FormWindowState.Normal;
-			}
-			if (MainForm.UserPreferences.MainTreeWidth != -1)
-			{
-				this.mainTreeView.Width = MainForm.UserPreferences.MainTreeWidth;
-			}
-			// The tree is limited to 80% of the window width; a 768-pixel-wide form allows at most
-			// 614.
-			if (this.mainTreeView.Width > this.Width * 80 / 100)
-			{
-				this.mainTreeView.Width = this.Width * 80 / 100;
-			}
 			mainTreeView.NewNodeSelectedEvent += new NewNodeSelectedDelegate(this.OnNodeSelected);
 			System.IO.FileInfo fi = new FileInfo(DocumentationPath);
 			if (!fi.Exists)
@@ -484,6 +460,33 @@ namespace EditVoicepack
 
 		private void mainForm_Load(object sender, System.EventArgs e)
 		{
+			// The form has been scaled for its font (AutoScaleBaseSize) when it loads, so the stored
+			// sizes are applied here. A value of -1 means no size was stored, and the designer size
+			// is kept.
+			if ((MainForm.UserPreferences.MainFormWidth != -1) &&
+				(MainForm.UserPreferences.MainFormHeight != -1))
+			{
+				this.Size = new System.Drawing.Size(MainForm.UserPreferences.MainFormWidth,
+					MainForm.UserPreferences.MainFormHeight);
+			}
+			if (MainForm.UserPreferences.Maximized)
+			{
+				this.WindowState = FormWindowState.Maximized;
+			}
+			else
+			{
+				this.WindowState = FormWindowState.Normal;
+			}
+			if (MainForm.UserPreferences.MainTreeWidth != -1)
+			{
+				this.mainTreeView.Width = MainForm.UserPreferences.MainTreeWidth;
+			}
+			// The tree is limited to 80% of the window width; a 768-pixel-wide form allows at most
+			// 614.
+			if (this.mainTreeView.Width > this.Width * 80 / 100)
+			{
+				this.mainTreeView.Width = this.Width * 80 / 100;
+			}
 			if (!MainForm.AdminMode)
 			{
 				updateForm = new UpdateForm();
@@ -902,8 +905,19 @@ namespace EditVoicepack
 				e.Cancel = true;
 				return;
 			}
-			if (ConfirmProceedLoosingData(true))
+			// The close replayed after a save that its own Yes started does not warn again.
+			bool warnMissingUpdateVoicepack = !closeAfterSave;
+			closeAfterSave = false;
+			if (ConfirmProceedLoosingData(warnMissingUpdateVoicepack))
 			{
+				// Yes saves on a thread: the close waits for it like one asked for while busy.
+				if (uinterruptableTaskInProgress)
+				{
+					closeAfterSave = true;
+					this.closeRequestedWhenBusy = true;
+					e.Cancel = true;
+					return;
+				}
 				if (updateForm != null)
 				{
 						updateForm.DoClose();
