@@ -14,6 +14,8 @@ mkdir -p .run
 if [ ! -d .run/fs ]; then
 	python3 stubs/make_simulator.py "$PWD/.run/fs" "$PWD/.run/registry"
 fi
+# Mono's file dialogs open in the Desktop folder and refuse a typed file name when it is missing.
+[ -n "${XDG_DESKTOP_DIR:-}" ] || mkdir -p "$HOME/Desktop"
 export MONO_IOMAP=all
 export MONO_REGISTRY_PATH="$PWD/.run/registry"
 export EVP_SOUND_OUT="$PWD/.run/last-sound.wav"

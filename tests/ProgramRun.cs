@@ -52,6 +52,8 @@ namespace EditVoicepack.Tests
 			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = registryPath;
 			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
 			startInfo.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(folder, "userdata");
+			// Mono's file dialogs open in the Desktop folder and refuse a typed file name when it is missing.
+			startInfo.EnvironmentVariables["XDG_DESKTOP_DIR"] = folder;
 			for (int i = 0; i + 1 < environment.Length; i += 2)
 				startInfo.EnvironmentVariables[environment[i]] = environment[i + 1];
 			Process process = Process.Start(startInfo);
