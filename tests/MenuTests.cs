@@ -166,53 +166,6 @@ namespace EditVoicepack.Tests
 				throw new TimeoutException("The handler did not return.");
 		}
 
-		private static Form FindForm(string typeName)
-		{
-			foreach (Form form in Application.OpenForms)
-				if (form.GetType().Name == typeName && form.Visible)
-					return form;
-			return null;
-		}
-
-		private static Form WaitForForm(ProgramRun run, string typeName)
-		{
-			for (int i = 0; i < 300; i++)
-			{
-				Form form = (Form) run.OnUiThread(delegate { return FindForm(typeName); });
-				if (form != null)
-					return form;
-				Thread.Sleep(100);
-			}
-			throw new TimeoutException(typeName + " did not open.");
-		}
-
-		/// <summary>
-		/// Types the file name into the open file dialog (Mono's) and presses its Open or Save button.
-		/// A name is taken in the program's folder; several names (quoted) are chosen there too.
-		/// </summary>
-		private static void ChooseFiles(ProgramRun run, string fileNames)
-		{
-			Form form = WaitForForm(run, "DialogForm");
-			run.OnUiThread(delegate {
-				BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
-				object dialog = form.GetType().GetField("owner", flags).GetValue(form);
-				ComboBox fileName = (ComboBox) typeof(FileDialog).GetField("fileNameComboBox", flags).GetValue(dialog);
-				Button open = (Button) typeof(FileDialog).GetField("openSaveButton", flags).GetValue(dialog);
-				if (fileNames.StartsWith("\""))
-				{
-					fileName.Text = Environment.CurrentDirectory;
-					open.PerformClick();
-					fileName.Text = fileNames;
-				}
-				else
-				{
-					fileName.Text = Path.Combine(Environment.CurrentDirectory, fileNames);
-				}
-				open.PerformClick();
-				return null;
-			});
-		}
-
 		// File > Save
 
 		[Fact]
@@ -265,14 +218,14 @@ namespace EditVoicepack.Tests
 			run.WaitUntilReady();
 			SetAirlines(run, IncludedStates.Excluded);
 			IAsyncResult backup = Click(run, "menuItemCreateBackup");
-			ChooseFiles(run, "backups/saved.evpbackup");
+			run.ChooseFiles("backups/saved.evpbackup");
 			Wait(backup);
 			run.WaitUntilReady();
 			string result = TitleAndSave(run);
 			SetAirlines(run, IncludedStates.Included);
 			run.Answer(DialogResult.No);
 			IAsyncResult restore = Click(run, "menuItemRestoreBackup");
-			ChooseFiles(run, "backups/saved.evpbackup");
+			run.ChooseFiles("backups/saved.evpbackup");
 			Wait(restore);
 			run.WaitUntilReady();
 			result += "|" + Airlines().IncludedState + " " + TitleAndSave(run);
@@ -286,7 +239,7 @@ namespace EditVoicepack.Tests
 		private static void UpdateVoicepack(ProgramRun run, bool accelerate)
 		{
 			IAsyncResult update = Click(run, "menuItemUpdateVoicepack");
-			Form form = WaitForForm(run, "UpdateVoicepackForm");
+			Form form = run.WaitForForm("UpdateVoicepackForm");
 			run.OnUiThread(delegate {
 				((UpdateVoicepackForm) form).AccelerateVoicepack = accelerate;
 				((IButtonControl) form.AcceptButton).PerformClick();
@@ -363,7 +316,7 @@ namespace EditVoicepack.Tests
 			run.WaitUntilReady();
 			run.OnUiThread(delegate { MainForm.LocalDataStorage.SetDirty(true); return null; });
 			IAsyncResult update = Click(run, "menuItemUpdateVoicepack");
-			Form form = WaitForForm(run, "UpdateVoicepackForm");
+			Form form = run.WaitForForm("UpdateVoicepackForm");
 			run.OnUiThread(delegate { ((IButtonControl) form.AcceptButton).PerformClick(); return null; });
 			// Cancel as soon as the progress window is there: the update asks for it before each
 			// modification and writes the file only after the last one.
@@ -371,7 +324,7 @@ namespace EditVoicepack.Tests
 			for (int i = 0; i < 5000 && progress == null; i++)
 			{
 				Thread.Sleep(2);
-				try { progress = FindForm("ProgressForm"); } catch (InvalidOperationException) {}
+				try { progress = ProgramRun.FindForm("ProgressForm"); } catch (InvalidOperationException) {}
 			}
 			progress.Invoke(new MethodInvoker(((Button) progress.GetType().GetField("buttonCancel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(progress)).PerformClick));
 			Wait(update);
@@ -449,9 +402,9 @@ namespace EditVoicepack.Tests
 		private static void Import(ProgramRun run, string fileNames)
 		{
 			IAsyncResult import = Click(run, "menuItemImport");
-			Form warning = WaitForForm(run, "ImportWarningForm");
+			Form warning = run.WaitForForm("ImportWarningForm");
 			run.OnUiThread(delegate { ((IButtonControl) warning.AcceptButton).PerformClick(); return null; });
-			ChooseFiles(run, fileNames);
+			run.ChooseFiles(fileNames);
 			Wait(import);
 		}
 
@@ -584,7 +537,7 @@ namespace EditVoicepack.Tests
 		{
 			run.WaitUntilReady();
 			IAsyncResult viewMissing = Click(run, "menuItemViewMissing");
-			Form form = WaitForForm(run, "ViewMissing");
+			Form form = run.WaitForForm("ViewMissing");
 			string result = (string) run.OnUiThread(delegate {
 				ListView list = (ListView) form.GetType().GetField("listViewMissing", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 				MethodInfo columnClick = typeof(ListView).GetMethod("OnColumnClick", BindingFlags.NonPublic | BindingFlags.Instance);

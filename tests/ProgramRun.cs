@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -242,6 +244,136 @@ namespace EditVoicepack.Tests
 		{
 			for (int i = 0; i < 300 && !ended; i++)
 				Thread.Sleep(100);
+		}
+
+		public delegate bool Condition();
+
+		/// <summary>
+		/// Waits until the condition, checked on the UI thread, holds.
+		/// </summary>
+		public void WaitFor(Condition condition)
+		{
+			for (int i = 0; i < 300; i++)
+			{
+				if ((bool) OnUiThread(delegate { return condition(); }))
+					return;
+				Thread.Sleep(100);
+			}
+			throw new TimeoutException("The program did not get there.");
+		}
+
+		/// <summary>
+		/// The open, visible window of the given type, or null; called on the UI thread.
+		/// </summary>
+		public static Form FindForm(string typeName)
+		{
+			foreach (Form form in Application.OpenForms)
+				if (form.GetType().Name == typeName && form.Visible)
+					return form;
+			return null;
+		}
+
+		public Form WaitForForm(string typeName)
+		{
+			for (int i = 0; i < 300; i++)
+			{
+				Form form = (Form) OnUiThread(delegate { return FindForm(typeName); });
+				if (form != null)
+					return form;
+				Thread.Sleep(100);
+			}
+			throw new TimeoutException(typeName + " did not open.");
+		}
+
+		/// <summary>
+		/// Types the file name into the open file dialog (Mono's) and presses its Open or Save button.
+		/// A name is taken in the program's folder; several names (quoted) are chosen there too.
+		/// </summary>
+		public void ChooseFiles(string fileNames)
+		{
+			Form form = WaitForForm("DialogForm");
+			OnUiThread(delegate {
+				object dialog = Get(form, "owner");
+				ComboBox fileName = (ComboBox) Get(dialog, "fileNameComboBox");
+				Button open = (Button) Get(dialog, "openSaveButton");
+				if (fileNames.StartsWith("\""))
+				{
+					fileName.Text = Environment.CurrentDirectory;
+					open.PerformClick();
+					fileName.Text = fileNames;
+				}
+				else
+				{
+					fileName.Text = Path.Combine(Environment.CurrentDirectory, fileNames);
+				}
+				open.PerformClick();
+				return null;
+			});
+		}
+
+		/// <summary>
+		/// A field of target, declared by its class or a base class.
+		/// </summary>
+		public static object Get(object target, string name)
+		{
+			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			{
+				FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+				if (field != null)
+					return field.GetValue(target);
+			}
+			throw new Exception("No field " + name);
+		}
+
+		/// <summary>
+		/// The node with the given text, expanding groups on the way.
+		/// </summary>
+		public static TreeNode Find(TreeNodeCollection nodes, string text)
+		{
+			foreach (TreeNode node in nodes)
+			{
+				if (node.Text == text)
+					return node;
+				node.Expand();
+				TreeNode found = Find(node.Nodes, text);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		public static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint) listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		public static string Repository()
+		{
+			string repository = AppDomain.CurrentDomain.BaseDirectory;
+			while (!Directory.Exists(Path.Combine(repository, "stubs")))
+				repository = Path.GetDirectoryName(repository.TrimEnd('/'));
+			return repository;
+		}
+
+		/// <summary>
+		/// Starts a stand-in server of stubs/ as built with the tests, once it listens.
+		/// </summary>
+		public static Process StartServer(string server, string arguments)
+		{
+			string repository = Repository();
+			string built = AppDomain.CurrentDomain.BaseDirectory.Substring(Path.Combine(repository, "tests").Length + 1);
+			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(repository, "stubs", server, built, server + ".exe") + "\" " + arguments);
+			startInfo.UseShellExecute = false;
+			startInfo.RedirectStandardOutput = true;
+			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
+			Process process = Process.Start(startInfo);
+			// Each prints one line once it listens.
+			process.StandardOutput.ReadLine();
+			return process;
 		}
 	}
 }

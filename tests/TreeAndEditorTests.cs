@@ -96,23 +96,23 @@ namespace EditVoicepack.Tests
 			run.WaitUntilReady();
 			return Finish(run, Ui(run, delegate {
 				MainTreeView tree = Tree(run);
-				TreeNode airports = Find(tree.Nodes, "Airports");
+				TreeNode airports = ProgramRun.Find(tree.Nodes, "Airports");
 				airports.Expand();
 				string result = airports.Nodes[0].Text + " " + airports.Nodes[1].Text;
 
 				tree.SelectedNode = airports;
 				Control shown = Shown(run);
 				result += "|" + shown.GetType().Name;
-				foreach (ListViewItem item in ((ListView) Get(shown, "listView")).Items)
+				foreach (ListViewItem item in ((ListView) ProgramRun.Get(shown, "listView")).Items)
 					result += " " + item.Text;
 
-				ModificationTreeNode northstar = (ModificationTreeNode) Find(tree.Nodes, "NORTHSTAR");
+				ModificationTreeNode northstar = (ModificationTreeNode) ProgramRun.Find(tree.Nodes, "NORTHSTAR");
 				tree.SelectedNode = northstar;
 				shown = Shown(run);
 				result += "|" + shown.GetType().Name + " " + ((ModificationControl) shown).Modification.Identifier;
 
 				result += "|" + Hover(tree, airports, false) + "|" + Hover(tree, northstar, false) + "|" + Hover(tree, tree.Nodes[0], true);
-				return result + "|" + northstar.ForeColor.Name + " " + Find(tree.Nodes, "SKYWAY").ForeColor.Name;
+				return result + "|" + northstar.ForeColor.Name + " " + ProgramRun.Find(tree.Nodes, "SKYWAY").ForeColor.Name;
 			}));
 		}
 
@@ -123,7 +123,7 @@ namespace EditVoicepack.Tests
 		{
 			int x = image ? node.Bounds.X - node.Bounds.Height / 2 : node.Bounds.X + 4;
 			Call(tree, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, node.Bounds.Y + node.Bounds.Height / 2, 0));
-			return ((ToolTip) Get(tree, "toolTip")).GetToolTip(tree);
+			return ((ToolTip) ProgramRun.Get(tree, "toolTip")).GetToolTip(tree);
 		}
 
 		[Fact]
@@ -139,8 +139,8 @@ namespace EditVoicepack.Tests
 			return Finish(run, Ui(run, delegate {
 				MainTreeView tree = Tree(run);
 				MyTreeNode custom = (MyTreeNode) tree.Nodes[0];
-				MyTreeNode airlines = (MyTreeNode) Find(tree.Nodes, "Airlines");
-				MyTreeNode skyway = (MyTreeNode) Find(tree.Nodes, "SKYWAY");
+				MyTreeNode airlines = (MyTreeNode) ProgramRun.Find(tree.Nodes, "Airlines");
+				MyTreeNode skyway = (MyTreeNode) ProgramRun.Find(tree.Nodes, "SKYWAY");
 				string result = "";
 				for (int i = 0; i < 2; i++)
 				{
@@ -181,16 +181,16 @@ namespace EditVoicepack.Tests
 			run.WaitUntilReady();
 			return Finish(run, Ui(run, delegate {
 				MainTreeView tree = Tree(run);
-				ModificationTreeNode skyway = (ModificationTreeNode) Find(tree.Nodes, "SKYWAY");
+				ModificationTreeNode skyway = (ModificationTreeNode) ProgramRun.Find(tree.Nodes, "SKYWAY");
 				tree.SelectedNode = skyway;
 				skyway.BeginEdit();
-				((TextBox) Get(tree, "edit_text_box")).Text = "skyline";
+				((TextBox) ProgramRun.Get(tree, "edit_text_box")).Text = "skyline";
 				skyway.EndEdit(false);
-				string result = skyway.Text + " " + skyway.Modification.Identifier + " " + ((TextBox) Get(Shown(run), "textBoxIdentifier")).Text;
+				string result = skyway.Text + " " + skyway.Modification.Identifier + " " + ((TextBox) ProgramRun.Get(Shown(run), "textBoxIdentifier")).Text;
 
 				foreach (string name in new string[] { "NORTHSTAR", "Standard" })
 				{
-					TreeNode node = Find(tree.Nodes, name);
+					TreeNode node = ProgramRun.Find(tree.Nodes, name);
 					tree.SelectedNode = node;
 					node.BeginEdit();
 					result += "|" + node.Text + " " + node.IsEditing;
@@ -216,7 +216,7 @@ namespace EditVoicepack.Tests
 			return Finish(run, Ui(run, delegate {
 				// Airlines holds SKYWAY and was never opened.
 				MainTreeView tree = Tree(run);
-				MenuItem createNew = Item(Menu(Find(tree.Nodes, "Airlines")), "Create New");
+				MenuItem createNew = Item(Menu(ProgramRun.Find(tree.Nodes, "Airlines")), "Create New");
 				createNew.PerformClick();
 				ModificationTreeNode node = (ModificationTreeNode) tree.SelectedNode;
 				Modification modification = node.Modification;
@@ -248,15 +248,9 @@ namespace EditVoicepack.Tests
 			run.WaitUntilReady();
 			string file = Path.Combine(Environment.CurrentDirectory, "skyway.vcpmod");
 			run.MainForm.BeginInvoke(new MethodInvoker(delegate {
-				Item(Menu(Find(Tree(run).Nodes, "SKYWAY")), "Export...").PerformClick();
+				Item(Menu(ProgramRun.Find(Tree(run).Nodes, "SKYWAY")), "Export...").PerformClick();
 			}));
-			Form dialog = WaitForForm("DialogForm");
-			Ui(run, delegate {
-				object fileDialog = Get(dialog, "owner");
-				((ComboBox) Get(fileDialog, "fileNameComboBox")).Text = file;
-				((Button) Get(fileDialog, "openSaveButton")).PerformClick();
-				return null;
-			});
+			run.ChooseFiles(file);
 			for (int i = 0; i < 50 && !File.Exists(file); i++)
 				Thread.Sleep(100);
 			Thread.Sleep(500);
@@ -274,7 +268,7 @@ namespace EditVoicepack.Tests
 					voice.SoundSegments[0].Identifier + " " + voice.SoundSegments[0].StartSample + " " + voice.SoundSegments[0].EndSample;
 
 				MainTreeView tree = Tree(run);
-				ModificationTreeNode original = (ModificationTreeNode) Find(tree.Nodes, "SKYWAY");
+				ModificationTreeNode original = (ModificationTreeNode) ProgramRun.Find(tree.Nodes, "SKYWAY");
 				Item(Menu(original), "Copy").PerformClick();
 				ModificationTreeNode copy = (ModificationTreeNode) tree.SelectedNode;
 				result += "|copy: " + copy.Text + " " + copy.Parent.Text + " " + (copy.Modification != original.Modification) + " " +
@@ -303,46 +297,46 @@ namespace EditVoicepack.Tests
 			run.WaitUntilReady();
 			string result = Ui(run, delegate {
 				MainTreeView tree = Tree(run);
-				ModificationTreeNode node = (ModificationTreeNode) Find(tree.Nodes, "SKYWAY");
+				ModificationTreeNode node = (ModificationTreeNode) ProgramRun.Find(tree.Nodes, "SKYWAY");
 				tree.SelectedNode = node;
 				Control editor = Shown(run);
 				Modification m = node.Modification;
 				LocalDataStorage data = MainForm.LocalDataStorage;
 
 				data.ClearDirty();
-				((TextBox) Get(editor, "textBoxIdentifier")).Text = "skyline";
+				((TextBox) ProgramRun.Get(editor, "textBoxIdentifier")).Text = "skyline";
 				string text = m.Identifier + " " + node.Text + " " + data.Dirty;
 				data.ClearDirty();
-				Call(Get(editor, "checkBoxForceVariation"), "OnClick", EventArgs.Empty);
-				((NumericUpDown) Get(editor, "numericUpDownVariation")).Value = 3;
+				Call(ProgramRun.Get(editor, "checkBoxForceVariation"), "OnClick", EventArgs.Empty);
+				((NumericUpDown) ProgramRun.Get(editor, "numericUpDownVariation")).Value = 3;
 				text += "|" + m.UseVariation + " " + m.Variation + " " + data.Dirty;
-				Call(Get(editor, "checkBoxForceVariation"), "OnClick", EventArgs.Empty);
+				Call(ProgramRun.Get(editor, "checkBoxForceVariation"), "OnClick", EventArgs.Empty);
 				data.ClearDirty();
-				((TextBox) Get(editor, "textBoxComment")).Text = "Skyline (nz)";
+				((TextBox) ProgramRun.Get(editor, "textBoxComment")).Text = "Skyline (nz)";
 				text += "|" + m.Comment + " " + data.Dirty;
 				data.ClearDirty();
-				((TextBox) Get(editor, "textBoxAuthor")).Text = "me";
+				((TextBox) ProgramRun.Get(editor, "textBoxAuthor")).Text = "me";
 				return text + "|" + m.Author + " " + data.Dirty;
 			});
 			// Validation runs half a second after the last change.
 			Thread.Sleep(1500);
 			result += "|" + Ui(run, delegate {
-				return ((Label) Get(Shown(run), "labelError")).Text + " " + Tree(run).SelectedNode.ForeColor.Name;
+				return ((Label) ProgramRun.Get(Shown(run), "labelError")).Text + " " + Tree(run).SelectedNode.ForeColor.Name;
 			});
 
 			run.MainForm.BeginInvoke(new MethodInvoker(delegate {
-				((Button) Get(Shown(run), "buttonValidation")).PerformClick();
+				((Button) ProgramRun.Get(Shown(run), "buttonValidation")).PerformClick();
 			}));
-			Form dialog = WaitForForm("IgnoreValidationErrorsForm");
+			Form dialog = run.WaitForForm("IgnoreValidationErrorsForm");
 			Ui(run, delegate {
-				((CheckBox) ((ArrayList) Get(dialog, "checkBoxes"))[0]).Checked = true;
-				((Button) Get(dialog, "buttonOK")).PerformClick();
+				((CheckBox) ((ArrayList) ProgramRun.Get(dialog, "checkBoxes"))[0]).Checked = true;
+				((Button) ProgramRun.Get(dialog, "buttonOK")).PerformClick();
 				return null;
 			});
 			Thread.Sleep(500);
 			return Finish(run, result + "|" + Ui(run, delegate {
 				Modification m = ((ModificationTreeNode) Tree(run).SelectedNode).Modification;
-				return string.Join(",", m.IgnoredValidations) + " " + ((Label) Get(Shown(run), "labelError")).Text + " " + Tree(run).SelectedNode.ForeColor.Name;
+				return string.Join(",", m.IgnoredValidations) + " " + ((Label) ProgramRun.Get(Shown(run), "labelError")).Text + " " + Tree(run).SelectedNode.ForeColor.Name;
 			}));
 		}
 
@@ -359,25 +353,25 @@ namespace EditVoicepack.Tests
 			string sound = Environment.GetEnvironmentVariable("EVP_SOUND_OUT");
 			return Finish(run, Ui(run, delegate {
 				MainTreeView tree = Tree(run);
-				tree.SelectedNode = Find(tree.Nodes, "SKYWAY");
+				tree.SelectedNode = ProgramRun.Find(tree.Nodes, "SKYWAY");
 				Modification m = ((ModificationTreeNode) tree.SelectedNode).Modification;
 				Voice voice = m.Voices["Voice 0"];
 				SoundAndPhraseControl soundAndPhrase = ((ModificationControl) Shown(run)).SoundAndPhraseControl;
-				((TextBox) Get(soundAndPhrase, "textBoxPhrase")).Text = "Skyway Air";
+				((TextBox) ProgramRun.Get(soundAndPhrase, "textBoxPhrase")).Text = "Skyway Air";
 				string result = voice.Phrase + " " + m.Voices["Voice 4"].Phrase;
 
-				object soundSelection = Get(Shown(run), "soundSelectionControl");
-				foreach (ListViewItem item in ((ListView) Get(soundSelection, "listViewSounds")).Items)
+				object soundSelection = ProgramRun.Get(Shown(run), "soundSelectionControl");
+				foreach (ListViewItem item in ((ListView) ProgramRun.Get(soundSelection, "listViewSounds")).Items)
 					item.Selected = item.Text == "AIRLINE AMERICAN";
-				((Button) Get(soundSelection, "buttonAdd")).PerformClick();
-				Panel panel = (Panel) Get(soundAndPhrase, "panel");
+				((Button) ProgramRun.Get(soundSelection, "buttonAdd")).PerformClick();
+				Panel panel = (Panel) ProgramRun.Get(soundAndPhrase, "panel");
 				WaveSelectControl american = (WaveSelectControl) panel.Controls[0];
 				american.SelectionStart = 700;
 				american.SelectionEnd = 1800;
 				result += "|" + Segments(voice);
 
 				File.Delete(sound);
-				((Button) Get(american, "playSelectionButton")).PerformClick();
+				((Button) ProgramRun.Get(american, "playSelectionButton")).PerformClick();
 				short[] americanSamples = new WaveFile(MainForm.GvpHandler.IdentifierCollection["AIRLINE AMERICAN"][0][0].WaveFileData).GetRawData(700, 1800);
 				result += "|segment played: " + (string.Join(",", Samples(sound)) == string.Join(",", americanSamples));
 
@@ -386,7 +380,7 @@ namespace EditVoicepack.Tests
 				result += "|" + Segments(voice);
 
 				File.Delete(sound);
-				((Button) Get(Get(soundAndPhrase, "markerWaveSelectControl"), "playSelectionButton")).PerformClick();
+				((Button) ProgramRun.Get(ProgramRun.Get(soundAndPhrase, "markerWaveSelectControl"), "playSelectionButton")).PerformClick();
 				short[] unitedSamples = new WaveFile(MainForm.GvpHandler.IdentifierCollection["AIRLINE UNITED"][0][0].WaveFileData).GetRawData();
 				short[] expected = WaveFile.CombineRawWaveData(new short[][] { americanSamples, unitedSamples });
 				result += "|voice played: " + Close(Samples(sound), expected);
@@ -437,36 +431,36 @@ namespace EditVoicepack.Tests
 			run.Answer(DialogResult.OK);
 			string result = Ui(run, delegate {
 				MainTreeView tree = Tree(run);
-				tree.SelectedNode = Find(tree.Nodes, "SKYWAY");
+				tree.SelectedNode = ProgramRun.Find(tree.Nodes, "SKYWAY");
 				Modification m = ((ModificationTreeNode) tree.SelectedNode).Modification;
 				Voice voice = m.Voices["Voice 0"];
 				SoundAndPhraseControl soundAndPhrase = ((ModificationControl) Shown(run)).SoundAndPhraseControl;
-				TextBox phrase = (TextBox) Get(soundAndPhrase, "textBoxPhrase");
+				TextBox phrase = (TextBox) ProgramRun.Get(soundAndPhrase, "textBoxPhrase");
 				phrase.Text = "Skyway <Air>";
 
-				WaveSelectControl markers = (WaveSelectControl) Get(soundAndPhrase, "markerWaveSelectControl");
-				Control display = (Control) Get(markers, "waveDisplayControl");
+				WaveSelectControl markers = (WaveSelectControl) ProgramRun.Get(soundAndPhrase, "markerWaveSelectControl");
+				Control display = (Control) ProgramRun.Get(markers, "waveDisplayControl");
 				Cursor.Position = display.PointToScreen(new Point(display.Width / 3, display.Height / 2));
 				Item(Popup(display.ContextMenu), "Add &marker").PerformClick();
 				string text = "marker: " + voice.WaveMarkers.Count + " " + voice.WaveMarkers[0].Name;
-				((TextBox) Get(soundAndPhrase, "markerNameTextBox")).Text = "air";
+				((TextBox) ProgramRun.Get(soundAndPhrase, "markerNameTextBox")).Text = "air";
 				text += "|" + voice.WaveMarkers[0].Name;
-				((Button) Get(soundAndPhrase, "deleteMarkerButton")).PerformClick();
+				((Button) ProgramRun.Get(soundAndPhrase, "deleteMarkerButton")).PerformClick();
 				text += "|" + voice.WaveMarkers.Count;
 
-				((Button) Get(markers, "zoomIn")).PerformClick();
-				text += "|zoom: " + markers.ZoomFactor + " " + (display.Width == 2 * ((Control) Get(markers, "waveDisplayPanel")).ClientSize.Width);
-				((Button) Get(markers, "zoomOut")).PerformClick();
+				((Button) ProgramRun.Get(markers, "zoomIn")).PerformClick();
+				text += "|zoom: " + markers.ZoomFactor + " " + (display.Width == 2 * ((Control) ProgramRun.Get(markers, "waveDisplayPanel")).ClientSize.Width);
+				((Button) ProgramRun.Get(markers, "zoomOut")).PerformClick();
 				text += " " + markers.ZoomFactor;
 
 				File.Delete(sound);
-				Button repeat = (Button) Get(markers, "repeatSelectionButton");
+				Button repeat = (Button) ProgramRun.Get(markers, "repeatSelectionButton");
 				repeat.PerformClick();
 				text += "|repeat: " + repeat.ImageIndex + " " + File.Exists(sound);
 				repeat.PerformClick();
 				text += " " + repeat.ImageIndex;
 
-				ToolBar toolBar = (ToolBar) Get(soundAndPhrase, "toolBar");
+				ToolBar toolBar = (ToolBar) ProgramRun.Get(soundAndPhrase, "toolBar");
 				text += "|lock button shown: " + toolBar.ClientRectangle.Contains(toolBar.Buttons[0].Rectangle);
 				toolBar.Buttons[0].Pushed = false;
 				Call(toolBar, "OnButtonClick", new ToolBarButtonClickEventArgs(toolBar.Buttons[0]));
@@ -487,7 +481,7 @@ namespace EditVoicepack.Tests
 		public void VoiceListCopiesPhraseAndSoundScaledToTheLengthOfEachVoice()
 		{
 			string fs = Path.Combine(folder, "fs");
-			ProcessStartInfo startInfo = new ProcessStartInfo("python3", "\"" + Path.Combine(Repository(), "stubs/make_simulator.py") + "\" \"" + fs + "\" \"" + Path.Combine(folder, "registry") + "\"");
+			ProcessStartInfo startInfo = new ProcessStartInfo("python3", "\"" + Path.Combine(ProgramRun.Repository(), "stubs/make_simulator.py") + "\" \"" + fs + "\" \"" + Path.Combine(folder, "registry") + "\"");
 			startInfo.UseShellExecute = false;
 			Process.Start(startInfo).WaitForExit();
 			string gvp = Directory.GetFiles(Path.Combine(fs, "SOUND"), "*big.gvp")[0];
@@ -530,9 +524,9 @@ namespace EditVoicepack.Tests
 			run.WaitUntilReady();
 			return Finish(run, Ui(run, delegate {
 				MainTreeView tree = Tree(run);
-				tree.SelectedNode = Find(tree.Nodes, "SKYWAY");
+				tree.SelectedNode = ProgramRun.Find(tree.Nodes, "SKYWAY");
 				Modification m = ((ModificationTreeNode) tree.SelectedNode).Modification;
-				ListView voices = (ListView) Get(Shown(run), "listViewVoices");
+				ListView voices = (ListView) ProgramRun.Get(Shown(run), "listViewVoices");
 				ListViewItem voice0 = voices.Items[0];
 				Rectangle bounds = voice0.Bounds;
 				Cursor.Position = voices.PointToScreen(new Point(bounds.X + 4, bounds.Y + bounds.Height / 2));
@@ -602,23 +596,6 @@ namespace EditVoicepack.Tests
 		}
 
 		/// <summary>
-		/// The node with the given text, expanding groups on the way.
-		/// </summary>
-		private static TreeNode Find(TreeNodeCollection nodes, string text)
-		{
-			foreach (TreeNode node in nodes)
-			{
-				if (node.Text == text)
-					return node;
-				node.Expand();
-				TreeNode found = Find(node.Nodes, text);
-				if (found != null)
-					return found;
-			}
-			return null;
-		}
-
-		/// <summary>
 		/// The tree's context menu as it is built for the node.
 		/// </summary>
 		private static Menu Menu(TreeNode node)
@@ -642,29 +619,6 @@ namespace EditVoicepack.Tests
 			throw new Exception("No menu item " + text);
 		}
 
-		private static Form WaitForForm(string typeName)
-		{
-			for (int i = 0; i < 100; i++)
-			{
-				foreach (Form form in Application.OpenForms)
-					if (form.GetType().Name == typeName && form.Visible)
-						return form;
-				Thread.Sleep(100);
-			}
-			throw new TimeoutException(typeName);
-		}
-
-		private static object Get(object target, string name)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
-				if (field != null)
-					return field.GetValue(target);
-			}
-			throw new Exception("No field " + name);
-		}
-
 		private static void Call(object target, string name, params object[] arguments)
 		{
 			Type[] types = new Type[arguments.Length];
@@ -685,14 +639,6 @@ namespace EditVoicepack.Tests
 			short[] samples = new short[BitConverter.ToInt32(data, offset + 4) / 2];
 			Buffer.BlockCopy(data, offset + 8, samples, 0, samples.Length * 2);
 			return samples;
-		}
-
-		private static string Repository()
-		{
-			string repository = AppDomain.CurrentDomain.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(repository, "stubs")))
-				repository = Path.GetDirectoryName(repository.TrimEnd('/'));
-			return repository;
 		}
 
 		#endregion

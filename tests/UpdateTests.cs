@@ -1,9 +1,6 @@
 using System;
-using System.Collections;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -43,8 +40,8 @@ namespace EditVoicepack.Tests
 		[Fact]
 		public void OnlineUpdateIsFoundAtStartAndInstalledThenNothingIsNewer()
 		{
-			int port = FreePort();
-			server = StartUpdateServer(port);
+			int port = ProgramRun.FreePort();
+			server = ProgramRun.StartServer("UpdateServer", port.ToString());
 			UseUpdateServer("http://127.0.0.1:" + port + "/FlightSimulator/EditVoicepack/Update.asmx");
 			ProgramRun.Outcome outcome = ProgramRun.Drive(folder, standIn.RegistryPath, GetType(), "InstallOnlineUpdate");
 			Assert.Equal(typeof(MainForm).Assembly.GetName().Version + " " + Shown(new DateTime(2026, 12, 13)) + " | " +
@@ -55,10 +52,10 @@ namespace EditVoicepack.Tests
 		{
 			run.WaitUntilReady();
 			Form about = (Form) run.Field("updateForm");
-			Button button = (Button) Get(about, "manualCheckButton");
-			WaitFor(run, delegate { return button.Enabled && button.Text == "&Install Update"; });
+			Button button = (Button) ProgramRun.Get(about, "manualCheckButton");
+			run.WaitFor(delegate { return button.Enabled && button.Text == "&Install Update"; });
 			string result = (string) run.OnUiThread(delegate {
-				string text = ((Label) Get(about, "labelVersion")).Text + " " + ((Label) Get(about, "labelLastUpdate")).Text + " | ";
+				string text = ((Label) ProgramRun.Get(about, "labelVersion")).Text + " " + ((Label) ProgramRun.Get(about, "labelLastUpdate")).Text + " | ";
 				foreach (Group group in MainForm.LocalDataStorage.GroupsRoot.Items[0].Items)
 					if (group.Name == "Airlines")
 						group.IncludedState = IncludedStates.Excluded;
@@ -73,12 +70,12 @@ namespace EditVoicepack.Tests
 				foreach (Group group in MainForm.LocalDataStorage.GroupsRoot.Items[0].Items)
 					if (group.Name == "Airlines")
 						text += " | Airlines " + group.IncludedState;
-				return text + " | " + ((Label) Get(about, "labelLastUpdate")).Text + (MainForm.LocalDataStorage.Dirty ? " dirty" : "");
+				return text + " | " + ((Label) ProgramRun.Get(about, "labelLastUpdate")).Text + (MainForm.LocalDataStorage.Dirty ? " dirty" : "");
 			});
 			// Checking again: the server has nothing newer.
 			run.OnUiThread(delegate { Handler(about, "manualCheckButton_Click"); return null; });
-			WaitFor(run, delegate { return button.Enabled; });
-			result += " | " + (string) run.OnUiThread(delegate { return ((StatusBar) Get(about, "statusBar")).Text + " " + button.Text; });
+			run.WaitFor(delegate { return button.Enabled; });
+			result += " | " + (string) run.OnUiThread(delegate { return ((StatusBar) ProgramRun.Get(about, "statusBar")).Text + " " + button.Text; });
 			run.Answer(DialogResult.No);
 			run.Close();
 			return result;
@@ -87,7 +84,7 @@ namespace EditVoicepack.Tests
 		[Fact]
 		public void ServerDownGivesTheFailedStatusAndADoubleClickTellsWhy()
 		{
-			UseUpdateServer("http://127.0.0.1:" + FreePort() + "/FlightSimulator/EditVoicepack/Update.asmx");
+			UseUpdateServer("http://127.0.0.1:" + ProgramRun.FreePort() + "/FlightSimulator/EditVoicepack/Update.asmx");
 			ProgramRun.Outcome outcome = ProgramRun.Drive(folder, standIn.RegistryPath, GetType(), "DoubleClickFailedStatus");
 			Assert.Equal("Ready (Last attempt to contact the server failed)", outcome.Result);
 			Assert.Single(outcome.Messages);
@@ -99,7 +96,7 @@ namespace EditVoicepack.Tests
 			run.WaitUntilReady();
 			Form about = (Form) run.Field("updateForm");
 			WaitUntilChecked(run, about);
-			StatusBar status = (StatusBar) Get(about, "statusBar");
+			StatusBar status = (StatusBar) ProgramRun.Get(about, "statusBar");
 			// The message box is answered while the double click waits for it.
 			run.OnUiThread(delegate { Handler(about, "statusBar_DoubleClick"); return null; });
 			string text = (string) run.OnUiThread(delegate { return status.Text; });
@@ -110,7 +107,7 @@ namespace EditVoicepack.Tests
 		[Fact]
 		public void OfflineUpdateFileIsInstalledOnceAndRefusedWhenNotNewer()
 		{
-			UseUpdateServer("http://127.0.0.1:" + FreePort() + "/");
+			UseUpdateServer("http://127.0.0.1:" + ProgramRun.FreePort() + "/");
 			MakeUpdateFile(Path.Combine(folder, "Update.EvpUpd"));
 			ProgramRun.Outcome outcome = ProgramRun.Drive(folder, standIn.RegistryPath, GetType(), "OpenOfflineUpdateTwice");
 			Assert.Equal("Custom Updates 2027-01-15T12:00:00Z dirty", outcome.Result);
@@ -134,7 +131,7 @@ namespace EditVoicepack.Tests
 		[Fact]
 		public void MinimumUpdateBesideTheProgramIsInstalledAtStart()
 		{
-			UseUpdateServer("http://127.0.0.1:" + FreePort() + "/");
+			UseUpdateServer("http://127.0.0.1:" + ProgramRun.FreePort() + "/");
 			MakeUpdateFile(Path.Combine(folder, "MinimumUpdate.evpdata"));
 			ProgramRun.Outcome outcome = ProgramRun.Drive(folder, standIn.RegistryPath, GetType(), "DataAfterStart");
 			Assert.Equal("Custom Updates 2027-01-15T12:00:00Z dirty", outcome.Result);
@@ -153,7 +150,7 @@ namespace EditVoicepack.Tests
 		[Fact]
 		public void AutomaticCheckBoxIsStoredInTheUserPreferences()
 		{
-			UseUpdateServer("http://127.0.0.1:" + FreePort() + "/");
+			UseUpdateServer("http://127.0.0.1:" + ProgramRun.FreePort() + "/");
 			ProgramRun.Outcome outcome = ProgramRun.Drive(folder, standIn.RegistryPath, GetType(), "UncheckAutomaticCheck");
 			Assert.Equal("True", outcome.Result);
 			XmlDocument preferences = new XmlDocument();
@@ -167,7 +164,7 @@ namespace EditVoicepack.Tests
 			Form about = (Form) run.Field("updateForm");
 			WaitUntilChecked(run, about);
 			string before = (string) run.OnUiThread(delegate {
-				CheckBox box = (CheckBox) Get(about, "autoCheckCheckBox");
+				CheckBox box = (CheckBox) ProgramRun.Get(about, "autoCheckCheckBox");
 				bool wasChecked = box.Checked;
 				box.Checked = false;
 				Handler(about, "autoCheckCheckBox_Click");
@@ -184,7 +181,7 @@ namespace EditVoicepack.Tests
 		/// </summary>
 		private static void WaitUntilChecked(ProgramRun run, Form about)
 		{
-			WaitFor(run, delegate { return ((StatusBar) Get(about, "statusBar")).Text.StartsWith("Ready"); });
+			run.WaitFor(delegate { return ((StatusBar) ProgramRun.Get(about, "statusBar")).Text.StartsWith("Ready"); });
 		}
 
 		/// <summary>
@@ -194,20 +191,7 @@ namespace EditVoicepack.Tests
 		{
 			ManualResetEvent done = new ManualResetEvent(false);
 			about.BeginInvoke(new MethodInvoker(delegate { Handler(about, "buttonOfflineUpdate_Click"); done.Set(); }));
-			WaitFor(run, delegate { return IsOpen("DialogForm"); });
-			run.OnUiThread(delegate {
-				foreach (Form form in Application.OpenForms)
-				{
-					// The file dialog that is shown now.
-					if (form.GetType().Name != "DialogForm" || !form.Visible)
-						continue;
-					object dialog = Get(form, "owner");
-					((ComboBox) Get(dialog, "fileNameComboBox")).Text = file;
-					((Button) Get(dialog, "openSaveButton")).PerformClick();
-					break;
-				}
-				return null;
-			});
+			run.ChooseFiles(file);
 			if (!done.WaitOne(30000))
 				throw new TimeoutException("Offline Update did not end.");
 		}
@@ -228,7 +212,7 @@ namespace EditVoicepack.Tests
 		private static void MakeUpdateFile(string file)
 		{
 			DateTime lastUpdate = new DateTime(2027, 1, 15, 12, 0, 0);
-			byte[] data = File.ReadAllBytes(Path.Combine(Repository, "stubs/UpdateServer/UpdateData.xml"));
+			byte[] data = File.ReadAllBytes(Path.Combine(ProgramRun.Repository(), "stubs/UpdateServer/UpdateData.xml"));
 			Stream stream = File.Create(file);
 			stream.Write(new byte[] { (byte) 'E', (byte) 'D', (byte) 'V', (byte) 'P' }, 0, 4);
 			ZipOutputStream zip = new ZipOutputStream(stream);
@@ -263,40 +247,6 @@ namespace EditVoicepack.Tests
 			config.Save(Path.Combine(folder, name));
 		}
 
-		private static Process StartUpdateServer(int port)
-		{
-			string built = AppDomain.CurrentDomain.BaseDirectory;
-			string exe = Path.Combine(Repository, "stubs/UpdateServer", built.Substring(Path.Combine(Repository, "tests").Length + 1), "UpdateServer.exe");
-			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "\"" + exe + "\" " + port);
-			startInfo.UseShellExecute = false;
-			startInfo.RedirectStandardOutput = true;
-			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-			Process process = Process.Start(startInfo);
-			// It prints one line once it listens.
-			process.StandardOutput.ReadLine();
-			return process;
-		}
-
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint) listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
-		private static string Repository
-		{
-			get
-			{
-				string repository = AppDomain.CurrentDomain.BaseDirectory;
-				while (!Directory.Exists(Path.Combine(repository, "stubs")))
-					repository = Path.GetDirectoryName(repository.TrimEnd('/'));
-				return repository;
-			}
-		}
-
 		/// <summary>
 		/// A date as the About window shows the last update.
 		/// </summary>
@@ -306,43 +256,10 @@ namespace EditVoicepack.Tests
 			return local.ToShortDateString() + " " + local.ToLongTimeString();
 		}
 
-		/// <summary>
-		/// A private field of owner, declared by its class or a base class.
-		/// </summary>
-		private static object Get(object owner, string field)
-		{
-			Type type = owner.GetType();
-			while (type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance) == null)
-				type = type.BaseType;
-			return type.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-		}
-
 		private static void Handler(object owner, string method)
 		{
 			owner.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(owner, new object[] { null, EventArgs.Empty });
 		}
 
-		private static bool IsOpen(string formType)
-		{
-			Form[] forms = new Form[Application.OpenForms.Count];
-			((ICollection) Application.OpenForms).CopyTo(forms, 0);
-			foreach (Form form in forms)
-				if (form != null && form.GetType().Name == formType && form.Visible)
-					return true;
-			return false;
-		}
-
-		private delegate bool Condition();
-
-		private static void WaitFor(ProgramRun run, Condition condition)
-		{
-			for (int i = 0; i < 300; i++)
-			{
-				if ((bool) run.OnUiThread(delegate { return condition(); }))
-					return;
-				Thread.Sleep(100);
-			}
-			throw new TimeoutException("The About window did not get there.");
-		}
 	}
 }

@@ -2,9 +2,6 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -69,34 +66,34 @@ namespace EditVoicepack.Tests
 		{
 			run.WaitUntilReady();
 			Form wizard = OpenWizard(run, "EVPTEST");
-			Button next = (Button) Get(wizard, "buttonNext");
+			Button next = (Button) ProgramRun.Get(wizard, "buttonNext");
 			string check = WaitForCheck(run, wizard);
 			if (!next.Enabled)
 			{
 				// Closed, so that the program can end.
-				run.OnUiThread(delegate { ((Button) Get(wizard, "buttonCancel")).PerformClick(); return null; });
-				WaitFor(run, delegate { return clicked; });
+				run.OnUiThread(delegate { ((Button) ProgramRun.Get(wizard, "buttonCancel")).PerformClick(); return null; });
+				run.WaitFor(delegate { return clicked; });
 				throw new Exception(check);
 			}
 			run.OnUiThread(delegate {
 				next.PerformClick(); // a custom modification: to the groups
 				next.PerformClick();
-				((TextBox) Get(Page(wizard, "Comment"), "textBoxComment")).Text = "Stand-in airline.";
+				((TextBox) ProgramRun.Get(Page(wizard, "Comment"), "textBoxComment")).Text = "Stand-in airline.";
 				next.PerformClick();
-				((TextBox) Get(Page(wizard, "UserInfo"), "textBoxName")).Text = "Jane Tester";
-				((TextBox) Get(Page(wizard, "UserInfo"), "textBoxEmail")).Text = "jane@example.org";
+				((TextBox) ProgramRun.Get(Page(wizard, "UserInfo"), "textBoxName")).Text = "Jane Tester";
+				((TextBox) ProgramRun.Get(Page(wizard, "UserInfo"), "textBoxEmail")).Text = "jane@example.org";
 				next.PerformClick(); // to the summary
 				next.PerformClick(); // sends it
 				return null;
 			});
-			Button finish = (Button) Get(wizard, "buttonFinish");
-			WaitFor(run, delegate { return finish.Enabled; });
+			Button finish = (Button) ProgramRun.Get(wizard, "buttonFinish");
+			run.WaitFor(delegate { return finish.Enabled; });
 			string answer = (string) run.OnUiThread(delegate {
-				string text = ((Label) Get(Page(wizard, "Upload"), "labelStatus")).Text;
+				string text = ((Label) ProgramRun.Get(Page(wizard, "Upload"), "labelStatus")).Text;
 				finish.PerformClick();
 				return text;
 			});
-			WaitFor(run, delegate { return clicked; });
+			run.WaitFor(delegate { return clicked; });
 			run.Answer(DialogResult.No);
 			run.Close();
 			run.WaitForExit();
@@ -130,9 +127,9 @@ namespace EditVoicepack.Tests
 		{
 			run.WaitUntilReady();
 			Form wizard = OpenWizard(run, "EVPTEST");
-			string result = WaitForCheck(run, wizard) + " Next: " + ((Button) Get(wizard, "buttonNext")).Enabled;
-			run.OnUiThread(delegate { ((Button) Get(wizard, "buttonCancel")).PerformClick(); return null; });
-			WaitFor(run, delegate { return clicked; });
+			string result = WaitForCheck(run, wizard) + " Next: " + ((Button) ProgramRun.Get(wizard, "buttonNext")).Enabled;
+			run.OnUiThread(delegate { ((Button) ProgramRun.Get(wizard, "buttonCancel")).PerformClick(); return null; });
+			run.WaitFor(delegate { return clicked; });
 			run.Answer(DialogResult.No);
 			run.Close();
 			return result;
@@ -160,7 +157,7 @@ namespace EditVoicepack.Tests
 			{
 				ClickSendToServer(run, name);
 				// The message box is answered by ProgramRun; a wizard would keep the click from returning.
-				WaitFor(run, delegate { return clicked; });
+				run.WaitFor(delegate { return clicked; });
 			}
 			run.Answer(DialogResult.No);
 			run.Close();
@@ -181,7 +178,7 @@ namespace EditVoicepack.Tests
 			clicked = false;
 			run.MainForm.BeginInvoke(new MethodInvoker(delegate {
 				ContextMenu menu = new ContextMenu();
-				((MyTreeNode) Find(((TreeView) run.Field("mainTreeView")).Nodes, node)).PopulateContextMenu(menu);
+				((MyTreeNode) ProgramRun.Find(((TreeView) run.Field("mainTreeView")).Nodes, node)).PopulateContextMenu(menu);
 				foreach (MenuItem item in menu.MenuItems)
 					if (item.Text == "Send to Server...")
 						item.PerformClick();
@@ -193,7 +190,7 @@ namespace EditVoicepack.Tests
 		{
 			ClickSendToServer(run, node);
 			Form wizard = null;
-			WaitFor(run, delegate {
+			run.WaitFor(delegate {
 				foreach (Form form in Application.OpenForms)
 					if (form is SendModReqWizard && form.Visible)
 						wizard = form;
@@ -208,14 +205,14 @@ namespace EditVoicepack.Tests
 		/// </summary>
 		private static string WaitForCheck(ProgramRun run, Form wizard)
 		{
-			Label status = (Label) Get(Page(wizard, "CheckUpToDate"), "labelStatus");
-			WaitFor(run, delegate { return status.Text != "" && !status.Text.EndsWith("..."); });
+			Label status = (Label) ProgramRun.Get(Page(wizard, "CheckUpToDate"), "labelStatus");
+			run.WaitFor(delegate { return status.Text != "" && !status.Text.EndsWith("..."); });
 			return (string) run.OnUiThread(delegate { return status.Text; });
 		}
 
 		private static WizardPage Page(Form wizard, string name)
 		{
-			foreach (WizardPage page in (ArrayList) Get(wizard, "pages"))
+			foreach (WizardPage page in (ArrayList) ProgramRun.Get(wizard, "pages"))
 				if (page.GetType().Name == "SendModReqWizardPage" + name)
 					return page;
 			throw new Exception("No page " + name);
@@ -264,10 +261,10 @@ namespace EditVoicepack.Tests
 		/// </summary>
 		private void StartServers()
 		{
-			int updatePort = FreePort();
-			Start("UpdateServer", updatePort.ToString());
-			int uploadPort = FreePort();
-			Start("UploadServer", uploadPort + " \"" + Path.Combine(folder, "ModReqData.xml") + "\"");
+			int updatePort = ProgramRun.FreePort();
+			servers.Add(ProgramRun.StartServer("UpdateServer", updatePort.ToString()));
+			int uploadPort = ProgramRun.FreePort();
+			servers.Add(ProgramRun.StartServer("UploadServer", uploadPort + " \"" + Path.Combine(folder, "ModReqData.xml") + "\""));
 			uploadUrl = "http://127.0.0.1:" + uploadPort + "/SendModificationRequest.asmx";
 
 			string name = Path.GetFileName(typeof(ProgramRun).Assembly.Location) + ".config";
@@ -280,67 +277,5 @@ namespace EditVoicepack.Tests
 			config.Save(Path.Combine(folder, name));
 		}
 
-		private void Start(string server, string arguments)
-		{
-			string repository = AppDomain.CurrentDomain.BaseDirectory;
-			while (!Directory.Exists(Path.Combine(repository, "stubs")))
-				repository = Path.GetDirectoryName(repository.TrimEnd('/'));
-			string built = AppDomain.CurrentDomain.BaseDirectory.Substring(Path.Combine(repository, "tests").Length + 1);
-			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(repository, "stubs", server, built, server + ".exe") + "\" " + arguments);
-			startInfo.UseShellExecute = false;
-			startInfo.RedirectStandardOutput = true;
-			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
-			Process process = Process.Start(startInfo);
-			servers.Add(process);
-			// Each prints one line once it listens.
-			process.StandardOutput.ReadLine();
-		}
-
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint) listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
-		private static TreeNode Find(TreeNodeCollection nodes, string text)
-		{
-			foreach (TreeNode node in nodes)
-			{
-				if (node.Text == text)
-					return node;
-				node.Expand();
-				TreeNode found = Find(node.Nodes, text);
-				if (found != null)
-					return found;
-			}
-			return null;
-		}
-
-		private static object Get(object target, string name)
-		{
-			for (Type type = target.GetType(); type != null; type = type.BaseType)
-			{
-				FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-				if (field != null)
-					return field.GetValue(target);
-			}
-			throw new Exception("No field " + name);
-		}
-
-		private delegate bool Condition();
-
-		private static void WaitFor(ProgramRun run, Condition condition)
-		{
-			for (int i = 0; i < 300; i++)
-			{
-				if ((bool) run.OnUiThread(delegate { return condition(); }))
-					return;
-				Thread.Sleep(100);
-			}
-			throw new TimeoutException("The wizard did not get there.");
-		}
 	}
 }

@@ -28,6 +28,7 @@ namespace EditVoicepack.UpdateServer
 	using System.Text;
 	using System.Xml;
 	using System.Xml.Serialization;
+	using EditVoicepack.Stubs;
 
 	/// <summary>
 	/// The answer of CheckVersion: the proxy's class of that name.
@@ -45,7 +46,6 @@ namespace EditVoicepack.UpdateServer
 	public class UpdateServer
 	{
 		public const string ServiceNamespace = "http://voicepack-updates.example/FlightSimulator/EditVoicepack/";
-		private const string SoapNamespace = "http://schemas.xmlsoap.org/soap/envelope/";
 
 		private static LocalDataStorage data;
 		private static string news;
@@ -53,15 +53,15 @@ namespace EditVoicepack.UpdateServer
 
 		// The parameters and results of the two methods, as the proxy's attributes give them.
 		private static XmlSerializer checkVersionIn = Members(
-			Member("version", typeof(string), null), Member("lastupdate", typeof(DateTime), null),
-			Member("webdisplaystring", typeof(string), null), Member("gvpfilename", typeof(string), null),
-			Member("gvpfilelength", typeof(uint), null));
-		private static XmlSerializer checkVersionOut = Members(Member("CheckVersionResult", typeof(CheckVersionResult), null));
+			SoapEnvelope.Member("version", typeof(string), null), SoapEnvelope.Member("lastupdate", typeof(DateTime), null),
+			SoapEnvelope.Member("webdisplaystring", typeof(string), null), SoapEnvelope.Member("gvpfilename", typeof(string), null),
+			SoapEnvelope.Member("gvpfilelength", typeof(uint), null));
+		private static XmlSerializer checkVersionOut = Members(SoapEnvelope.Member("CheckVersionResult", typeof(CheckVersionResult), null));
 		private static XmlSerializer getVoicepackUpdatesIn = Members(
-			Member("lastupdate", typeof(DateTime), null), Member("gvpfilename", typeof(string), null),
-			Member("gvpfilelength", typeof(uint), null));
+			SoapEnvelope.Member("lastupdate", typeof(DateTime), null), SoapEnvelope.Member("gvpfilename", typeof(string), null),
+			SoapEnvelope.Member("gvpfilelength", typeof(uint), null));
 		private static XmlSerializer getVoicepackUpdatesOut = Members(
-			Member("GetVoicepackUpdatesResult", typeof(LocalDataStorage), "html://voicepack-updates.example/FlightSimulator/EditVoicepack"));
+			SoapEnvelope.Member("GetVoicepackUpdatesResult", typeof(LocalDataStorage), "html://voicepack-updates.example/FlightSimulator/EditVoicepack"));
 
 		public static void Main(string[] args)
 		{
@@ -111,7 +111,7 @@ namespace EditVoicepack.UpdateServer
 				{
 					response.StatusCode = 500;
 					body.SetLength(0);
-					Envelope(body, null, e.Message);
+					SoapEnvelope.Envelope(body, null, e.Message);
 				}
 			}
 			else
@@ -135,10 +135,7 @@ namespace EditVoicepack.UpdateServer
 
 		private static void Soap(string action, Stream input, Stream output)
 		{
-			XmlDocument request = new XmlDocument();
-			request.Load(input);
-			XmlReader parameters = new XmlNodeReader(request.GetElementsByTagName("Body", SoapNamespace)[0]);
-			parameters.ReadStartElement("Body", SoapNamespace);
+			XmlReader parameters = SoapEnvelope.Parameters(input);
 
 			if (action == ServiceNamespace + "CheckVersion")
 			{
@@ -152,57 +149,17 @@ namespace EditVoicepack.UpdateServer
 				result.WebDisplay = (news != webdisplaystring) ? newsUrl : "";
 				result.ForceWebDisplay = (news != webdisplaystring);
 				result.ProgramUpdatesAvailable = false;
-				Envelope(output, checkVersionOut, result);
+				SoapEnvelope.Envelope(output, checkVersionOut, result);
 			}
 			else if (action == ServiceNamespace + "GetVoicepackUpdates")
 			{
 				getVoicepackUpdatesIn.Deserialize(parameters);
-				Envelope(output, getVoicepackUpdatesOut, data);
+				SoapEnvelope.Envelope(output, getVoicepackUpdatesOut, data);
 			}
 			else
 			{
 				throw new Exception("Unknown SOAPAction: " + action);
 			}
-		}
-
-		/// <summary>
-		/// Writes a SOAP envelope whose body is the result written by serializer, or, when
-		/// serializer is null, a fault with the text in result.
-		/// </summary>
-		private static void Envelope(Stream output, XmlSerializer serializer, object result)
-		{
-			XmlTextWriter writer = new XmlTextWriter(output, new UTF8Encoding(false));
-			writer.WriteStartDocument();
-			writer.WriteStartElement("soap", "Envelope", SoapNamespace);
-			writer.WriteStartElement("soap", "Body", SoapNamespace);
-			if (serializer != null)
-			{
-				serializer.Serialize(writer, new object[] { result });
-			}
-			else
-			{
-				writer.WriteStartElement("soap", "Fault", SoapNamespace);
-				writer.WriteElementString("faultcode", "soap:Server");
-				writer.WriteElementString("faultstring", (string) result);
-				writer.WriteEndElement();
-			}
-			writer.WriteEndElement();
-			writer.WriteEndElement();
-			writer.Flush();
-		}
-
-		private static XmlReflectionMember Member(string name, Type type, string elementNamespace)
-		{
-			XmlReflectionMember member = new XmlReflectionMember();
-			member.MemberName = name;
-			member.MemberType = type;
-			if (elementNamespace != null)
-			{
-				XmlElementAttribute element = new XmlElementAttribute();
-				element.Namespace = elementNamespace;
-				member.XmlAttributes.XmlElements.Add(element);
-			}
-			return member;
 		}
 
 		/// <summary>

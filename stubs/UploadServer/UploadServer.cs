@@ -18,25 +18,24 @@ namespace EditVoicepack.UploadServer
 	using System;
 	using System.IO;
 	using System.Net;
-	using System.Text;
 	using System.Xml;
 	using System.Xml.Serialization;
+	using EditVoicepack.Stubs;
 
 	public class UploadServer
 	{
 		private const string ServiceNamespace = "http://service.example/FlightSimulator/EditVoicepack/";
-		private const string SoapNamespace = "http://schemas.xmlsoap.org/soap/envelope/";
 
 		// The parameters and results of the two methods, as the proxy's attributes give them.
 		private static XmlSerializer canSendRequestIn = Members("CanSendRequest",
-			Member("identifier", typeof(string)), Member("gvpFilename", typeof(string)),
-			Member("gvpFileLength", typeof(uint)));
-		private static XmlSerializer canSendRequestOut = Members("CanSendRequestResponse", Member("CanSendRequestResult", typeof(string)));
+			SoapEnvelope.Member("identifier", typeof(string), null), SoapEnvelope.Member("gvpFilename", typeof(string), null),
+			SoapEnvelope.Member("gvpFileLength", typeof(uint), null));
+		private static XmlSerializer canSendRequestOut = Members("CanSendRequestResponse", SoapEnvelope.Member("CanSendRequestResult", typeof(string), null));
 		private static XmlSerializer uploadIn = Members("Upload",
-			Member("type", typeof(string)), Member("comment", typeof(string)), Member("name", typeof(string)),
-			Member("email", typeof(string)), Member("evpVersion", typeof(string)), Member("gvpFilename", typeof(string)),
-			Member("gvpFileLength", typeof(uint)), Member("modification", typeof(Modification)));
-		private static XmlSerializer uploadOut = Members("UploadResponse", Member("UploadResult", typeof(string)));
+			SoapEnvelope.Member("type", typeof(string), null), SoapEnvelope.Member("comment", typeof(string), null), SoapEnvelope.Member("name", typeof(string), null),
+			SoapEnvelope.Member("email", typeof(string), null), SoapEnvelope.Member("evpVersion", typeof(string), null), SoapEnvelope.Member("gvpFilename", typeof(string), null),
+			SoapEnvelope.Member("gvpFileLength", typeof(uint), null), SoapEnvelope.Member("modification", typeof(Modification), null));
+		private static XmlSerializer uploadOut = Members("UploadResponse", SoapEnvelope.Member("UploadResult", typeof(string), null));
 
 		public static void Main(string[] args)
 		{
@@ -61,7 +60,7 @@ namespace EditVoicepack.UploadServer
 					Console.Error.WriteLine(e);
 					context.Response.StatusCode = 500;
 					body.SetLength(0);
-					Envelope(body, null, (e.InnerException != null ? e.InnerException : e).Message);
+					SoapEnvelope.Envelope(body, null, (e.InnerException != null ? e.InnerException : e).Message);
 				}
 				context.Response.ContentType = "text/xml; charset=utf-8";
 				context.Response.ContentLength64 = body.Length;
@@ -72,60 +71,23 @@ namespace EditVoicepack.UploadServer
 
 		private static void Soap(string action, Stream input, Stream output)
 		{
-			XmlDocument request = new XmlDocument();
-			request.Load(input);
-			XmlReader parameters = new XmlNodeReader(request.GetElementsByTagName("Body", SoapNamespace)[0]);
-			parameters.ReadStartElement("Body", SoapNamespace);
+			XmlReader parameters = SoapEnvelope.Parameters(input);
 
 			if (action == ServiceNamespace + "CanSendRequest")
 			{
 				object[] p = (object[]) canSendRequestIn.Deserialize(parameters);
-				Envelope(output, canSendRequestOut, ModReqDataHandler.Initialize().CanUpload((string) p[0]));
+				SoapEnvelope.Envelope(output, canSendRequestOut, ModReqDataHandler.Initialize().CanUpload((string) p[0]));
 			}
 			else if (action == ServiceNamespace + "Upload")
 			{
 				object[] p = (object[]) uploadIn.Deserialize(parameters);
-				Envelope(output, uploadOut, ModReqDataHandler.Initialize().NewRequest((string) p[0], (string) p[1], (string) p[2],
+				SoapEnvelope.Envelope(output, uploadOut, ModReqDataHandler.Initialize().NewRequest((string) p[0], (string) p[1], (string) p[2],
 					(string) p[3], (string) p[4], (string) p[5], (uint) p[6], (Modification) p[7]));
 			}
 			else
 			{
 				throw new Exception("Unknown SOAPAction: " + action);
 			}
-		}
-
-		/// <summary>
-		/// Writes a SOAP envelope whose body is the result written by serializer, or, when
-		/// serializer is null, a fault with the text in result.
-		/// </summary>
-		private static void Envelope(Stream output, XmlSerializer serializer, string result)
-		{
-			XmlTextWriter writer = new XmlTextWriter(output, new UTF8Encoding(false));
-			writer.WriteStartDocument();
-			writer.WriteStartElement("soap", "Envelope", SoapNamespace);
-			writer.WriteStartElement("soap", "Body", SoapNamespace);
-			if (serializer != null)
-			{
-				serializer.Serialize(writer, new object[] { result });
-			}
-			else
-			{
-				writer.WriteStartElement("soap", "Fault", SoapNamespace);
-				writer.WriteElementString("faultcode", "soap:Server");
-				writer.WriteElementString("faultstring", result);
-				writer.WriteEndElement();
-			}
-			writer.WriteEndElement();
-			writer.WriteEndElement();
-			writer.Flush();
-		}
-
-		private static XmlReflectionMember Member(string name, Type type)
-		{
-			XmlReflectionMember member = new XmlReflectionMember();
-			member.MemberName = name;
-			member.MemberType = type;
-			return member;
 		}
 
 		/// <summary>
