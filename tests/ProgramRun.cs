@@ -50,6 +50,7 @@ namespace EditVoicepack.Tests
 			ProcessStartInfo startInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(folder, Path.GetFileName(typeof(ProgramRun).Assembly.Location)) + "\" " + stepType.FullName + " " + step);
 			startInfo.UseShellExecute = false;
 			startInfo.RedirectStandardOutput = true;
+			startInfo.RedirectStandardError = true;
 			startInfo.WorkingDirectory = folder;
 			startInfo.EnvironmentVariables["MONO_REGISTRY_PATH"] = registryPath;
 			startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
@@ -59,6 +60,9 @@ namespace EditVoicepack.Tests
 			for (int i = 0; i + 1 < environment.Length; i += 2)
 				startInfo.EnvironmentVariables[environment[i]] = environment[i + 1];
 			Process process = Process.Start(startInfo);
+			StringBuilder errors = new StringBuilder();
+			process.ErrorDataReceived += delegate(object sender, DataReceivedEventArgs e) { lock (errors) errors.Append(e.Data).Append('\n'); };
+			process.BeginErrorReadLine();
 			// A run that hangs is ended, so that its test fails instead of the whole test run hanging.
 			System.Threading.Timer watchdog = new System.Threading.Timer(delegate { try { process.Kill(); } catch (Exception) {} }, null, 300000, Timeout.Infinite);
 			Outcome outcome = new Outcome();
@@ -78,6 +82,10 @@ namespace EditVoicepack.Tests
 			watchdog.Dispose();
 			if (outcome.Error != null)
 				throw new Exception("The step failed in the program's process:\n" + outcome.Error);
+			// A run whose process did not end normally fails its test.
+			if (outcome.ExitCode != 0)
+				lock (errors)
+					throw new Exception("The program's process ended with status " + outcome.ExitCode + ":\n" + errors);
 			return outcome;
 		}
 

@@ -810,8 +810,6 @@ namespace EditVoicepack
 						}
 					}
 				}
-				// A null result is not cached, so the registry lookup and this error box repeat on
-				// every access until a valid path is found.
 				if (fsDirectory == null)
 				{
 
@@ -823,7 +821,10 @@ namespace EditVoicepack
 						"EditVoicepack",
 						MessageBoxButtons.OK,
 						MessageBoxIcon.Error);
-					Application.Exit();
+					// The first access is mainForm_Load's, before any data is loaded, so
+					// MainForm_Closing (which Application.Exit raises) cannot run: the program
+					// ends here instead.
+					Environment.Exit(0);
 				}
 				return fsDirectory;
 			}

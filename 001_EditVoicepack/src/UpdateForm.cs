@@ -340,7 +340,23 @@ namespace EditVoicepack
 		public void CheckVersionCallback(IAsyncResult ar)
 		{
 			AsyncCallbackDelegate del = new AsyncCallbackDelegate(CheckVersionCallbackCorrectThread);
-			this.Invoke(del, new object[] {ar});
+			InvokeUnlessClosed(del, ar);
+		}
+
+		/// <summary>
+		/// An answer that arrives after DoClose has closed the window is dropped.
+		/// </summary>
+		private void InvokeUnlessClosed(AsyncCallbackDelegate del, IAsyncResult ar)
+		{
+			try
+			{
+				this.Invoke(del, new object[] {ar});
+			}
+			catch (InvalidOperationException)
+			{
+				if (!doClose)
+					throw;
+			}
 		}
 
 		public void CheckVersionCallbackCorrectThread(IAsyncResult ar)
@@ -387,7 +403,7 @@ namespace EditVoicepack
 		public void GetVoicepackUpdatesCallback(IAsyncResult ar)
 		{
 			AsyncCallbackDelegate del = new AsyncCallbackDelegate(GetVoicepackUpdatesCallbackCorrectThread);
-			this.Invoke (del, new object[] { ar });
+			InvokeUnlessClosed(del, ar);
 		}
 
 		public void GetVoicepackUpdatesCallbackCorrectThread(IAsyncResult ar)
