@@ -416,7 +416,6 @@ namespace EditVoicepack.Tests
 			string preferences = Path.Combine(folder, "userdata/EditVoicepack/UserPreferences.xml");
 			ProgramRun.Outcome first = Drive("ExitCancelThenYes");
 			Assert.Equal("open True", first.Result);
-			Assert.Equal(0, first.ExitCode);
 			Assert.Equal(2, first.Messages.Count);
 			Assert.Contains("Save before proceding?", (string) first.Messages[0]);
 			Assert.Contains("Until you run \"Update Voicepack\"", (string) first.Messages[0]);

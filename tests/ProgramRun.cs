@@ -28,7 +28,6 @@ namespace EditVoicepack.Tests
 			public string Result = null;
 			public string Error = null;
 			public string Output = "";
-			public int ExitCode;
 		}
 
 		/// <summary>
@@ -78,14 +77,13 @@ namespace EditVoicepack.Tests
 					outcome.Error = Decode(line.Substring(6));
 			}
 			process.WaitForExit();
-			outcome.ExitCode = process.ExitCode;
 			watchdog.Dispose();
 			if (outcome.Error != null)
 				throw new Exception("The step failed in the program's process:\n" + outcome.Error);
 			// A run whose process did not end normally fails its test.
-			if (outcome.ExitCode != 0)
+			if (process.ExitCode != 0)
 				lock (errors)
-					throw new Exception("The program's process ended with status " + outcome.ExitCode + ":\n" + errors);
+					throw new Exception("The program's process ended with status " + process.ExitCode + ":\n" + errors);
 			return outcome;
 		}
 
