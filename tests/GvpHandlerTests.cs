@@ -138,6 +138,27 @@ namespace EditVoicepack.Tests
 		}
 
 		[Fact]
+		public void EncodedSoundDecodesCloseToItsSamples()
+		{
+			GvpHandler handler = new GvpHandler(gvpFile, fsDirectory);
+			WaveFile source = new WaveFile(handler.IdentifierCollection["AIRLINE SPEEDBIRD"][0][0].WaveFileData);
+			short[] samples = source.GetRawData();
+
+			short[] decoded = new WaveFile(WaveFile.GetAdpcmWaveData(source.SamplesPerSec, samples)).GetRawData();
+
+			// The decoder rebuilds each sample to within about one step; on average that stays well
+			// under a twentieth of the sound's peak.
+			long errorSum = 0;
+			int peak = 0;
+			for (int i = 0; i < samples.Length; i++)
+			{
+				errorSum += Math.Abs(decoded[i] - samples[i]);
+				peak = Math.Max(peak, Math.Abs((int) samples[i]));
+			}
+			Assert.InRange(errorSum / samples.Length, 0, peak / 20);
+		}
+
+		[Fact]
 		public void AcceleratedUpdateWritesTheAcceleratedFileAndKeepsTheOriginal()
 		{
 			// The calls MainForm makes when the user turns acceleration on.

@@ -483,6 +483,12 @@ namespace EditVoicepack.Tests
 			Assert.Equal("Excluded", Drive("AnswerPreviousVersion", "EVP_TEST_ANSWER", "Yes").Result);
 			Assert.False(File.Exists(previousFile));
 			Assert.Equal(previous, File.ReadAllText(DataFile));
+
+			// Files that differ only after their first 32 KB are told apart too.
+			string padded = shipped.Replace("<evp:modifications />", "<!--" + new string('x', 40000) + "--><evp:modifications />");
+			File.WriteAllText(DataFile, padded);
+			File.WriteAllText(previousFile, padded.Replace("identifierprefix=\"AIRLINE\" included=\"default\"", "identifierprefix=\"AIRLINE\" included=\"exclude\""));
+			Assert.Equal("Excluded", Drive("AnswerPreviousVersion", "EVP_TEST_ANSWER", "Yes").Result);
 		}
 
 		public static string AnswerPreviousVersion(ProgramRun run)

@@ -340,6 +340,33 @@ namespace EditVoicepack.Tests
 			}));
 		}
 
+		/// <summary>
+		/// An airport modification of the group Standard with an approved request.
+		/// </summary>
+		[Fact]
+		public void ShowingAReviewedRequestKeepsItsReviewerAndTime()
+		{
+			WriteData("AIRLINE UNITED", 2499, false);
+			string file = Path.Combine(folder, "EditVoicepackData.xml");
+			File.WriteAllText(file, File.ReadAllText(file).Replace("</evp:modifications>",
+				"<evp:modification id=\"ID00000000-0000-0000-0000-00000000aa03\" identifier=\"AIRPORT KXYZ\" included=\"default\">" +
+				"<evp:groupreferences><evp:groupreference idref=\"ID00000000-0000-0000-0000-00000000bb01\" /></evp:groupreferences>" +
+				"<evp:request type=\"new\" state=\"approved\"><evp:reviewername>Kim</evp:reviewername>" +
+				"<evp:statechangetime>2026-12-01T10:00:00Z</evp:statechangetime></evp:request></evp:modification></evp:modifications>"));
+			Assert.Equal("Approved Kim 2026-12-01T10:00:00Z", Drive("ReviewStep").Result);
+		}
+
+		public static string ReviewStep(ProgramRun run)
+		{
+			run.WaitUntilReady();
+			return Finish(run, Ui(run, delegate {
+				MainTreeView tree = Tree(run);
+				tree.SelectedNode = ProgramRun.Find(tree.Nodes, "KXYZ");
+				Request request = ((ModificationTreeNode) tree.SelectedNode).Modification.Request;
+				return request.State + " " + request.ReviewerName + " " + request.StateChangeTimeText;
+			}));
+		}
+
 		[Fact]
 		public void SegmentsPickedFromTheSoundListAreCutOrderedDeletedAndPlayed()
 		{
@@ -420,7 +447,8 @@ namespace EditVoicepack.Tests
 		public void MarkersZoomRepeatAndPhraseLock()
 		{
 			ProgramRun.Outcome outcome = Drive("MarkersStep");
-			Assert.Equal("marker: 1 set_value|air|0|zoom: 2 True 1|repeat: 2 True 1|lock button shown: True|unlocked: Sky Skyway <Air>|locked: Sky Sky", outcome.Result);
+			Assert.Equal("marker: 1 set_value|air|0|select all: 0 2499|zoom: 2 True 1|repeat: 2 True 1|lock button shown: True|unlocked: Sky Skyway <Air>|locked: Sky Sky|" +
+				"no sound: 0 marker items", outcome.Result);
 			Assert.Equal("All phrases will be changed to match the current phrase (Sky).", outcome.Messages[0]);
 		}
 
@@ -447,6 +475,9 @@ namespace EditVoicepack.Tests
 				text += "|" + voice.WaveMarkers[0].Name;
 				((Button) ProgramRun.Get(soundAndPhrase, "deleteMarkerButton")).PerformClick();
 				text += "|" + voice.WaveMarkers.Count;
+				// The marker display's selection is not for the user to change.
+				Call(display, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.A));
+				text += "|select all: " + markers.SelectionStart + " " + markers.SelectionEnd;
 
 				((Button) ProgramRun.Get(markers, "zoomIn")).PerformClick();
 				text += "|zoom: " + markers.ZoomFactor + " " + (display.Width == 2 * ((Control) ProgramRun.Get(markers, "waveDisplayPanel")).ClientSize.Width);
@@ -468,7 +499,18 @@ namespace EditVoicepack.Tests
 				text += "|unlocked: " + voice.Phrase + " " + m.Voices["Voice 3"].Phrase;
 				toolBar.Buttons[0].Pushed = true;
 				Call(toolBar, "OnButtonClick", new ToolBarButtonClickEventArgs(toolBar.Buttons[0]));
-				return text + "|locked: " + voice.Phrase + " " + m.Voices["Voice 3"].Phrase;
+				text += "|locked: " + voice.Phrase + " " + m.Voices["Voice 3"].Phrase;
+
+				// With its only segment deleted the voice has no sound to put markers on.
+				phrase.Text = "Skyway <Air>";
+				WaveSelectControl segment = (WaveSelectControl) ((Panel) ProgramRun.Get(soundAndPhrase, "panel")).Controls[0];
+				Cursor.Position = segment.PointToScreen(new Point(segment.Width / 2, segment.Height / 2));
+				Item(Popup(segment.ContextMenu), "Delete").PerformClick();
+				int markerItems = 0;
+				foreach (MenuItem item in Popup(display.ContextMenu).MenuItems)
+					if (item.Text == "Add &marker")
+						markerItems++;
+				return text + "|no sound: " + markerItems + " marker items";
 			});
 			return Finish(run, result);
 		}

@@ -108,10 +108,13 @@ namespace EditVoicepack.Tests
 		public void OfflineUpdateFileIsInstalledOnceAndRefusedWhenNotNewer()
 		{
 			UseUpdateServer("http://127.0.0.1:" + ProgramRun.FreePort() + "/");
-			MakeUpdateFile(Path.Combine(folder, "Update.EvpUpd"));
+			MakeUpdateFile(Path.Combine(folder, "Update.EvpUpd"), new DateTime(2027, 1, 15, 12, 0, 0), "2027-01-15T12:00:00Z");
+			// Dated later than its data, which is older than the installed update.
+			MakeUpdateFile(Path.Combine(folder, "Older.EvpUpd"), new DateTime(2027, 2, 1), "2026-12-20T00:00:00Z");
 			ProgramRun.Outcome outcome = ProgramRun.Drive(folder, standIn.RegistryPath, GetType(), "OpenOfflineUpdateTwice");
-			Assert.Equal("Custom Updates 2027-01-15T12:00:00Z dirty", outcome.Result);
-			Assert.Contains("Unable to load update: \nA similar or newer update is already installed", (string[]) outcome.Messages.ToArray(typeof(string)));
+			Assert.Equal("Custom Updates 2027-01-15T12:00:00Z dirty|older refused, then the button: 2027-01-15T12:00:00Z", outcome.Result);
+			Assert.Equal(2, Array.FindAll((string[]) outcome.Messages.ToArray(typeof(string)), delegate(string message) {
+				return message == "Unable to load update: \nA similar or newer update is already installed"; }).Length);
 		}
 
 		public static string OpenOfflineUpdateTwice(ProgramRun run)
@@ -123,6 +126,10 @@ namespace EditVoicepack.Tests
 			OpenOfflineUpdate(run, about, file);
 			string result = (string) run.OnUiThread(delegate { return TopGroups() + " " + MainForm.LocalDataStorage.LastUpdateText + (MainForm.LocalDataStorage.Dirty ? " dirty" : ""); });
 			OpenOfflineUpdate(run, about, file);
+			OpenOfflineUpdate(run, about, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Older.EvpUpd"));
+			Button button = (Button) ProgramRun.Get(about, "manualCheckButton");
+			result += "|older refused, then the button: " + (string) run.OnUiThread(delegate { Handler(about, "manualCheckButton_Click"); return MainForm.LocalDataStorage.LastUpdateText; });
+			run.WaitFor(delegate { return button.Enabled; });
 			run.Answer(DialogResult.No);
 			run.Close();
 			return result;
@@ -132,7 +139,7 @@ namespace EditVoicepack.Tests
 		public void MinimumUpdateBesideTheProgramIsInstalledAtStart()
 		{
 			UseUpdateServer("http://127.0.0.1:" + ProgramRun.FreePort() + "/");
-			MakeUpdateFile(Path.Combine(folder, "MinimumUpdate.evpdata"));
+			MakeUpdateFile(Path.Combine(folder, "MinimumUpdate.evpdata"), new DateTime(2027, 1, 15, 12, 0, 0), "2027-01-15T12:00:00Z");
 			ProgramRun.Outcome outcome = ProgramRun.Drive(folder, standIn.RegistryPath, GetType(), "DataAfterStart");
 			Assert.Equal("Custom Updates 2027-01-15T12:00:00Z dirty", outcome.Result);
 		}
@@ -207,12 +214,12 @@ namespace EditVoicepack.Tests
 		/// <summary>
 		/// An update file of the stand-in server's data, made as MainForm.menuItemSendToServer_Click
 		/// makes it: "EDVP", then a zip with the data file as EditVoicepack31Update.xml and the
-		/// data's LastUpdate in the comment.
+		/// date in the comment; the data's LastUpdate is dataLastUpdate.
 		/// </summary>
-		private static void MakeUpdateFile(string file)
+		private static void MakeUpdateFile(string file, DateTime lastUpdate, string dataLastUpdate)
 		{
-			DateTime lastUpdate = new DateTime(2027, 1, 15, 12, 0, 0);
-			byte[] data = File.ReadAllBytes(Path.Combine(ProgramRun.Repository(), "stubs/UpdateServer/UpdateData.xml"));
+			byte[] data = System.Text.Encoding.UTF8.GetBytes(File.ReadAllText(Path.Combine(ProgramRun.Repository(), "stubs/UpdateServer/UpdateData.xml"))
+				.Replace("lastupdate=\"2027-01-15T12:00:00Z\"", "lastupdate=\"" + dataLastUpdate + "\""));
 			Stream stream = File.Create(file);
 			stream.Write(new byte[] { (byte) 'E', (byte) 'D', (byte) 'V', (byte) 'P' }, 0, 4);
 			ZipOutputStream zip = new ZipOutputStream(stream);

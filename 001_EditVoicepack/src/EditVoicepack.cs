@@ -566,8 +566,8 @@ namespace EditVoicepack
 					break;
 				}
 			}
-			if (this.allowEditing)
-				enableMarkerEditing = true;
+			if (!this.allowEditing)
+				enableMarkerEditing = false;
 			if (!Regex.IsMatch(textBoxPhrase.Text, @"\<.+\>"))
 				enableMarkerEditing = false;
 
@@ -721,12 +721,16 @@ namespace EditVoicepack
 
 		private static RepeatPlayStoppedDelegate stopCallback;
 
+		// The playing image stays pinned until Stop, because SND_ASYNC keeps reading it.
+		private static GCHandle playingSound;
+
 		/// <summary>
 		/// SND_MEMORY means the array is a complete wave image. SND_ASYNC returns at once.
 		/// </summary>
 		public static void Play( byte[] waveFileData)
 		{
 			Stop();
+			playingSound = GCHandle.Alloc(waveFileData, GCHandleType.Pinned);
 			SoundPlayer.sndPlaySound(waveFileData, SND_MEMORY | SND_ASYNC);
 		}
 
@@ -738,6 +742,7 @@ namespace EditVoicepack
 		{
 			Stop();
 			SoundPlayer.stopCallback = stopCallback;
+			playingSound = GCHandle.Alloc(waveFileData, GCHandleType.Pinned);
 			SoundPlayer.sndPlaySound(waveFileData, SND_LOOP | SND_MEMORY | SND_ASYNC);
 		}
 
@@ -753,6 +758,8 @@ namespace EditVoicepack
 				stopCallback = null;
 			}
 			SoundPlayer.sndPlaySound(null, 0);
+			if (playingSound.IsAllocated)
+				playingSound.Free();
 		}
 	}
 }

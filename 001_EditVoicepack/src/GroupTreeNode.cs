@@ -282,7 +282,8 @@ namespace EditVoicepack
 			group.Name = text;
 			Text = text;
 			MainForm.LocalDataStorage.SetDirty(false);
-			((MyTreeNode) Parent).SortSubNodes(this);
+			// A top-level group has no parent node, so the group sorts itself among its siblings.
+			SortSubNodes(this);
 		}
 
 		public override Control Control

@@ -529,8 +529,8 @@ namespace EditVoicepack
 			try
 			{
 				int numRead;
-				numRead = stream.Read(buffer, 0, buffer.Length);
-				crc.Update(buffer, 0, numRead);
+				while ((numRead = stream.Read(buffer, 0, buffer.Length)) > 0)
+					crc.Update(buffer, 0, numRead);
 			}
 			finally
 			{
@@ -1470,7 +1470,7 @@ namespace EditVoicepack
 				foreach (Modification modification in LocalDataStorage.IncludedModifications)
 				{
 					if ((modification.IdentifierType.ToUpper() == "AIRLINE") &&
-						(!airlines.Contains(modification.IdentifierName)))
+						(!airlines.Contains(modification.IdentifierName.ToUpper())))
 					{
 						airlines.Add(modification.IdentifierName);
 					}

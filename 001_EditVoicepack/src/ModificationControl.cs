@@ -651,6 +651,7 @@ namespace EditVoicepack
 				}
 
 				string firstPhrase = null;
+				bool isFirstVoice = true;
 
 				bool isPhrasesVary = false;
 
@@ -658,9 +659,10 @@ namespace EditVoicepack
 				// it would change nothing.
 				foreach(Voice v in this.Modification.Voices)
 				{
-					if(firstPhrase == null)
+					if(isFirstVoice)
 					{
 						firstPhrase = v.Phrase;
+						isFirstVoice = false;
 					}
 					else
 					{
@@ -808,9 +810,9 @@ namespace EditVoicepack
 						// length, so a segment covering the same fraction of a different-length
 						// recording lines up. Example: source has 1001 samples and ends at 500,
 						// target has 2001 samples, so the end becomes 2000*500/1000 = 1000. The
-						// product is computed in the sample type before dividing.
-						targetSoundSegment.EndSample = (uint)((targetWaveFile.SampleLength-1) * sourceSoundSegment.EndSample / (sourceWaveFile.SampleLength-1));
-						targetSoundSegment.StartSample = (uint)((targetWaveFile.SampleLength-1) * sourceSoundSegment.StartSample / (sourceWaveFile.SampleLength-1));
+						// product is computed in 64 bits before dividing.
+						targetSoundSegment.EndSample = (uint)((ulong)(targetWaveFile.SampleLength-1) * sourceSoundSegment.EndSample / (sourceWaveFile.SampleLength-1));
+						targetSoundSegment.StartSample = (uint)((ulong)(targetWaveFile.SampleLength-1) * sourceSoundSegment.StartSample / (sourceWaveFile.SampleLength-1));
 
 						// These totals are the summed inclusive sample counts, hence the +1; an
 						// end equal to start still counts one sample.
@@ -830,7 +832,7 @@ namespace EditVoicepack
 						// the assembled target length. Example: with 1000 source samples, 1500
 						// assembled samples and a marker at 400, the marker lands at 1500*400/1000
 						// = 600.
-						uint targetWaveMarkerPosition = (assembled.SampleLength * wm.Position) / (sourceVoiceTotalSamples);
+						uint targetWaveMarkerPosition = (uint)(((ulong)assembled.SampleLength * wm.Position) / (sourceVoiceTotalSamples));
 
 						// Markers are clamped to the last sample so none falls past the end of the
 						// assembled data.

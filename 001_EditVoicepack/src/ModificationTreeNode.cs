@@ -152,6 +152,7 @@ namespace EditVoicepack
                     MessageBox.Show(MainForm.TheMainForm, ex.Message, "EditVoicepack - Error", 
                         MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
+            saveFileDialog.Dispose();
         }
 
         void OnSetGroups(object sender, EventArgs e)

@@ -67,19 +67,21 @@ namespace EditVoicepack
 
 		/// <summary>
 		/// Called when a child node changed. This TreeNode tries to sort the
-		/// subnodes, keeping the selection where it is.
+		/// subnodes, keeping the selection where it is. A top-level node is sorted among the
+		/// tree's nodes.
 		/// </summary>
 		/// <param name="changedNode"></param>
 		public void SortSubNodes(TreeNode changedNode)
 		{
 			TreeNode par = changedNode.Parent;
+			TreeNodeCollection siblings = par != null ? par.Nodes : changedNode.TreeView.Nodes;
 
 			// A node that is not selected is moved to the end of its parent's list. This reorders
 			// it without touching the selection.
 			if(changedNode != TreeView.SelectedNode)
 			{
 				changedNode.Remove();
-				par.Nodes.Add(changedNode);
+				siblings.Add(changedNode);
 			}
 			else
 			{
@@ -109,7 +111,7 @@ namespace EditVoicepack
 				foreach(TreeNode n in list)
 				{
 					n.Remove();
-					par.Nodes.Add(n);
+					siblings.Add(n);
 				}
 			}
 			// This assumes a node is selected. A null SelectedNode would throw here.

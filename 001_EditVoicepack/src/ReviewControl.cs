@@ -583,12 +583,16 @@ namespace EditVoicepack
 		/// <summary>
 		/// Called for both the button being unchecked and the one being checked, so one click runs
 		/// this twice; the final State follows whichever button is checked. The reviewer name and
-		/// change time are stamped on every call, including while SetData fills the controls.
+		/// change time are stamped only for a change by the user, not while SetData fills the
+		/// controls.
 		/// </summary>
 		private void UpdateState()
 		{
-			request.ReviewerName = "Alex Reviewer";
-			request.StateChangeTime = DateTime.UtcNow;
+			if(!ignoreDirty)
+			{
+				request.ReviewerName = "Alex Reviewer";
+				request.StateChangeTime = DateTime.UtcNow;
+			}
 			if(pendingRadioButton.Checked)
 			{
 				request.State = States.Pending;

@@ -488,7 +488,7 @@ namespace EditVoicepack
 				addedItem = true;
 			}
 
-			if(editMarkers)
+			if(editMarkers && originalWaveFile != null)
 			{
 				bool waveMarkerExists = false;
 				foreach(WaveMarker existingWaveMarker in originalWaveFile.WaveMarkers)
@@ -655,6 +655,9 @@ namespace EditVoicepack
 			// switch to the other edge.
 			if(selectionDraggingMarker != SelectionMarkers.None)
 				return selectionDraggingMarker;
+			// With no wave the edges have no pixels; the placeholder pixels are not edges.
+			if(originalWaveFile == null)
+				return SelectionMarkers.None;
 
 			int startPixelDistance = e.X - SelectionStartPixel;
 			if(startPixelDistance < 0) startPixelDistance = -startPixelDistance;
@@ -927,7 +930,7 @@ namespace EditVoicepack
 					UpdateBufferBitmaps();
 				}
 				if(e.KeyCode == System.Windows.Forms.Keys.A &&
-					e.Control)
+					e.Control && editSelection)
 				{
 					// Start is set first. 0 always passes the start check, and then the end can be
 					// set to the last sample without tripping the end check.

@@ -619,7 +619,11 @@ namespace EditVoicepack
 				voicepackUpdate = LocalDataStorage.DeSerialize(MainForm.InstallDirectory, new SubStream(zipFile.GetInputStream(index), zipFile[index].Size), 10);
 
 				if (voicepackUpdate.LastUpdate <= MainForm.LocalDataStorage.LastUpdate)
+				{
+					// The refused update is not kept for the Install button.
+					voicepackUpdate = null;
 					return false;
+				}
 
 			}
 			finally

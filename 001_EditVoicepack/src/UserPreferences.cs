@@ -85,10 +85,16 @@ namespace EditVoicepack
 
 				XmlSerializer serializer = new XmlSerializer(typeof(UserPreferences));
 				TextWriter writer = new StreamWriter(path);
-				serializer.Serialize(writer, this);
-				// Close flushes the buffered XML; without it the file may be left empty or
-				// truncated.
-				writer.Close();
+				try
+				{
+					serializer.Serialize(writer, this);
+				}
+				finally
+				{
+					// Close flushes the buffered XML; without it the file may be left empty or
+					// truncated.
+					writer.Close();
+				}
 			} catch (IOException io) {
 			}
         }

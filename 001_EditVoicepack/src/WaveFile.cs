@@ -29,8 +29,14 @@ namespace EditVoicepack
 		public WaveFile(string path)
 		{
 			Stream s = new FileStream(path, FileMode.Open, FileAccess.Read);
-			LoadFromStream(s);
-			s.Close();
+			try
+			{
+				LoadFromStream(s);
+			}
+			finally
+			{
+				s.Close();
+			}
 		}
 
 		/// <summary>
@@ -382,10 +388,9 @@ namespace EditVoicepack
 						bool found = false;
 						short sample1 = rawData[i][j];
 						short sample2 = 0;
-						// For the last clip, sample2 stays 0, so only sample1 has to be quiet.
-						if(i < rawData.Length-1
-							// If this is the last file, sample2 will be 0
-							&& j+1 < rawData[i].Length-1)
+						// The next sample of the same clip, also for the last clip: a start found
+						// at j makes j+1 a good end, so the end found below is never before it.
+						if(j+1 < rawData[i].Length)
 						{
 							sample2 = rawData[i][j+1];
 						}
@@ -565,6 +570,18 @@ namespace EditVoicepack
 						w.Write((byte)((nibbleBuf<<4) | (srcNibble&0xf)));
 					}
 
+					// The next prediction starts from the sample the decoder rebuilds, not from
+					// the input, so the two stay in step.
+					int decodedSample = predictedSample + srcNibble*delta;
+					if(decodedSample > 32767)
+					{
+						decodedSample = 32767;
+					}
+					if(decodedSample < -32768)
+					{
+						decodedSample = -32768;
+					}
+
 					// The step adapts from the unsigned nibble in the same way as the decoder does
 					// at line 216. The decoder can only track the step if both sides apply the
 					// same table, the same /256 and the same floor of 16.
@@ -575,7 +592,7 @@ namespace EditVoicepack
 					}
 
 					sample1 = sample2;
-					sample2 = dat;
+					sample2 = (short)decodedSample;
 				}
 			}
 

@@ -227,13 +227,13 @@ namespace EditVoicepack
 			get { return zoomFactor; }
 			set
 			{
-				if (zoomFactor <= 0)
+				if (value <= 0)
 				{
 					throw new System.ArgumentOutOfRangeException(
 							"Can't zoom further out.");
 				}
 
-				if (zoomFactor > 32)
+				if (value > 32)
 				{
 					throw new System.ArgumentOutOfRangeException(
 							"Can't zoom further in.");

@@ -589,11 +589,17 @@ namespace EditVoicepack
                     else
                      w.Write((byte)((hByte << 4) | (error & 0xf)));
 
+                    // The next prediction starts from the sample the decoder rebuilds, not from
+                    // the input, so the two stay in step.
+                    int decoded = predictedValue + error * delta;
+                    if (decoded > 32767) decoded = 32767;
+                    if (decoded < -32768) decoded = -32768;
+
                     delta = (short)(delta * adaptationTable[error & 15] / 256);
                     if (delta < 16) delta = 16;
 
                     samp1 = samp2;
-                    samp2 = thisSamp;
+                    samp2 = (Int16)decoded;
                 }
             }
 
