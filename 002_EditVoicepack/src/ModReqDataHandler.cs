@@ -55,8 +55,12 @@ namespace EditVoicepack {
                         XmlSerializer serialize = new XmlSerializer(typeof(ModReqDataHandler));
 
                         Stream f = file.OpenRead();
-                        modReqDataHandler = (ModReqDataHandler)serialize.Deserialize(f);
-                        f.Close();
+                        try {
+                            modReqDataHandler = (ModReqDataHandler)serialize.Deserialize(f);
+                        }
+                        finally {
+                            f.Close();
+                        }
                     }
                     else {
                         modReqDataHandler = new ModReqDataHandler();
@@ -429,10 +433,14 @@ namespace EditVoicepack {
                     // Filename already begins with a backslash, so the joined path contains two
                     // separators.
                     TextReader reader = new StreamReader(directory + @"\" + Filename);
-                    // Deserialize a object
-                    singleton = (ReviewUpdateRequestFeedbacks)serializer.Deserialize(reader);
-                    // Close the file
-                    reader.Close();
+                    try {
+                        // Deserialize a object
+                        singleton = (ReviewUpdateRequestFeedbacks)serializer.Deserialize(reader);
+                    }
+                    finally {
+                        // Close the file
+                        reader.Close();
+                    }
                 }
                 catch {
                     // File not found or something?
@@ -539,7 +547,13 @@ namespace EditVoicepack {
             b.Append("If you have not uploaded any data with EditVoicepack, another person has entered your email address into the system. If this is the case, please send a mail to reviewer@voicepack.example.");
             message.Body = b.ToString();
             SmtpMail.SmtpServer = "smtp.xs4all.nl";
-            SmtpMail.Send(message);
+            // A send that fails (server unreachable, message refused) ends here: nothing waits on
+            // this thread, and an exception escaping it would end the whole process.
+            try {
+                SmtpMail.Send(message);
+            }
+            catch {
+            }
         }
 
         /// <summary>
