@@ -198,5 +198,51 @@ namespace EditVoicepack.Tests
 			bad.IgnoredValidations = new string[] { v.Code };
 			Assert.False(bad.ValidationError);
 		}
+
+		[Fact]
+		public void CopyKeepsVoicesNotSetYet()
+		{
+			Modification m = new Modification();
+			m.Identifier = "AIRLINE NEWAIR";
+			Voice voice = new Voice();
+			voice.Name = "Voice 3";
+			voice.Phrase = "Newair";
+			m.Voices.Add(voice);
+			Modification copy = m.Clone();
+			Assert.Equal("Newair", copy.Voices["Voice 3"].Phrase);
+			Assert.Equal("", copy.Voices["Voice 4"].Name);
+		}
+	}
+
+	/// <summary>
+	/// Tests that change the time zone of the tests' process run alone, after the others.
+	/// </summary>
+	[CollectionDefinition("Time zone", DisableParallelization = true)]
+	public class TimeZoneCollection
+	{
+	}
+
+	[Collection("Time zone")]
+	public class RequestTimeZoneTests
+	{
+		[Fact]
+		public void UnreviewedUploadRequestReadsBackBehindUtc()
+		{
+			// The upload server's request store, written and read where the time zone is behind UTC.
+			string zone = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", "America/New_York");
+			TimeZoneInfo.ClearCachedData();
+			try
+			{
+				Request request = new Request();
+				request.StateChangeTimeText = request.StateChangeTimeText;
+				Assert.Equal(DateTime.MinValue, request.StateChangeTime);
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
+		}
 	}
 }

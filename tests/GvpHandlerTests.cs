@@ -105,6 +105,19 @@ namespace EditVoicepack.Tests
 		}
 
 		[Fact]
+		public void UpdateWithAnAirportWritesAliasesThatReadBack()
+		{
+			GvpHandler original = new GvpHandler(gvpFile, fsDirectory);
+			GvpHandler.UpdateGvpFile(false, original, gvpFile, fsDirectory, new Modification[] {NewModification(original, "AIRPORT KXYZ")});
+
+			GvpHandler updated = ReadAsSimulator(gvpFile);
+			GvbIdentifier airport = updated.IdentifierCollection["AIRPORT KXYZ"];
+			Assert.NotNull(airport);
+			Assert.Same(airport, updated.IdentifierCollection["AGENT_NAME KXYZ"]);
+			AssertSameEntries(original, updated, true);
+		}
+
+		[Fact]
 		public void CancelledUpdateLeavesTheFileAsItWas()
 		{
 			byte[] before = File.ReadAllBytes(gvpFile);

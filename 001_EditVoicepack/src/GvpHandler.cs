@@ -463,6 +463,11 @@ namespace EditVoicepack
 			while(numEntries-- > 0){
 				GvbIdentifier identifier = new GvbIdentifier(br.ReadUInt32(), 
 					GvpHandler.ReadZeroTerminatedString(br));
+				// A record with an id already read is another name (alias) of that identifier.
+				if (lookupFromId.Contains(identifier.Id)){
+					lookupFromName.Add(identifier.Text.ToUpper(), lookupFromId[identifier.Id]);
+					continue;
+					}
 				lookupFromId.Add(identifier.Id, identifier);
 				lookupFromName.Add(identifier.Text.ToUpper(), identifier);
 				}

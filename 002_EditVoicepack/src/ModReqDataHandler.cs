@@ -359,7 +359,9 @@ namespace EditVoicepack {
             }
 
             set {
-                stateChangeTime = Convert.ToDateTime(value).ToUniversalTime();
+                // Read as UTC straight away: through local time, the minimum value falls below the
+                // range where the time zone is behind UTC.
+                stateChangeTime = DateTime.Parse(value, null, System.Globalization.DateTimeStyles.AdjustToUniversal);
             }
         }
     }

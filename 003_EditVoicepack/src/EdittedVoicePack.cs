@@ -323,7 +323,10 @@ namespace EditVoicepack
         {
             BinaryReader br = GetBinaryReader();
             br.BaseStream.Seek(offset, SeekOrigin.Begin);
-            if (!CheckMagicValue(br, "RIFF")) throw new FileLoadException("Parse error in the GVP file - wrong offset for WaveFile");
+            if (!CheckMagicValue(br, "RIFF")) {
+                br.Close();
+                throw new FileLoadException("Parse error in the GVP file - wrong offset for WaveFile");
+            }
             // The RIFF size field excludes the 8-byte tag and size, so a stored 36 means 44 bytes
             // are read from offset.
             int fileLength = (int) br.ReadUInt32();
@@ -891,7 +894,12 @@ namespace EditVoicepack
         {
             for (; numEntries-- > 0;) {
                 GvbIdentifier identifier = new GvbIdentifier(br.ReadUInt32(), GvpHandler.ReadZeroTerminatedString(br));
-                // A duplicate id or upper-cased text in the file makes Hashtable.Add throw.
+                // A record with an id already read is an alias of that identifier, as the writer
+                // stores aliases. A duplicate upper-cased text in the file makes Hashtable.Add throw.
+                if (lookupFromId.Contains(identifier.Id)) {
+                    lookupFromName.Add(identifier.Text.ToUpper(), lookupFromId[identifier.Id]);
+                    continue;
+                }
                 lookupFromId.Add(identifier.Id, identifier);
                 lookupFromName.Add(identifier.Text.ToUpper(), identifier);
             }

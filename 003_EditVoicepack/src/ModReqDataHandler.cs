@@ -52,8 +52,14 @@ namespace EditVoicepack
 					{
 						XmlSerializer serializer = new XmlSerializer( typeof( ModReqDataHandler ) );
 						Stream stream = dataFI.OpenRead();
-						modReqDataHandler = (ModReqDataHandler) serializer.Deserialize( stream );
-						stream.Close();
+						try
+						{
+							modReqDataHandler = (ModReqDataHandler) serializer.Deserialize( stream );
+						}
+						finally
+						{
+							stream.Close();
+						}
 					}
 					else
 					{
@@ -353,7 +359,9 @@ namespace EditVoicepack
 			// StateChangeTime is never set for a request that has not been reviewed. In that case
 			// this writes DateTime.MinValue, for example "0001-01-01T00:00:00Z".
 			get { return StateChangeTime.ToString( "yyyy-MM-ddTHH:mm:ssZ" ); }
-			set { stateChangeTime = Convert.ToDateTime( value ).ToUniversalTime(); }
+			// Read as UTC straight away: through local time, the minimum value falls below the
+			// range where the time zone is behind UTC.
+			set { stateChangeTime = DateTime.Parse( value, null, System.Globalization.DateTimeStyles.AdjustToUniversal ); }
 		}
 	}// ... of 'class Request'
 

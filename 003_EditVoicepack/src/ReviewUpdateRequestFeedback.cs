@@ -45,8 +45,14 @@ namespace EditVoicepack
 				{
 					XmlSerializer s = new XmlSerializer( typeof( ReviewUpdateRequestFeedbacks ) );
 					TextReader r = new StreamReader( directory + "\\" + Filename );
-					singleton = ( ReviewUpdateRequestFeedbacks ) s.Deserialize( r );
-					r.Close();
+					try
+					{
+						singleton = ( ReviewUpdateRequestFeedbacks ) s.Deserialize( r );
+					}
+					finally
+					{
+						r.Close();
+					}
 				}
 				catch
 				{

@@ -75,7 +75,15 @@ namespace EditVoicepack
 			m.Body = s.ToString();
 			
 			SmtpMail.SmtpServer = "smtp.xs4all.nl";
-			SmtpMail.Send( m );
+			// A send that fails (server unreachable, message refused) ends here: nothing waits on
+			// this thread, and an exception escaping it would end the whole process.
+			try
+			{
+				SmtpMail.Send( m );
+			}
+			catch
+			{
+			}
 		}
 
 		/// <summary>

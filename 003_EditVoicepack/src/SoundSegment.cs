@@ -40,7 +40,7 @@ namespace EditVoicepack
 			get { return variation;  }
 			set {
 				if (value < 0 || value > 15) {
-					throw new ArgumentOutOfRangeException("The variation must be between 0 and 15 (both inclusive)");
+					throw new ArgumentOutOfRangeException("value", "The variation must be between 0 and 15 (both inclusive)");
 				}
 				variation = value;
 				}

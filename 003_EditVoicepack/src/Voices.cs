@@ -62,8 +62,9 @@ namespace EditVoicepack
 		public Voices Clone() 
 		{
 			Voices clone = new Voices();
-			foreach (Voice voice in this)
-				clone.Add(voice.Clone());
+			// Slot by slot, so a slot that still holds the empty voice is copied as it is.
+			for (int index = 0; index < voices.Length; index++)
+				clone.voices[index] = voices[index].Clone();
 			return clone;
 		}
 		

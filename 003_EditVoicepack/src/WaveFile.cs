@@ -37,8 +37,14 @@ namespace EditVoicepack
         {
             Stream file = new System.IO.FileStream(path, System.IO.FileMode.Open,
                 System.IO.FileAccess.Read);
-            LoadFromStream(file);
-            file.Close();
+            try
+            {
+                LoadFromStream(file);
+            }
+            finally
+            {
+                file.Close();
+            }
         }
 
         public WaveFile(byte[] fileData)
@@ -297,7 +303,10 @@ namespace EditVoicepack
 
         public byte[] GetPCMWaveData()
         {
-            // An empty wave gives 0 - 1, which wraps to UInt32.MaxValue.
+            // The inclusive range 0 to SampleLength - 1 cannot describe an empty wave; start 1,
+            // end 0 gives a data chunk with no samples.
+            if (SampleLength == 0)
+                return GetPCMWaveData(1, 0);
             return GetPCMWaveData(0, SampleLength - 1);
         }
 
@@ -421,9 +430,9 @@ namespace EditVoicepack
                         short item = rawData[i][j],
                             nextItem = 0;
 
-                        // The next sample is read only for segments before the last and not from
-                        // the final pair; otherwise 0 is used.
-                        if (i < rawData.Length - 1 && j + 1 < rawData[i].Length - 1)
+                        // The next sample of the same segment; the loop stops before the last
+                        // sample, so there always is one.
+                        if (j + 1 < rawData[i].Length)
                             nextItem = rawData[i][j + 1];
 
                         if (item < 100 && item > -100 && nextItem < 100 && nextItem > -100)
