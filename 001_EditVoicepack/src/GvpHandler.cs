@@ -185,9 +185,11 @@ namespace EditVoicepack
 		internal byte[] ReadRiffFile(uint offset){
 			BinaryReader br = GetBinaryReader();
 			br.BaseStream.Seek(offset, SeekOrigin.Begin);
-			if (!CheckMagicValue(br, "RIFF"))
+			if (!CheckMagicValue(br, "RIFF")){
+				br.Close();
 				throw new System.IO.FileLoadException("Parse error in the " +
 					"GVP file - wrong offset for WaveFile");
+				}
 			// The RIFF length excludes the 8-byte "RIFF" tag and length field, so those are added
 			// back to take the whole chunk.
 			int len = (int)br.ReadUInt32();

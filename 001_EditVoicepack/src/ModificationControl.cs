@@ -429,8 +429,9 @@ namespace EditVoicepack
 				else
 				{
 					// This branch assumes the list has at least one item; Items[0] throws on an
-					// empty list.
+					// empty list. Selecting it loads its voice into the sound and phrase panel.
 					selectedVoice = listViewVoices.Items[0].Text;
+					listViewVoices.Items[0].Selected = true;
 					noVoices = true;
 				}
 

@@ -277,7 +277,12 @@ namespace EditVoicepack
 		/// </summary>
 		private void UpdateBufferBitmaps()
 		{
-			// Both buffers match the client size, which is why a resize rebuilds them.
+			// Both buffers match the client size, which is why a resize rebuilds them. The old ones
+			// are released first.
+			if(normalBufferImage != null)
+				normalBufferImage.Dispose();
+			if(selectedBufferImage != null)
+				selectedBufferImage.Dispose();
 			normalBufferImage = new Bitmap(ClientSize.Width, ClientSize.Height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 			selectedBufferImage = new Bitmap(ClientSize.Width, ClientSize.Height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 
@@ -387,7 +392,10 @@ namespace EditVoicepack
 					selectedPen.Dispose();
 					unselectedPen.Dispose();
 				}
+				smallFont.Dispose();
 			}
+			normalGraphics.Dispose();
+			selectedGraphics.Dispose();
 
 			UpdateBackgroundBitmap();
 		}
