@@ -387,13 +387,9 @@ namespace EditVoicepack
 					{
 						bool found = false;
 						short sample1 = rawData[i][j];
-						short sample2 = 0;
 						// The next sample of the same clip, also for the last clip: a start found
 						// at j makes j+1 a good end, so the end found below is never before it.
-						if(j+1 < rawData[i].Length)
-						{
-							sample2 = rawData[i][j+1];
-						}
+						short sample2 = rawData[i][j+1];
 						if(sample1 < 100 && sample1 > -100 && sample2 < 100 && sample2 > -100)
 						{
 							found = true;

@@ -427,12 +427,9 @@ namespace EditVoicepack
                     {
                         bool good = false; // Good start sample
 
-                        short item = rawData[i][j],
-                            nextItem = 0;
-
                         // The next sample of the same segment; the loop stops before the last
                         // sample, so there always is one.
-                        if (j + 1 < rawData[i].Length)
+                        short item = rawData[i][j],
                             nextItem = rawData[i][j + 1];
 
                         if (item < 100 && item > -100 && nextItem < 100 && nextItem > -100)
