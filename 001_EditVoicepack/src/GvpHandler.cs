@@ -80,26 +80,30 @@ namespace EditVoicepack
 
 		private void ReadHeader(){
 			BinaryReader br = this.GetBinaryReader();
-			headerData = br.ReadBytes(headerLength);
+			try {
+				headerData = br.ReadBytes(headerLength);
 
-			// Depending on the exact version of the GVP file, there may be another 
-			// header at the end of the file.  This is used by the SDK's gvptool, but 
-			// not by flightsimulator.  We use it however (primarily because it holds
-			// the end of the file, which is where we want to append new WAV files)
-			//
-			// Back up a bit and check to see if that's the case ...
-			br.BaseStream.Seek(-headerLength, SeekOrigin.End);
-			// A trailing "GVP " header overrides bytes 4..99 of the leading one; the first four
-			// bytes are kept as read.
-			if (CheckMagicValue(br, "GVP ")){
-				byte[] tmp = br.ReadBytes(headerLength - 4);
-				Array.Copy(tmp, 0, headerData, 4, tmp.Length);
+				// Depending on the exact version of the GVP file, there may be another 
+				// header at the end of the file.  This is used by the SDK's gvptool, but 
+				// not by flightsimulator.  We use it however (primarily because it holds
+				// the end of the file, which is where we want to append new WAV files)
+				//
+				// Back up a bit and check to see if that's the case ...
+				br.BaseStream.Seek(-headerLength, SeekOrigin.End);
+				// A trailing "GVP " header overrides bytes 4..99 of the leading one; the first four
+				// bytes are kept as read.
+				if (CheckMagicValue(br, "GVP ")){
+					byte[] tmp = br.ReadBytes(headerLength - 4);
+					Array.Copy(tmp, 0, headerData, 4, tmp.Length);
+					}
+
+				// New wave data is appended from here; header offset 88 plus the size at 84, e.g.
+				// 0x1000 + 0x20000 gives 0x21000.
+				writeStartOffset = WaveDataOffset + WaveDataSize;
 				}
-
-			// New wave data is appended from here; header offset 88 plus the size at 84, e.g.
-			// 0x1000 + 0x20000 gives 0x21000.
-			writeStartOffset = WaveDataOffset + WaveDataSize;
-			br.Close();
+			finally {
+				br.Close();
+				}
 			}
 
 		private uint WaveDataOffset	{ get { return ReadHeaderUInt(88);	} }

@@ -778,6 +778,7 @@ namespace EditVoicepack
 					if (key != null)
 					{
 						fsDirectory = (String)key.GetValue("EXE Path");
+						key.Close();
 						if (fsDirectory != null)
 						{
 							if (fsDirectory.Length > 0)
@@ -1253,6 +1254,7 @@ namespace EditVoicepack
 				updateVoicepackProgressForm.MainTitle = "Updating Flight Simulator Voicepack...";
 				updateVoicepackProgressForm.Load += new EventHandler(updateVoicepackProgressForm_Load);
 				updateVoicepackProgressForm.Cancel += new EventHandler(updateVoicepackProgressForm_Cancel);
+				DisableMenues();
 				SetStatusBarText(updateVoicepackProgressForm.MainTitle);
 				if (updateVoicepackCreateAccelerated || updateVoicepackRemoveAccelerated)
 				{
@@ -1750,30 +1752,44 @@ namespace EditVoicepack
 				// The update package is a four-byte "EDVP" header followed directly by a zip
 				// stream, so a reader has to skip those four bytes before unzipping.
 				Stream fileStream = File.Create(updateFile.FullName);
-				fileStream.WriteByte((byte)'E');
-				fileStream.WriteByte((byte)'D');
-				fileStream.WriteByte((byte)'V');
-				fileStream.WriteByte((byte)'P');
-				ICSharpCode.SharpZipLib.Zip.ZipOutputStream zipOut = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(fileStream); 
-				zipOut.SetLevel(9);
-				System.IO.BinaryReader reader = new System.IO.BinaryReader(temporaryUploadXmlFile.OpenRead());
-				Byte[] fileData = reader.ReadBytes((int)reader.BaseStream.Length);
-				reader.Close();
+				try
+				{
+					fileStream.WriteByte((byte)'E');
+					fileStream.WriteByte((byte)'D');
+					fileStream.WriteByte((byte)'V');
+					fileStream.WriteByte((byte)'P');
+					ICSharpCode.SharpZipLib.Zip.ZipOutputStream zipOut = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(fileStream); 
+					zipOut.SetLevel(9);
+					System.IO.BinaryReader reader = new System.IO.BinaryReader(temporaryUploadXmlFile.OpenRead());
+					Byte[] fileData;
+					try
+					{
+						fileData = reader.ReadBytes((int)reader.BaseStream.Length);
+					}
+					finally
+					{
+						reader.Close();
+					}
 
-				ICSharpCode.SharpZipLib.Zip.ZipEntry ze;
-				ze = new ICSharpCode.SharpZipLib.Zip.ZipEntry("EditVoicepack31Update.xml");
-				// The entry time and archive comment come from LastUpdate. Size and CRC are set
-				// before the entry is written.
-				ze.DateTime = LocalDataStorage.LastUpdate;
-				ze.Size = fileData.Length;
-				crc.Reset();
-				crc.Update(fileData);
-				ze.Crc = crc.Value;
-				zipOut.SetComment("Date:" + LocalDataStorage.LastUpdate.ToString("s"));
-				zipOut.PutNextEntry(ze);
-				zipOut.Write(fileData, 0, fileData.Length);
-				zipOut.Finish();
-				zipOut.Close();
+					ICSharpCode.SharpZipLib.Zip.ZipEntry ze;
+					ze = new ICSharpCode.SharpZipLib.Zip.ZipEntry("EditVoicepack31Update.xml");
+					// The entry time and archive comment come from LastUpdate. Size and CRC are set
+					// before the entry is written.
+					ze.DateTime = LocalDataStorage.LastUpdate;
+					ze.Size = fileData.Length;
+					crc.Reset();
+					crc.Update(fileData);
+					ze.Crc = crc.Value;
+					zipOut.SetComment("Date:" + LocalDataStorage.LastUpdate.ToString("s"));
+					zipOut.PutNextEntry(ze);
+					zipOut.Write(fileData, 0, fileData.Length);
+					zipOut.Finish();
+					zipOut.Close();
+				}
+				finally
+				{
+					fileStream.Close();
+				}
 			
 				//Activate the xml file:
 				FileInfo finalDestination = new FileInfo(lowerLevelPath + @"\" + sourceXmlFileName.Name);
@@ -1863,7 +1879,7 @@ namespace EditVoicepack
 
 		private void menuItemValidateDeletions_Click(object sender, System.EventArgs e)
 		{
-			LocalDataStorage.ValidateDeletions(@"\\fileserver.example\Inetpub\wwwroot\FlightSimulator\EditVoicepack\OldDataFiles");
+			LocalDataStorage.ValidateDeletions(@"\\fileserver.example\Inetpub\wwwroot\FlightSimulator\EditVoicepack31\OldDataFiles");
 		}
 
 	}

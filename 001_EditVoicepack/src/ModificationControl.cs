@@ -56,9 +56,9 @@ namespace EditVoicepack
 			for(int i = 0; i < ((CollectionBase)MainForm.GvpHandler.VoiceCollection).Count; i++)
 			{
 				string voiceName = MainForm.GvpHandler.VoiceCollection[i];
-				// The test picks the alphabetically first voice rather than the longest, and it
-				// indexes list items that may already be re-sorted.
-				if(longestVoice == (-1) || voiceName.CompareTo((listViewVoices.Items[longestVoice]).Text) < 0)
+				// The test picks the alphabetically first voice, the top of the sorted list. It
+				// compares by collection index, because list items may already be re-sorted.
+				if(longestVoice == (-1) || voiceName.CompareTo(MainForm.GvpHandler.VoiceCollection[longestVoice]) < 0)
 				{
 					longestVoice = i;
 				}
@@ -70,7 +70,13 @@ namespace EditVoicepack
 
 			if(longestVoice != (-1))
 			{
-				(listViewVoices.Items[longestVoice]).Selected = true;
+				foreach(ListViewItem voiceItem in listViewVoices.Items)
+				{
+					if((int)voiceItem.Tag == longestVoice)
+					{
+						voiceItem.Selected = true;
+					}
+				}
 
 			}
 
@@ -913,14 +919,13 @@ namespace EditVoicepack
 			if(ove.ShowDialog(this) == DialogResult.OK)
 			{
 				modification.IgnoredValidations = ove.IgnoredValidationErrors;
-				// The dialog is disposed only when OK is pressed.
-				ove.Dispose();
 				// Validation runs right away rather than delayed, so the display shows the new
 				// ignore list at once.
 				Validator.Validate(MainForm.GvpHandler, MainForm.LocalDataStorage);
 				UpdateValidateDisplay();
 				SetDirty(false);
 			}
+			ove.Dispose();
 		}
 
 		private void timer_Tick(object sender, System.EventArgs e)

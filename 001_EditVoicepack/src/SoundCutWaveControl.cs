@@ -233,6 +233,8 @@ namespace EditVoicepack
 			e.Graphics.DrawImage(normalBufferImage, 0, 0);
 			e.Graphics.Clip = selectionRegion;
 			e.Graphics.DrawImage(selectedBufferImage, 0, 0);
+			selectionRegion.Dispose();
+			notSelectedRegion.Dispose();
 		}
 
 		/// <summary>
@@ -266,8 +268,16 @@ namespace EditVoicepack
 
 			composedGraphics.Clip = selectionRegion;
 			composedGraphics.DrawImage(selectedBufferImage, 0, 0);
+			composedGraphics.Dispose();
+			selectionRegion.Dispose();
+			notSelectedRegion.Dispose();
 
+			Image previousBackgroundImage = BackgroundImage;
 			BackgroundImage = composedBitmap;
+			if(previousBackgroundImage != null)
+			{
+				previousBackgroundImage.Dispose();
+			}
 			Invalidate();
 		}
 

@@ -162,19 +162,25 @@ namespace EditVoicepack
         private void ReadHeader()
         {
             BinaryReader br = GetBinaryReader();
-            headerData = br.ReadBytes(headerLength);
-            // A trailing 100-byte block starting with "GVP " overrides header bytes 4 to 99. The
-            // first four bytes always come from the start of the file.
-            br.BaseStream.Seek(-1 * headerLength, SeekOrigin.End);
-            if (CheckMagicValue(br, "GVP "))
+            try
             {
-                byte[] moreHeaderData = br.ReadBytes(96);
-                Array.Copy(moreHeaderData, 0, headerData, 4, moreHeaderData.Length);
+                headerData = br.ReadBytes(headerLength);
+                // A trailing 100-byte block starting with "GVP " overrides header bytes 4 to 99. The
+                // first four bytes always come from the start of the file.
+                br.BaseStream.Seek(-1 * headerLength, SeekOrigin.End);
+                if (CheckMagicValue(br, "GVP "))
+                {
+                    byte[] moreHeaderData = br.ReadBytes(96);
+                    Array.Copy(moreHeaderData, 0, headerData, 4, moreHeaderData.Length);
+                }
+                // Everything past the wave data is regenerated on save. For example, wave data at
+                // offset 1000 with size 5000 gives 6000.
+                writeStartOffset = WaveDataOffset + WaveDataSize;
             }
-            // Everything past the wave data is regenerated on save. For example, wave data at
-            // offset 1000 with size 5000 gives 6000.
-            writeStartOffset = WaveDataOffset + WaveDataSize;
-            br.Close();
+            finally
+            {
+                br.Close();
+            }
         }
 
         /// <summary>
