@@ -7,7 +7,7 @@
 # servers' output (servers.log).
 set -e
 cd "$(dirname "$0")"
-dotnet build -v q -nologo 001_EditVoicepack/EditVoicepack.csproj
+dotnet build -v q -nologo EditVoicepack/EditVoicepack.csproj
 dotnet build -v q -nologo stubs/UpdateServer/UpdateServer.csproj
 dotnet build -v q -nologo stubs/UploadServer/UploadServer.csproj
 mkdir -p .run
@@ -27,4 +27,4 @@ servers="$servers $!"
 mono stubs/UploadServer/bin/Debug/net48/UploadServer.exe 18732 .run/ModReqData.xml >> .run/servers.log 2>&1 &
 servers="$servers $!"
 trap 'kill $servers' EXIT
-mono 001_EditVoicepack/bin/Debug/net48/EditVoicepack.exe "$@"
+mono EditVoicepack/bin/Debug/net48/EditVoicepack.exe "$@"

@@ -1,5 +1,5 @@
 // Stand-in for the maker's update web service (Update.asmx), which
-// 001_EditVoicepack/src/UpdateService/Reference.cs calls and which is absent here. A small HTTP
+// EditVoicepack/src/UpdateService/Reference.cs calls and which is absent here. A small HTTP
 // server on 127.0.0.1 that answers the proxy's two SOAP 1.1 calls (document/literal, Bare
 // parameters) and serves its news page. Nothing is canned; each answer is worked out from the
 // request:

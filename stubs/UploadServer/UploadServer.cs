@@ -1,5 +1,5 @@
 // Stand-in for the maker's upload web service (SendModificationRequest.asmx), which
-// 001_EditVoicepack/src/SendModificationService/SendModificationRequest.cs calls and which is
+// EditVoicepack/src/SendModificationService/SendModificationRequest.cs calls and which is
 // absent here. A small HTTP server on 127.0.0.1 that answers the proxy's two calls of the upload
 // wizard, SOAP 1.1 document/literal with Wrapped parameters, by handing them on to the project's
 // own request store, ModReqDataHandler (003_EditVoicepack/src/ModReqDataHandler.cs):

@@ -1,7 +1,7 @@
 /*
  * Stand-in for winmm.dll's sndPlaySound (the Windows sound device), for running
  * EditVoicepack under Mono. The program plays in-memory wave images only
- * (SoundPlayer in 001_EditVoicepack/src/EditVoicepack.cs):
+ * (SoundPlayer in EditVoicepack/src/SoundAndPhraseControl.cs):
  *     sndPlaySound(byte[] image, SND_MEMORY | SND_ASYNC [| SND_LOOP])   play / repeat
  *     sndPlaySound(null, 0)                                            stop
  * Instead of sounding, each play writes the wave image it is given to the file named
