@@ -1712,7 +1712,7 @@ namespace EditVoicepack
 				{
 					if (LocalDataStorage.DeletedModifications.Count > 0)
 					{
-						DeletedModification deletedMod = (DeletedModification)(LocalDataStorage.DeletedModifications[0]);
+						DeletedModification deletedMod = LocalDataStorage.DeletedModifications[0];
 						LocalDataStorage.DeletedModifications.Remove(deletedMod);
 						LocalDataStorage.Modifications.Remove(mod);
 						mod.GuidIdText = deletedMod.GuidIdText;
