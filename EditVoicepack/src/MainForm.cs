@@ -1631,7 +1631,7 @@ namespace EditVoicepack
 			String machine = "fileserver.example";
 			// Collects the sub-steps that have finished, so a failure message can say how far the
 			// upload got.
-			String data = "  Sanity Check\n";
+			String completedSteps = "  Sanity Check\n";
 
 			try
 			{
@@ -1650,14 +1650,14 @@ namespace EditVoicepack
 				// is touched.
 				modificationRequest.UpdateStates(requestFeedback);
 
-				data += "  Modification Request Tracking system updated\n";
+				completedSteps += "  Modification Request Tracking system updated\n";
 
 
 				// The share path is built once and used for all the steps below: backup, temporary
 				// upload, active data file and offline update packages.
-				String lowerLevelPath = String.Format(@"\\{0}\InetPub\wwwroot\FlightSimulator\EditVoicepack", machine);
+				String sharePath = String.Format(@"\\{0}\InetPub\wwwroot\FlightSimulator\EditVoicepack", machine);
 
-				lowerLevelPath += "31";
+				sharePath += "31";
 
 
 				DirectoryInfo backupDirectory;
@@ -1665,10 +1665,10 @@ namespace EditVoicepack
 				// taken, the loop repeats until the clock moves to a new second.
 				do
 				{
-					backupDirectory = new DirectoryInfo(lowerLevelPath + @"\OldDataFiles\" + DateTime.UtcNow.ToString("yyyy-MM-dd HHmmss"));
+					backupDirectory = new DirectoryInfo(sharePath + @"\OldDataFiles\" + DateTime.UtcNow.ToString("yyyy-MM-dd HHmmss"));
 				} while (backupDirectory.Exists);
 				backupDirectory.Create();
-				data += "  Create backup directory: " + backupDirectory + "\n";
+				completedSteps += "  Create backup directory: " + backupDirectory + "\n";
 				FileInfo sourceXmlFileName = new FileInfo(XmlDirectory + @"\EditVoicepackData.xml");
 				
 
@@ -1726,20 +1726,20 @@ namespace EditVoicepack
 				OnDirtyChanged(localDataStorage.Dirty);
 
 				sourceXmlFileName.CopyTo(backupDirectory.FullName + @"\" + sourceXmlFileName.Name);
-				data += "  Copy files to backup directory\n";
+				completedSteps += "  Copy files to backup directory\n";
 
 
 				// The data file is first copied under a temporary name and only moved into its
 				// active name after the update package is built. Until then the old active file
 				// stays in place.
-				String filenameTempUpload = lowerLevelPath + @"\TemporaryUploadFile.xml";
+				String filenameTempUpload = sharePath + @"\TemporaryUploadFile.xml";
 				FileInfo temporaryUploadXmlFile = new FileInfo(filenameTempUpload);
 				sourceXmlFileName.CopyTo(temporaryUploadXmlFile.FullName, true);
-				data += "  Source file copied to server directory\n";
+				completedSteps += "  Source file copied to server directory\n";
 
 
 
-				DirectoryInfo offlineUpdates = new DirectoryInfo(lowerLevelPath + @"\OfflineUpdates");
+				DirectoryInfo offlineUpdates = new DirectoryInfo(sharePath + @"\OfflineUpdates");
 				offlineUpdates.Create();
 				FileInfo updateFile = new FileInfo(offlineUpdates.FullName + @"\Temp.deleteme");
 				if (updateFile.Exists)
@@ -1792,7 +1792,7 @@ namespace EditVoicepack
 				}
 			
 				//Activate the xml file:
-				FileInfo finalDestination = new FileInfo(lowerLevelPath + @"\" + sourceXmlFileName.Name);
+				FileInfo finalDestination = new FileInfo(sharePath + @"\" + sourceXmlFileName.Name);
 				// FileInfo.MoveTo throws if the destination exists, so any earlier file is deleted
 				// first.
 				if (finalDestination.Exists)
@@ -1800,7 +1800,7 @@ namespace EditVoicepack
 					finalDestination.Delete();
 				}
 				temporaryUploadXmlFile.MoveTo(finalDestination.FullName);
-				data += "  Source xml file is now active\n";
+				completedSteps += "  Source xml file is now active\n";
 				
 				//Activate the update file:
 				FileInfo finalUpdateDestination = new FileInfo(
@@ -1815,7 +1815,7 @@ namespace EditVoicepack
 			}
 			catch(System.Exception ex)
 			{
-				MessageBox.Show(this, "The update failed after completing the following sub tasks: \n" + data + "\n\n" + ex.Message + "\n\n" + ex.StackTrace);
+				MessageBox.Show(this, "The update failed after completing the following sub tasks: \n" + completedSteps + "\n\n" + ex.Message + "\n\n" + ex.StackTrace);
 			}
 			
 			// Runs on both success and failure because Request fields may already have been
