@@ -49,18 +49,18 @@ namespace EditVoicepack
 		{
 			InitializeComponent();
 
-			int longestVoice = -1;
+			int firstVoiceIndex = -1;
 
 			// Tag keeps each voice's index in the handler's collection, because the list view
 			// sorts its items by name.
-			for(int i = 0; i < ((CollectionBase)MainForm.GvpHandler.VoiceCollection).Count; i++)
+			for(int i = 0; i < MainForm.GvpHandler.VoiceCollection.Count; i++)
 			{
 				string voiceName = MainForm.GvpHandler.VoiceCollection[i];
 				// The test picks the alphabetically first voice, the top of the sorted list. It
 				// compares by collection index, because list items may already be re-sorted.
-				if(longestVoice == (-1) || voiceName.CompareTo(MainForm.GvpHandler.VoiceCollection[longestVoice]) < 0)
+				if(firstVoiceIndex == (-1) || voiceName.CompareTo(MainForm.GvpHandler.VoiceCollection[firstVoiceIndex]) < 0)
 				{
-					longestVoice = i;
+					firstVoiceIndex = i;
 				}
 
 				ListViewItem voiceItem = new ListViewItem(voiceName);
@@ -68,11 +68,11 @@ namespace EditVoicepack
 				listViewVoices.Items.Add(voiceItem);
 			}
 
-			if(longestVoice != (-1))
+			if(firstVoiceIndex != (-1))
 			{
 				foreach(ListViewItem voiceItem in listViewVoices.Items)
 				{
-					if((int)voiceItem.Tag == longestVoice)
+					if((int)voiceItem.Tag == firstVoiceIndex)
 					{
 						voiceItem.Selected = true;
 					}
@@ -424,7 +424,7 @@ namespace EditVoicepack
 				textBoxAuthor.Enabled = allowEditing;
 				checkBoxForceVariation.Enabled = allowEditing;
 
-				bool noVoices = false;
+				bool noVoiceSelected = false;
 
 				string selectedVoice;
 				
@@ -438,10 +438,10 @@ namespace EditVoicepack
 					// empty list. Selecting it loads its voice into the sound and phrase panel.
 					selectedVoice = listViewVoices.Items[0].Text;
 					listViewVoices.Items[0].Selected = true;
-					noVoices = true;
+					noVoiceSelected = true;
 				}
 
-				if(!noVoices)
+				if(!noVoiceSelected)
 				{
 					SoundAndPhraseControl.SetData(this, selectedVoice, allowEditing);
 				}
@@ -517,7 +517,7 @@ namespace EditVoicepack
 			
 			modification.IdentifierName = textBoxIdentifier.Text;
 
-			((ModificationTreeNode)(MainForm.TheMainForm.MainTreeView.SelectedNode)).ChangeText(textBoxIdentifier.Text);
+			((ModificationTreeNode)MainForm.TheMainForm.MainTreeView.SelectedNode).ChangeText(textBoxIdentifier.Text);
 
 			PerformValidate();
 		}
@@ -807,9 +807,9 @@ namespace EditVoicepack
 					{
 						SoundSegment targetSoundSegment = sourceSoundSegment.Clone();
 						targetVoice.SoundSegments.Add(targetSoundSegment);
-						GvbIdentifier i = MainForm.GvpHandler.IdentifierCollection[sourceSoundSegment.Identifier];
-						WaveFile sourceWaveFile = new WaveFile(i[sourceSoundSegment.Variation][MainForm.GvpHandler.VoiceCollection[sourceVoice.Name]].WaveFileData);
-						WaveFile targetWaveFile = new WaveFile(i[sourceSoundSegment.Variation][MainForm.GvpHandler.VoiceCollection[targetVoice.Name]].WaveFileData);
+						GvbIdentifier identifier = MainForm.GvpHandler.IdentifierCollection[sourceSoundSegment.Identifier];
+						WaveFile sourceWaveFile = new WaveFile(identifier[sourceSoundSegment.Variation][MainForm.GvpHandler.VoiceCollection[sourceVoice.Name]].WaveFileData);
+						WaveFile targetWaveFile = new WaveFile(identifier[sourceSoundSegment.Variation][MainForm.GvpHandler.VoiceCollection[targetVoice.Name]].WaveFileData);
 
 						// to account for a bug in PCM to ADPCM conversion, always assign zeroes to the first sample first
 						targetSoundSegment.StartSample = 0;
@@ -913,19 +913,19 @@ namespace EditVoicepack
 
 		private void buttonValidation_Click(object sender, System.EventArgs e)
 		{
-			IgnoreValidationErrorsForm ove = new IgnoreValidationErrorsForm();
-			ove.IgnoredValidationErrors = modification.IgnoredValidations;
-			ove.ValidationErrors = modification.ValidationViolations;
-			if(ove.ShowDialog(this) == DialogResult.OK)
+			IgnoreValidationErrorsForm ignoreErrorsForm = new IgnoreValidationErrorsForm();
+			ignoreErrorsForm.IgnoredValidationErrors = modification.IgnoredValidations;
+			ignoreErrorsForm.ValidationErrors = modification.ValidationViolations;
+			if(ignoreErrorsForm.ShowDialog(this) == DialogResult.OK)
 			{
-				modification.IgnoredValidations = ove.IgnoredValidationErrors;
+				modification.IgnoredValidations = ignoreErrorsForm.IgnoredValidationErrors;
 				// Validation runs right away rather than delayed, so the display shows the new
 				// ignore list at once.
 				Validator.Validate(MainForm.GvpHandler, MainForm.LocalDataStorage);
 				UpdateValidateDisplay();
 				SetDirty(false);
 			}
-			ove.Dispose();
+			ignoreErrorsForm.Dispose();
 		}
 
 		private void timer_Tick(object sender, System.EventArgs e)
