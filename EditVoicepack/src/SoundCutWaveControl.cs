@@ -173,7 +173,7 @@ namespace EditVoicepack
 				originalWaveFile = new WaveFile(path);
 				// The fields are set directly, skipping the property checks, because the old
 				// selection may not fit the new wave.
-				selectionEnd = (uint)originalWaveFile.SampleLength - 1;
+				selectionEnd = originalWaveFile.SampleLength - 1;
 				selectionStart = 0;
 			}
 
@@ -197,7 +197,7 @@ namespace EditVoicepack
 			else
 			{
 				originalWaveFile = new WaveFile(waveFileData);
-				selectionEnd = (uint)originalWaveFile.SampleLength - 1;
+				selectionEnd = originalWaveFile.SampleLength - 1;
 				selectionStart = 0;
 			}
 
@@ -459,7 +459,7 @@ namespace EditVoicepack
 				// SelectionEnd, so the start-before-end check and the change event apply.
 				if(originalWaveFile != null) {
 					if(value == -1) {
-						SelectionEnd = (uint)originalWaveFile.SampleLength - 1;
+						SelectionEnd = originalWaveFile.SampleLength - 1;
 					} else {
 						SelectionEnd = originalWaveFile.WaveMarkers[value].Position;
 					}
@@ -652,7 +652,7 @@ namespace EditVoicepack
 		/// </summary>
 		private void menuItemSetEnd_Click(object sender, System.EventArgs e)
 		{
-			SelectionEnd = (uint)rightClickSampleIndex;
+			SelectionEnd = rightClickSampleIndex;
 		}
 
 		/// <summary>
@@ -660,7 +660,7 @@ namespace EditVoicepack
 		/// </summary>
 		private void menuItemSetStart_Click(object sender, System.EventArgs e)
 		{
-			SelectionStart = (uint)rightClickSampleIndex;
+			SelectionStart = rightClickSampleIndex;
 		}
 
 		#endregion
@@ -769,12 +769,12 @@ namespace EditVoicepack
 				// so it never passes the end.
 				if(IsOverControl(e))
 				{
-					uint var = GetSampleIndexFromPixel(e.X);
-					if(var > selectionEnd)
-						var = selectionEnd;
+					uint sampleIndex = GetSampleIndexFromPixel(e.X);
+					if(sampleIndex > selectionEnd)
+						sampleIndex = selectionEnd;
 
 					uint oldStartPoint = selectionStart;
-					selectionStart = var;
+					selectionStart = sampleIndex;
 					if(oldStartPoint != selectionStart && WaveSelectionChanged != null)
 						WaveSelectionChanged(this);
 				}
@@ -794,12 +794,12 @@ namespace EditVoicepack
 			{
 				if(IsOverControl(e))
 				{
-					uint var = GetSampleIndexFromPixel(e.X);
-					if(var < selectionStart)
-						var = selectionStart;
+					uint sampleIndex = GetSampleIndexFromPixel(e.X);
+					if(sampleIndex < selectionStart)
+						sampleIndex = selectionStart;
 
 					uint oldEndPoint = selectionEnd;
-					selectionEnd = var;
+					selectionEnd = sampleIndex;
 					if(oldEndPoint != selectionEnd && WaveSelectionChanged != null)
 						WaveSelectionChanged(this);
 				}
@@ -815,32 +815,32 @@ namespace EditVoicepack
 
 			if(draggingMarker >= 0)
 			{
-				uint var = draggingPosition;
+				uint sampleIndex = draggingPosition;
 				if(IsOverControl(e))
 				{
-					var = GetSampleIndexFromPixel(e.X);
+					sampleIndex = GetSampleIndexFromPixel(e.X);
 
 					// The dragged marker will not take a sample already used by another marker and
 					// stays at its starting position instead.
 					for(int i = 0; i < originalWaveFile.WaveMarkers.Count; i++)
 					{
-						if(i != draggingMarker && originalWaveFile.WaveMarkers[i].Position == var)
+						if(i != draggingMarker && originalWaveFile.WaveMarkers[i].Position == sampleIndex)
 						{
-							var = draggingOriginalPosition;
+							sampleIndex = draggingOriginalPosition;
 							break;
 						}
 					}
 				}
 				else
 				{
-					var = draggingOriginalPosition;
+					sampleIndex = draggingOriginalPosition;
 				}
 
 				// Rebuilding the buffers redraws the whole wave, so it is done only when the drag
 				// position actually changes.
-				if(var != draggingPosition)
+				if(sampleIndex != draggingPosition)
 				{
-					draggingPosition = var;
+					draggingPosition = sampleIndex;
 					UpdateBufferBitmaps();
 				}
 			}
@@ -953,7 +953,7 @@ namespace EditVoicepack
 					// Start is set first. 0 always passes the start check, and then the end can be
 					// set to the last sample without tripping the end check.
 					SelectionStart = 0;
-					SelectionEnd = (uint)(originalWaveFile.SampleLength) - 1;
+					SelectionEnd = originalWaveFile.SampleLength - 1;
 					UpdateBackgroundBitmap();
 				}
 			}
