@@ -17,20 +17,20 @@ namespace EditVoicepack
 
 		#region Private member data
 		
-		private PerformValidationDelegate d;
+		private PerformValidationDelegate performValidation;
 
 		#region Private event accessor methods
 
 		/// <summary>
-		/// Subscribers are kept in d, which is raised after segments are appended, deleted or the
+		/// Subscribers are kept in performValidation, which is raised after segments are appended, deleted or the
 		/// phrase changes. Add and remove are synchronized on the instance.
 		/// </summary>
 		internal event PerformValidationDelegate PerformValidation
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			add   {d += value;}
+			add   {performValidation += value;}
 			[MethodImpl(MethodImplOptions.Synchronized)]
-			remove {d -= value;}
+			remove {performValidation -= value;}
 		}
 
 		#endregion
@@ -391,8 +391,8 @@ namespace EditVoicepack
 			voice.SoundSegments.Add(segment);
 			SetDirty();
 			UpdateMarkerWaveDisplay();
-			if (d != null)
-				d(this);
+			if (performValidation != null)
+				performValidation(this);
 		}
 
 		private void textBoxPhrase_TextChanged(object sender, System.EventArgs e)
@@ -416,8 +416,8 @@ namespace EditVoicepack
 			// Only marker editing availability depends on the phrase, so the combined wave is not
 			// rebuilt.
 			UpdateMarkerWaveDisplay(true);
-			if (d != null)
-				d(this);
+			if (performValidation != null)
+				performValidation(this);
 		}
 		
 		private void OnWaveSelectionChanged(object sender)
@@ -493,8 +493,8 @@ namespace EditVoicepack
 
 			SetDirty();
 			UpdateMarkerWaveDisplay();
-			if (d != null)
-				d(this);
+			if (performValidation != null)
+				performValidation(this);
 		}
 
 		/// <summary>
@@ -717,7 +717,7 @@ namespace EditVoicepack
 		const int SND_LOOP =			8;
   
 		[DllImport("winmm.dll") ] 
-		private static extern bool sndPlaySound(byte[] pbyte, int param);
+		private static extern bool sndPlaySound(byte[] sound, int flags);
 
 		private static RepeatPlayStoppedDelegate stopCallback;
 
