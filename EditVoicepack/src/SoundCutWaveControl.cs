@@ -476,16 +476,16 @@ namespace EditVoicepack
 		/// </summary>
 		private void ContextMenu_Popup(object sender, System.EventArgs e)
 		{
-			bool canSetEnd = false, canSetStart = false;
+			bool canSetStart = false, canSetEnd = false;
 			if(originalWaveFile != null)
 			{
 				// The sample under the mouse is stored when the menu opens, so the menu handlers
 				// act on the point that was right-clicked and not where the mouse is on click.
 				rightClickSampleIndex = GetSampleIndexFromPixel(PointToClient(Control.MousePosition).X);
 				if(rightClickSampleIndex < selectionEnd)
-					canSetEnd = true;
-				if(rightClickSampleIndex > selectionStart)
 					canSetStart = true;
+				if(rightClickSampleIndex > selectionStart)
+					canSetEnd = true;
 			}
 
 			contextMenu.MenuItems.Clear();
@@ -500,8 +500,8 @@ namespace EditVoicepack
 				// Item 0 sets the start, so it is enabled only when the clicked sample is before
 				// the current end. Item 1 sets the end and needs the sample to be after the start.
 				// This keeps start <= end.
-				contextMenu.MenuItems[0].Enabled = canSetEnd;
-				contextMenu.MenuItems[1].Enabled = canSetStart;
+				contextMenu.MenuItems[0].Enabled = canSetStart;
+				contextMenu.MenuItems[1].Enabled = canSetEnd;
 
 				addedItem = true;
 			}
