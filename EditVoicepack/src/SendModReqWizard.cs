@@ -48,7 +48,7 @@ namespace EditVoicepack {
             this.Text = "Server Update Wizard";
             // The pages work on this copy, so changes made during the wizard never alter the
             // instance the caller passed in. The Modification property exposes the copy.
-            this.modification = (Modification)modification.Clone();
+            this.modification = modification.Clone();
             this.isCustom = isCustom;
 
             // Add all wizard pages, in the correct order.
