@@ -98,8 +98,7 @@ namespace EditVoicepack.UpdateService {
         {
             // The cast assumes an HTTP or HTTPS Url. Any other scheme returns a
             // non-HttpWebResponse and throws InvalidCastException here.
-            HttpWebResponseDecompressed webResponse = new HttpWebResponseDecompressed((System.Net.HttpWebResponse)base.GetWebResponse(request));
-            return webResponse;
+            return new HttpWebResponseDecompressed((System.Net.HttpWebResponse)base.GetWebResponse(request));
         }
         
         /// <summary>
@@ -108,8 +107,7 @@ namespace EditVoicepack.UpdateService {
         /// </summary>
         protected override System.Net.WebResponse GetWebResponse(System.Net.WebRequest request, System.IAsyncResult result) 
         {
-            HttpWebResponseDecompressed webResponse = new HttpWebResponseDecompressed((System.Net.HttpWebResponse)base.GetWebResponse(request, result));
-            return webResponse;
+            return new HttpWebResponseDecompressed((System.Net.HttpWebResponse)base.GetWebResponse(request, result));
         }
     }
 
