@@ -238,8 +238,8 @@ namespace EditVoicepack
             }
             if (errorString == "")
             {
-                SendModReqWizard body = new SendModReqWizard(this.Modification, IsCustom);
-                body.ShowDialog();
+                SendModReqWizard wizard = new SendModReqWizard(this.Modification, IsCustom);
+                wizard.ShowDialog();
             }
             else
             {
