@@ -169,8 +169,8 @@ namespace EditVoicepack
                     if (mnode != null)
                     {
                         gnode = mnode.Parent as GroupTreeNode;
-                        string guid = gnode.Group.GuidIdText + "|" + mnode.Modification.GuidIdText;
-                        if (guid == selectedId)
+                        string nodeId = gnode.Group.GuidIdText + "|" + mnode.Modification.GuidIdText;
+                        if (nodeId == selectedId)
                         {
                             foundSelected = true;
                             this.SelectedNode = mnode;
