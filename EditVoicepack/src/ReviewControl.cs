@@ -481,10 +481,10 @@ namespace EditVoicepack
 			// kept for Accept Groups. Each path is the group names joined with "/", root first.
 			foreach(GroupReference gr in modification.GroupReferences)
 			{
-				Group[] pathsToGroup = MainForm.LocalDataStorage.GroupsRoot.Items.GetPathToGroup(gr.GuidId);
+				Group[] pathToGroup = MainForm.LocalDataStorage.GroupsRoot.Items.GetPathToGroup(gr.GuidId);
 				string path = "";
 				bool isValidGroup = true;
-				foreach(Group g in pathsToGroup)
+				foreach(Group g in pathToGroup)
 				{
 					if(path.Length > 0)
 					{
