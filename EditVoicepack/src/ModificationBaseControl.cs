@@ -148,7 +148,7 @@ namespace EditVoicepack
 			this.commentTextBox.Size = new System.Drawing.Size(528, 20);
 			this.commentTextBox.TabIndex = 5;
 			this.commentTextBox.Text = "textBox2";
-			this.commentTextBox.TextChanged += new System.EventHandler(this.atcDisplayTextBox_TextChanged);
+			this.commentTextBox.TextChanged += new System.EventHandler(this.commentTextBox_TextChanged);
 			// 
 			// forceVariationCheckbox
 			// 
@@ -311,7 +311,7 @@ namespace EditVoicepack
 				MainForm.IsDirty = true;
 		}
 
-		private void atcDisplayTextBox_TextChanged(object sender, System.EventArgs e)
+		private void commentTextBox_TextChanged(object sender, System.EventArgs e)
 		{
 			modificationBase.Comment = commentTextBox.Text;
 
@@ -455,7 +455,7 @@ namespace EditVoicepack
 				// Throws if the stored variation is above the spin box Maximum of 15.
 				variationNumber.Value = modificationBase.PhraseVariation;
 
-				mainForm = (MainForm)(modificationBase.TreeView.GetContainerControl());
+				mainForm = (MainForm)modificationBase.TreeView.GetContainerControl();
 
 				// Add the voices only the first time
 				if (voicesListView.Items.Count == 0)
