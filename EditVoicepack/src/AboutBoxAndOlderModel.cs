@@ -587,12 +587,12 @@ namespace EditVoicepack {
 		/// Returns defaultValue (null by default) when the attribute is absent.
 		/// </summary>
 		static private string GetXmlAttribute(XmlNode node, string attribute, string defaultValue) {
-			XmlNode node2 = node.Attributes.GetNamedItem(attribute);
-			if (node2 == null) {
+			XmlNode attributeNode = node.Attributes.GetNamedItem(attribute);
+			if (attributeNode == null) {
 				return defaultValue;
 			}
 			else {
-				return node2.Value;
+				return attributeNode.Value;
 			}
 		}		
 
@@ -745,22 +745,22 @@ namespace EditVoicepack {
 		public SoundSegment Clone(int newVoice) {
 			SoundSegment newObj = new SoundSegment(identifier, variation, newVoice, startSample, endSample);
 
-			// oldFileData holds the target voice's recording (newVoice) and newFileData holds this
+			// targetWave holds the target voice's recording (newVoice) and sourceWave holds this
 			// segment's own voice, so the scale factor is target length over source length.
-			WaveFile oldFileData = new WaveFile(FlatSoundItem.GetWaveData(newVoice));
-			WaveFile newFileData = new WaveFile(this.FlatSoundItem.GetWaveData(voice));
+			WaveFile targetWave = new WaveFile(FlatSoundItem.GetWaveData(newVoice));
+			WaveFile sourceWave = new WaveFile(this.FlatSoundItem.GetWaveData(voice));
 
 			// Maps the segment onto the other voice's recording by scaling with the ratio of
 			// sample counts. The end is treated as inclusive, so endSample + 1 is scaled and 1 is
 			// taken back off. For example, with 1000 samples in this voice and 2000 in the other,
 			// an end of 499 becomes 2000*500/1000 - 1 = 999 and a start of 250 becomes 500. The
 			// ulong cast keeps the product from overflowing uint.
-			newObj.endSample = (uint)((ulong)oldFileData.SampleLength * (endSample + 1) / newFileData.SampleLength) - 1;			
-			newObj.startSample = (uint)((ulong)oldFileData.SampleLength * startSample / newFileData.SampleLength);
+			newObj.endSample = (uint)((ulong)targetWave.SampleLength * (endSample + 1) / sourceWave.SampleLength) - 1;			
+			newObj.startSample = (uint)((ulong)targetWave.SampleLength * startSample / sourceWave.SampleLength);
 
 			// sanity check, if off the end of the sample - off with the head
-			if (newObj.endSample > oldFileData.SampleLength - 1) {
-				newObj.endSample = oldFileData.SampleLength - 1;
+			if (newObj.endSample > targetWave.SampleLength - 1) {
+				newObj.endSample = targetWave.SampleLength - 1;
 			}
 			
 			if (newObj.startSample > newObj.EndSample) {
