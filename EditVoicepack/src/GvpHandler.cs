@@ -268,13 +268,13 @@ namespace EditVoicepack
 
 			// Structure updates are applied only after every modification has been compressed, so
 			// a failure while encoding leaves the collections untouched.
-			foreach (StupidMergeThingy thingy in pendingDataStructureUpdates){
+			foreach (PendingVariationUpdate update in pendingDataStructureUpdates){
 				// A variation of 0xff, or any index past the end, appends a new variation; a
 				// smaller index replaces the existing one.
-				if (thingy.variation >= thingy.identifier.Count)
-					thingy.identifier.AddVariation(thingy.soundAndPhraseList);
+				if (update.variation >= update.identifier.Count)
+					update.identifier.AddVariation(update.soundAndPhraseList);
 				else
-					thingy.identifier[thingy.variation] = new GvbVariation(thingy.soundAndPhraseList);
+					update.identifier[update.variation] = new GvbVariation(update.soundAndPhraseList);
 				}
 
 			FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.ReadWrite);
@@ -445,16 +445,16 @@ namespace EditVoicepack
 			if (!m.UseVariation)
 				variation = 0xff;
 			pendingStructureUpdates.Add(
-				new StupidMergeThingy(identifier, variation, soundAndPhraseList));
+				new PendingVariationUpdate(identifier, variation, soundAndPhraseList));
 			return currentEndOfFile;
 			}
 		}
 
-	internal struct StupidMergeThingy{
+	internal struct PendingVariationUpdate{
 		public GvbIdentifier identifier;
 		public int variation;
 		public GvbSoundAndPhrase[] soundAndPhraseList;
-		public StupidMergeThingy(GvbIdentifier identifier, int variation, GvbSoundAndPhrase[] soundAndPhraseList){
+		public PendingVariationUpdate(GvbIdentifier identifier, int variation, GvbSoundAndPhrase[] soundAndPhraseList){
 			this.identifier = identifier;
 			this.variation = variation;
 			this.soundAndPhraseList = soundAndPhraseList;
