@@ -138,8 +138,8 @@ namespace EditVoicepack
 
 			// read variable array
 			uint[] variables = new uint[(int)countOfIdentifiers];
-			for (int voiceCount = 0; voiceCount < variables.Length; voiceCount++)
-				variables[voiceCount] = br.ReadUInt32();
+			for (int counter = 0; counter < variables.Length; counter++)
+				variables[counter] = br.ReadUInt32();
 			// The variable array is followed by one uint per variable that is skipped here; the
 			// writer fills that block with pointers to a single placeholder string.
 			br.BaseStream.Seek(countOfIdentifiers * 4, SeekOrigin.Current);
@@ -147,11 +147,11 @@ namespace EditVoicepack
 
 			// read phrase + offset array, use a rectangle
 			uint[] phraseArray = new uint[countOfIdentifiers*2*VoiceCollection.Count];
-			for (int voiceCount = 0; voiceCount < phraseArray.Length; voiceCount++)
-				phraseArray[voiceCount] = br.ReadUInt32();
+			for (int counter = 0; counter < phraseArray.Length; counter++)
+				phraseArray[counter] = br.ReadUInt32();
 
-			for (int svSectorCounter = 0; svSectorCounter<countOfIdentifiers; svSectorCounter++){
-				int rowKey = svSectorCounter * 2 * VoiceCollection.Count;
+			for (int variableIndex = 0; variableIndex<countOfIdentifiers; variableIndex++){
+				int rowKey = variableIndex * 2 * VoiceCollection.Count;
 				GvbSoundAndPhrase[] row = new GvbSoundAndPhrase[VoiceCollection.Count];
 				for (int voiceCount = 0; voiceCount < VoiceCollection.Count; voiceCount++){
 					// The phrase offset may be zero, in which case ReadZeroTerminatedString sees
@@ -164,8 +164,8 @@ namespace EditVoicepack
 					}
 				// A variable packs the identifier in the upper 28 bits and the variation in the
 				// low 4, so 0x4013 is identifier 0x401, variation 3.
-				uint identifier = variables[svSectorCounter] >> 4;
-				uint variation	= variables[svSectorCounter] & 0xf;
+				uint identifier = variables[variableIndex] >> 4;
+				uint variation	= variables[variableIndex] & 0xf;
 				// Variations must arrive in ascending order per identifier, otherwise AddVariation
 				// throws.
 				identifierCollection[identifier].AddVariation(variation, row);
@@ -325,11 +325,11 @@ namespace EditVoicepack
 						continue;
 					uint variable = (identifier.Id<<4) + (uint)counter;
 					variablesToUpdate[variable] = variation;
-					foreach (GvbSoundAndPhrase fourthLevel in variation){
+					foreach (GvbSoundAndPhrase soundAndPhrase in variation){
 						// Identical phrase texts are written once and shared by offset.
-						if (phrases[fourthLevel.Phrase] == null){
-							phrases[fourthLevel.Phrase] = (uint)bw.BaseStream.Position;
-							WriteZeroTerminatedString(bw, fourthLevel.Phrase);
+						if (phrases[soundAndPhrase.Phrase] == null){
+							phrases[soundAndPhrase.Phrase] = (uint)bw.BaseStream.Position;
+							WriteZeroTerminatedString(bw, soundAndPhrase.Phrase);
 							}
 						}
 					}
@@ -409,7 +409,7 @@ namespace EditVoicepack
 			bw.Write((uint)(NumberOfWaveFiles + pendingWaveWrites.Count));
 			// Both wave totals grow from the original header values, which only holds because the
 			// file was truncated back to the original wave data first.
-			bw.Write((uint)(WaveDataSize + writtenWateBytes));
+			bw.Write(WaveDataSize + writtenWateBytes);
 			bw.Close();
 			}
 
