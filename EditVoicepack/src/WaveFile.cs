@@ -186,8 +186,8 @@ namespace EditVoicepack
 
 			br.ReadInt32(); // Chunk length
 
-			int t = 0;
-			while(t < SampleLength)
+			int sampleIndex = 0;
+			while(sampleIndex < SampleLength)
 			{
 				byte coef_idx = br.ReadByte();
 				if(coef_idx >= coefList.Length)
@@ -199,11 +199,11 @@ namespace EditVoicepack
 				short sample1 = br.ReadInt16();
 				short sample2 = br.ReadInt16();
 
-				// Each block header yields two ready samples, the older one (sample2) first. The t
+				// Each block header yields two ready samples, the older one (sample2) first. The sampleIndex
 				// checks stop the last, padded block from writing past the sample count taken from
 				// the fact chunk.
-				if(t < SampleLength) data[t++] = sample2;
-				if(t < SampleLength) data[t++] = sample1;
+				if(sampleIndex < SampleLength) data[sampleIndex++] = sample2;
+				if(sampleIndex < SampleLength) data[sampleIndex++] = sample1;
 
 				for(int i=0; i<samplesPerBlock-2; i++)
 				{
@@ -242,7 +242,7 @@ namespace EditVoicepack
 						delta = 16;
 					}
 
-					if(t < SampleLength) data[t++] = (short)sample;
+					if(sampleIndex < SampleLength) data[sampleIndex++] = (short)sample;
 
 					sample2 = sample1;
 					sample1 = (short)sample;
@@ -493,7 +493,7 @@ namespace EditVoicepack
 			w.Write((ushort)4);
 			w.Write((ushort)32);
 
-			w.Write((ushort)samplesPerBlock);
+			w.Write(samplesPerBlock);
 			w.Write((ushort)7);
 			short[] coefTable = new short[] {256, 0, 512, -256, 0, 0, 192, 64, 240, 0, 460, -208, 392, -232};
 			foreach(short s in coefTable)
