@@ -294,7 +294,7 @@ namespace EditVoicepack
 
 			// Okay so now the fun begins ... firstly, let's write our new wave files
 			bw.Seek((int)writeStartOffset, SeekOrigin.Begin);
-			uint writtenWateBytes = 0;
+			uint writtenWaveBytes = 0;
 			ArrayList offsets = new ArrayList(pendingWaveWrites.Keys);
 			offsets.Sort();
 			foreach (uint key in offsets){
@@ -304,7 +304,7 @@ namespace EditVoicepack
 					throw new Exception("Save failed - offsets are wrong.");
 				byte[] data = (byte[])pendingWaveWrites[key];
 				bw.Write(data);
-				writtenWateBytes += (uint)data.Length;
+				writtenWaveBytes += (uint)data.Length;
 				}
 
 			// Great now let's create our new data structures ...
@@ -315,7 +315,7 @@ namespace EditVoicepack
 
 			Hashtable variablesToUpdate = new Hashtable();
 
-			uint startOfIdentifierList = (uint)bw.BaseStream.Position;
+			uint startOfPhraseList = (uint)bw.BaseStream.Position;
 			foreach (GvbIdentifier identifier in IdentifierCollection){
 				for (int counter = 0; counter < identifier.Count; counter++){
 					GvbVariation variation = identifier[counter];
@@ -335,13 +335,13 @@ namespace EditVoicepack
 					}
 				}
 
-			uint sizeOfIdentifierList = 
-				(uint)bw.BaseStream.Position - startOfIdentifierList;
+			uint sizeOfPhraseList = 
+				(uint)bw.BaseStream.Position - startOfPhraseList;
 
-			uint startOfStringList = (uint)bw.BaseStream.Position;
+			uint startOfIdentifierList = (uint)bw.BaseStream.Position;
 			// Note that we have to write all of the strings out just to calculate
 			// how long the identifier list will be ...
-			uint lengthOfStringList=0;
+			uint lengthOfIdentifierList=0;
 			uint numberOfIdentifiers = (uint)IdentifierCollection.Count;
 
 			// Identifier entries are written in ordinal order of their upper-cased text,
@@ -354,7 +354,7 @@ namespace EditVoicepack
 				WriteZeroTerminatedString(bw, identifier.Text);
 				}
 
-			lengthOfStringList = (uint)(bw.BaseStream.Position - startOfStringList);
+			lengthOfIdentifierList = (uint)(bw.BaseStream.Position - startOfIdentifierList);
 
 			// Every variable's second pointer refers to this single string.
 			uint dummyPlaceholder = (uint)bw.BaseStream.Position;
@@ -393,8 +393,8 @@ namespace EditVoicepack
 			// Because bw seeks absolutely, we have to figure out all the offsets ... ick
 			bw.Seek(40, SeekOrigin.Begin);
 			bw.Write(numberOfIdentifiers);
-			bw.Write(lengthOfStringList);
-			bw.Write(startOfStringList);
+			bw.Write(lengthOfIdentifierList);
+			bw.Write(startOfIdentifierList);
 
 			uint numVariables	= (uint)sortedVariables.Count;
 			bw.Seek(56, SeekOrigin.Begin);
@@ -404,12 +404,12 @@ namespace EditVoicepack
 			bw.Write((uint)(numVariables * (8 + VoiceCollection.Count * 8)));
 			bw.Write(startOfIdentifierCollectionList);
 			bw.Write((uint)phrases.Count);
-			bw.Write(sizeOfIdentifierList);
-			bw.Write(startOfIdentifierList);
+			bw.Write(sizeOfPhraseList);
+			bw.Write(startOfPhraseList);
 			bw.Write((uint)(NumberOfWaveFiles + pendingWaveWrites.Count));
 			// Both wave totals grow from the original header values, which only holds because the
 			// file was truncated back to the original wave data first.
-			bw.Write(WaveDataSize + writtenWateBytes);
+			bw.Write(WaveDataSize + writtenWaveBytes);
 			bw.Close();
 			}
 
