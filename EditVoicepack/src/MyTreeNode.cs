@@ -96,7 +96,7 @@ namespace EditVoicepack
 				TreeNode node;
 				for(node = changedNode.PrevNode; node != null; node = node.PrevNode)
 				{
-					// Ordinal culture-aware string comparison. A preceding sibling that sorts
+					// Culture-aware string comparison. A preceding sibling that sorts
 					// after the changed text is out of order.
 					if(node.Text.CompareTo(changedNode.Text) > 0)
 						list.Add(node);
