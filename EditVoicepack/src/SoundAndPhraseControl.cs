@@ -22,8 +22,8 @@ namespace EditVoicepack
 		#region Private event accessor methods
 
 		/// <summary>
-		/// Subscribers are kept in performValidation, which is raised after segments are appended, deleted or the
-		/// phrase changes. Add and remove are synchronized on the instance.
+		/// Subscribers are kept in performValidation, which is raised after segments are appended,
+		/// deleted or the phrase changes. Add and remove are synchronized on the instance.
 		/// </summary>
 		internal event PerformValidationDelegate PerformValidation
 		{
