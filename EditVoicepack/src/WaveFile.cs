@@ -578,8 +578,8 @@ namespace EditVoicepack
 						decodedSample = -32768;
 					}
 
-					// The step adapts from the unsigned nibble in the same way as the decoder does
-					// at line 216. The decoder can only track the step if both sides apply the
+					// The step adapts from the unsigned nibble in the same way as the decoder does.
+					// The decoder can only track the step if both sides apply the
 					// same table, the same /256 and the same floor of 16.
 					delta = (short)(delta * adaptationTable[srcNibble&0xf] / 256);
 					if(delta < 16)
