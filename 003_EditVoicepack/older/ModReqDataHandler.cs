@@ -89,15 +89,15 @@ namespace EditVoicepack {
 
                 // Serializes to memory first and reloads it as an XmlDocument, so the file on disk
                 // is only written once the whole document has serialized.
-                MemoryStream ss = new MemoryStream();
+                MemoryStream memoryStream = new MemoryStream();
                 XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
                 ns.Add("evp", "html://voicepack.example/FlightSimulator/EditVoicepack");
-                serialize.Serialize(ss, this, ns);
-                ss.Seek(0, SeekOrigin.Begin);
+                serialize.Serialize(memoryStream, this, ns);
+                memoryStream.Seek(0, SeekOrigin.Begin);
 
                 XmlDocument xml = new XmlDocument();
-                xml.Load(ss);
-                ss.Close();
+                xml.Load(memoryStream);
+                memoryStream.Close();
                 xml.Save(dataPath);
 
                 // Cached views are built from the request list, so they are dropped after every
