@@ -5,7 +5,7 @@
 #
 # Creates (or overwrites) in <fs-folder>:
 #   SOUND/evpstandin_big.gvp  a small voicepack in the layout GvpHandler
-#                             (003_EditVoicepack/src/EdittedVoicePack.cs) reads and writes:
+#                             (EditVoicepackData/src/GvpHandler.cs) reads and writes:
 #                             10 voices, a few identifiers of each kind, one phrase and one
 #                             MS-ADPCM sound (a short tone) per voice and variation.
 #   Sound                     a link to SOUND (the program uses both spellings).

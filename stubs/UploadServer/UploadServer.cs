@@ -2,7 +2,7 @@
 // EditVoicepack/src/SendModificationService/SendModificationRequest.cs calls and which is
 // absent here. A small HTTP server on 127.0.0.1 that answers the proxy's two calls of the upload
 // wizard, SOAP 1.1 document/literal with Wrapped parameters, by handing them on to the project's
-// own request store, ModReqDataHandler (003_EditVoicepack/src/ModReqDataHandler.cs):
+// own request store, ModReqDataHandler (EditVoicepackData/src/ModReqDataHandler.cs):
 //   CanSendRequest(identifier, gvpFilename, gvpFileLength)
 //     ModReqDataHandler.CanUpload(identifier): "" when the request may be sent, else the reason
 //   Upload(type, comment, name, email, evpVersion, gvpFilename, gvpFileLength, modification)
