@@ -123,9 +123,9 @@ namespace EditVoicepack
 		public GroupReferences Clone()
 		{
 			GroupReferences clone = new GroupReferences();
-			foreach (GroupReference rgroupReference in this) 
+			foreach (GroupReference groupReference in this) 
 			{
-				clone.Add(rgroupReference.Clone());
+				clone.Add(groupReference.Clone());
 			}
 			return clone;
 		}
