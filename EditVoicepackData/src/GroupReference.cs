@@ -130,7 +130,7 @@ namespace EditVoicepack
 			return clone;
 		}
 		
-		public GroupReference this[int index] { get { return ((GroupReference) references[index]); } }
+		public GroupReference this[int index] { get { return (GroupReference) references[index]; } }
 
 		/// <summary>
 		/// Uses GuidId.Equals, which compares GUID values rather than references.

@@ -294,7 +294,7 @@ namespace EditVoicepack
 		
 		private void CreateXmlAttribute(XmlDocument xmlDoc, XmlElement xmlElement, string attribute , object val)
 		{
-			((XmlNode) xmlElement.Attributes.Append(xmlDoc.CreateAttribute(attribute.ToLower()))).Value = val.ToString();
+			xmlElement.Attributes.Append(xmlDoc.CreateAttribute(attribute.ToLower())).Value = val.ToString();
 		}
 
 		private void AppendSimpleXmlElement(XmlDocument xmlDoc, XmlElement xmlElement, string elementName , object val)

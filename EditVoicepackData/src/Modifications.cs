@@ -36,7 +36,7 @@ namespace EditVoicepack
 		/// <summary>
 		/// Returns null for an unknown id.
 		/// </summary>
-		public Modification this[GuidId guidId] { get { return ((Modification) table[guidId]); } }
+		public Modification this[GuidId guidId] { get { return (Modification) table[guidId]; } }
 
 		public void Remove(Modification modification)
 		{
