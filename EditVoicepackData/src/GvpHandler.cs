@@ -562,13 +562,13 @@ namespace EditVoicepack
              * actually update the variations in the identifioers.  This makes sure that all links
              * work.
              */
-            foreach (StupidMergeThingy thing in pendingStructureUpdates) {
+            foreach (PendingVariationUpdate update in pendingStructureUpdates) {
                 // An index at or past the current count appends a new variation at the end. A
                 // smaller index replaces that variation for all voices.
-                if (thing.variation >= thing.identifier.Count) {
-                    thing.identifier.AddVariation(thing.soundAndPhraseList);
+                if (update.variation >= update.identifier.Count) {
+                    update.identifier.AddVariation(update.soundAndPhraseList);
                 } else {
-                    thing.identifier[thing.variation] = new GvbVariation(thing.soundAndPhraseList);
+                    update.identifier[update.variation] = new GvbVariation(update.soundAndPhraseList);
                 }
             }
 
@@ -764,7 +764,7 @@ namespace EditVoicepack
             // 0xff is at or beyond any variation count, so the deferred update appends a new
             // variation.
             if (!m.UseVariation) variation = 0xff;
-            pendingStructureUpdates.Add(new StupidMergeThingy(identifier, variation, soundAndPhraseList));
+            pendingStructureUpdates.Add(new PendingVariationUpdate(identifier, variation, soundAndPhraseList));
             return currentEndOfFile;
         }
 
@@ -846,13 +846,13 @@ namespace EditVoicepack
 
     #region Miscellanous classes
 
-    internal struct StupidMergeThingy
+    internal struct PendingVariationUpdate
     {
         public GvbIdentifier identifier;
         public int variation;
         public GvbSoundAndPhrase[] soundAndPhraseList;
 
-        public StupidMergeThingy(GvbIdentifier identifier, int variation, GvbSoundAndPhrase[] soundAndPhraseList)
+        public PendingVariationUpdate(GvbIdentifier identifier, int variation, GvbSoundAndPhrase[] soundAndPhraseList)
         {
             this.identifier = identifier;
             this.variation = variation;
