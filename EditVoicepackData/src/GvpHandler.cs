@@ -591,7 +591,7 @@ namespace EditVoicepack
 
             // write the wave file data
             bw.Seek((int) writeStartOffset, SeekOrigin.Begin);
-            uint leftToWrite = 0;
+            uint writtenWaveBytes = 0;
             ArrayList keylist = new ArrayList(pendingWrites.Keys);
             keylist.Sort();
             foreach (uint offset in keylist) {
@@ -601,7 +601,7 @@ namespace EditVoicepack
                 if (offset != bw.BaseStream.Position) throw new Exception("Save failed - offsets are wrong.");
                 byte[] data = (byte[]) pendingWrites[offset];
                 bw.Write(data);
-                leftToWrite += (uint)data.Length;
+                writtenWaveBytes += (uint)data.Length;
             }
 
             Hashtable phraseOffsets = new Hashtable();
@@ -611,7 +611,7 @@ namespace EditVoicepack
 
             // and write all the zero terminated strings, but more importantly - record the location of the strings
             Hashtable variations = new Hashtable();
-            uint originalIdentifierListOffset = (uint)bw.BaseStream.Position;
+            uint phraseListOffset = (uint)bw.BaseStream.Position;
             foreach (GvbIdentifier identifier in IdentifierCollection) {
                 for (int i = 0; i < identifier.Count; i++) {
                     GvbVariation variation = identifier[i];
@@ -631,7 +631,7 @@ namespace EditVoicepack
             }
             // Byte size of the phrase string block. Each distinct phrase is written once and
             // shared by every entry that uses it.
-            uint extraSpace = ((uint)bw.BaseStream.Position) - originalIdentifierListOffset;
+            uint extraSpace = (uint)bw.BaseStream.Position - phraseListOffset;
             uint identifierOffset = (uint)bw.BaseStream.Position;
             uint identifierByteSize = 0;
             // Counts every name, aliases included. Each alias is written as its own record
@@ -696,10 +696,10 @@ namespace EditVoicepack
             bw.Write(variationXrefOffset); // offset
             bw.Write((uint)phraseOffsets.Count);  // the number of zero terminated strings
             bw.Write(extraSpace); // the size of this extra space
-            bw.Write(originalIdentifierListOffset);  // the offset
+            bw.Write(phraseListOffset);  // the offset
             // Each pending write is one new wave file.
             bw.Write((uint)(NumberOfWaveFiles+pendingWrites.Count)); // the new number of wave files
-            bw.Write(WaveDataSize + leftToWrite); // the new length of the wave data
+            bw.Write(WaveDataSize + writtenWaveBytes); // the new length of the wave data
             bw.Close();
             if (progress != null) progress("Updating voicepack...", 100);
         }
@@ -817,10 +817,10 @@ namespace EditVoicepack
                     Hashtable byOffset = new Hashtable(nameOffsets.Count);
                     ArrayList missingIdentifiers = new ArrayList();
                     foreach (string text in airports.Keys) {
-                        GvbIdentifier id1 = identifierCollection[text];
-                        if (id1 != null) {
+                        GvbIdentifier identifier = identifierCollection[text];
+                        if (identifier != null) {
                             ulong offset = (ulong) airports[text];
-                            if (!byOffset.Contains(offset)) byOffset.Add(offset, id1);
+                            if (!byOffset.Contains(offset)) byOffset.Add(offset, identifier);
                         } else {
                             missingIdentifiers.Add(text);
                         }
