@@ -232,11 +232,11 @@ namespace EditVoicepack
 
             br.ReadInt32(); // Size of data, not used.
 
-            int pDataFlush = 0;
+            int sampleIndex = 0;
 
             // Decodes whole blocks until sampleLength samples are stored; surplus samples in the
             // last block are decoded but dropped.
-            while (pDataFlush < SampleLength)
+            while (sampleIndex < SampleLength)
             {
                 // Header
                 byte predictor = br.ReadByte();
@@ -248,10 +248,10 @@ namespace EditVoicepack
 
                 // The header holds samp2 before samp1 in stream order, and the earlier sample
                 // comes out first.
-                if (pDataFlush < SampleLength)
-                    data[pDataFlush++] = samp2;
-                if (pDataFlush < SampleLength)
-                    data[pDataFlush++] = samp1;
+                if (sampleIndex < SampleLength)
+                    data[sampleIndex++] = samp2;
+                if (sampleIndex < SampleLength)
+                    data[sampleIndex++] = samp1;
 
                 for (int i = 0; i < samplesPerBlock - 2; i++)
                 {
@@ -277,8 +277,8 @@ namespace EditVoicepack
                     if (delta < 16)
                         delta = 16;
 
-                    if (pDataFlush < SampleLength)
-                        data[pDataFlush++] = (short)result;
+                    if (sampleIndex < SampleLength)
+                        data[sampleIndex++] = (short)result;
 
                     samp2 = samp1;
                     samp1 = (short)result;
@@ -500,7 +500,7 @@ namespace EditVoicepack
             dataSize += 58;
             dataSize += 12;
             int samplesPerBlock = 500; // Fixed amount for flight sim
-            int samplesPerHalfByte = (samplesPerBlock - 2) / 2;
+            int nibbleBytesPerBlock = (samplesPerBlock - 2) / 2;
             // Blocks round up: 1001 samples at 500 per block gives 3 blocks, the tail padded with
             // zeros.
             int blockCount = (data.Length + samplesPerBlock-1) / samplesPerBlock;
@@ -574,7 +574,7 @@ namespace EditVoicepack
 
                 byte hByte = 0;
 
-                for (int i = 0; i < samplesPerHalfByte * 2; i++)
+                for (int i = 0; i < nibbleBytesPerBlock * 2; i++)
                 {
                     Int16 thisSamp = pData < data.Length ? data[pData++] : (Int16)0;
 
