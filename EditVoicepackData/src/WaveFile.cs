@@ -343,22 +343,22 @@ namespace EditVoicepack
                 System.Text.Encoding.ASCII);
 
             // Chars are written through ASCII encoding, so each takes one byte.
-            w.Write((char)'R');
-            w.Write((char)'I');
-            w.Write((char)'F');
-            w.Write((char)'F');
+            w.Write('R');
+            w.Write('I');
+            w.Write('F');
+            w.Write('F');
 
-            w.Write((int) (buffer.Length - 8));
+            w.Write(buffer.Length - 8);
 
-            w.Write((char)'W');
-            w.Write((char)'A');
-            w.Write((char)'V');
-            w.Write((char)'E');
+            w.Write('W');
+            w.Write('A');
+            w.Write('V');
+            w.Write('E');
 
-            w.Write((char)'f');
-            w.Write((char)'m');
-            w.Write((char)'t');
-            w.Write((char)' '); // fmt
+            w.Write('f');
+            w.Write('m');
+            w.Write('t');
+            w.Write(' '); // fmt
 
             w.Write(16); // Size of fmt chunk
 
@@ -369,17 +369,15 @@ namespace EditVoicepack
             w.Write((short) 2); // Block align
             w.Write((short) 16); // Bits per sample
 
-            w.Write((char)'d');
-            w.Write((char)'a');
-            w.Write((char)'t');
-            w.Write((char)'a');
+            w.Write('d');
+            w.Write('a');
+            w.Write('t');
+            w.Write('a');
 
-            int dataSize = (int)(endSample - startSample + 1) * 2;
-
-            w.Write(dataSize); // Data size
+            w.Write((int)(endSample - startSample + 1) * 2); // Data size
 
             for (uint i=startSample; i <= endSample; i++)
-                w.Write((short)rawData[i]);
+                w.Write(rawData[i]);
 
             w.Close();
 
@@ -512,17 +510,17 @@ namespace EditVoicepack
             BinaryWriter w = new BinaryWriter(new MemoryStream(buffer, true),
                 System.Text.Encoding.ASCII);
 
-            w.Write((char)'R');
-            w.Write((char)'I');
-            w.Write((char)'F');
-            w.Write((char)'F');
+            w.Write('R');
+            w.Write('I');
+            w.Write('F');
+            w.Write('F');
 
             w.Write(buffer.Length - 8);
 
-            w.Write((char)'W');
-            w.Write((char)'A');
-            w.Write((char)'V');
-            w.Write((char)'E');
+            w.Write('W');
+            w.Write('A');
+            w.Write('V');
+            w.Write('E');
 
             w.Write((UInt32)0x20746d66); // FourCC="fmt "
             w.Write((UInt32)50); // Size of fmt chunk, always 50
