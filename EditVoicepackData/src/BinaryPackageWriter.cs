@@ -120,7 +120,7 @@ namespace EditVoicepack {
 		private void WriteModification(BinaryWriter bw, Modification m) {
 			// Flag value 3 marks an airport entry, which is followed by two extra AGENT_NAME
 			// strings; every other identifier type gets 1.
-			byte flags1 = (byte)(m.IdentifierType == "AIRPORT" ? (byte)3 : (byte)1);
+			byte flags1 = m.IdentifierType == "AIRPORT" ? (byte)3 : (byte)1;
 			bw.Write(flags1);
 			WriteAsciiString(bw, m.Identifier);
 			if (m.IdentifierType == "AIRPORT") {
@@ -387,7 +387,7 @@ namespace EditVoicepack {
 			}
 
 			while (nodes.Count > 1) {
-				// Step 1: Search for two lowest
+				// Search for two lowest
 				int smallest = int.MaxValue, secondsmallest = int.MaxValue;
 				int i1 = 0, i2 = 0;
 				// Finds the two nodes with the lowest counts, i1 and i2, to merge next.
@@ -413,7 +413,7 @@ namespace EditVoicepack {
 				nodes.RemoveAt(i2);
 			}
 
-			// Step 3: Write tree
+			// Write tree
 			MemoryStream ms = new MemoryStream();
 			// The uncompressed length comes first as four little-endian bytes, so the reader knows
 			// when to stop decoding despite the padding bits.
