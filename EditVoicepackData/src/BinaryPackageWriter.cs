@@ -95,7 +95,7 @@ namespace EditVoicepack {
 			// Compression must come before scrambling; the scrambled bytes would look random and
 			// no longer compress.
 			data = HuffmanCompress(data);
-			data = OptimizeData(data);
+			data = ScrambleData(data);
 		}
 
 		private void WriteUnicodeString(BinaryWriter bw, string text) {
@@ -268,7 +268,7 @@ namespace EditVoicepack {
 		/// </summary>
 		/// <param name="data">A byte array.</param>
 		/// <returns>Scrambled byte array.</returns>
-		private static byte[] OptimizeData(byte[] data) {
+		private static byte[] ScrambleData(byte[] data) {
 			// syncronis stream cipher
 			ulong c1 = 52845;
 			ulong c2 = 22719;
