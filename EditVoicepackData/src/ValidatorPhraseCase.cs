@@ -43,14 +43,14 @@ namespace EditVoicepack
             if (m.Request != null && m.Request.State == States.Rejected)
                 return null;
 
-            string keyName = "";
+            string previousPhrase = "";
             bool hasMistake = false;
 
             foreach (Voice v in m.Voices)
             {
                 // Skips a phrase equal to the one just checked, so consecutive repeats are tested
                 // once; the first pass compares against "", so an empty phrase is skipped too.
-                if (v.Phrase == keyName) continue;
+                if (v.Phrase == previousPhrase) continue;
 
                 bool atWordStart = true;
                 for (int i = 0; i < v.Phrase.Length; i++)
@@ -65,10 +65,10 @@ namespace EditVoicepack
                     if (hasMistake)
                     {
                         // Ignore if word contains numbers
-                        int nextSpace = v.Phrase.LastIndexOf(' ', i)+1;
-                        int nextDash = v.Phrase.IndexOf(' ', nextSpace);
-                        if (nextDash == -1) nextDash = v.Phrase.Length;
-                        string word = v.Phrase.Substring(nextSpace, nextDash-nextSpace);
+                        int wordStart = v.Phrase.LastIndexOf(' ', i)+1;
+                        int wordEnd = v.Phrase.IndexOf(' ', wordStart);
+                        if (wordEnd == -1) wordEnd = v.Phrase.Length;
+                        string word = v.Phrase.Substring(wordStart, wordEnd-wordStart);
 
                         if (ignoreWordsRegex.IsMatch(word))
                         {
@@ -88,7 +88,7 @@ namespace EditVoicepack
                     else
                         atWordStart = false;
                 }
-                keyName = v.Phrase;
+                previousPhrase = v.Phrase;
             }
 
             return null;
