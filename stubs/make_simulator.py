@@ -202,7 +202,7 @@ def utf16z(text):
 
 def make_gvp(path):
 	voices = ["Voice %d" % v for v in range(VOICE_COUNT)]
-	# Ids below 1024; GvbIdentifierCollection.Add gives new identifiers 1024 and up.
+	# Ids below 1024; GvpIdentifierCollection.Add gives new identifiers 1024 and up.
 	identifiers = [(16 + i, text, phrases) for i, (text, phrases) in enumerate(IDENTIFIERS)]
 	entries = []
 	for ident_id, text, phrases in identifiers:

@@ -80,7 +80,7 @@ namespace EditVoicepack.Tests
 			GvpHandler.UpdateGvpFile(false, original, gvpFile, fsDirectory, new Modification[] {modification});
 
 			GvpHandler updated = ReadAsSimulator(gvpFile);
-			GvbIdentifier added = updated.IdentifierCollection["AIRLINE TESTAIR"];
+			GvpIdentifier added = updated.IdentifierCollection["AIRLINE TESTAIR"];
 			for (int voiceIndex = 0; voiceIndex < original.VoiceCollection.Count; voiceIndex++)
 			{
 				Voice voice = modification.Voices[original.VoiceCollection[voiceIndex]];
@@ -111,7 +111,7 @@ namespace EditVoicepack.Tests
 			GvpHandler.UpdateGvpFile(false, original, gvpFile, fsDirectory, new Modification[] {NewModification(original, "AIRPORT KXYZ")});
 
 			GvpHandler updated = ReadAsSimulator(gvpFile);
-			GvbIdentifier airport = updated.IdentifierCollection["AIRPORT KXYZ"];
+			GvpIdentifier airport = updated.IdentifierCollection["AIRPORT KXYZ"];
 			Assert.NotNull(airport);
 			Assert.Same(airport, updated.IdentifierCollection["AGENT_NAME KXYZ"]);
 			AssertSameEntries(original, updated, true);
@@ -192,7 +192,7 @@ namespace EditVoicepack.Tests
 			for (int voiceIndex = 0; voiceIndex < hidden.VoiceCollection.Count; voiceIndex++)
 			{
 				Voice voice = modification.Voices[hidden.VoiceCollection[voiceIndex]];
-				GvbSoundAndPhrase added = accelerated.IdentifierCollection["AIRLINE TESTAIR"][0][voiceIndex];
+				GvpSoundAndPhrase added = accelerated.IdentifierCollection["AIRLINE TESTAIR"][0][voiceIndex];
 				WaveFile adpcm = new WaveFile(hidden.GetAdpcmData(voice.SoundSegments, voice.Name, voice.WaveMarkers));
 				Assert.Equal(voice.Phrase, added.Phrase);
 				// PCM: format 1, two bytes per sample.
@@ -246,9 +246,9 @@ namespace EditVoicepack.Tests
 		/// </summary>
 		private void AssertSameEntries(GvpHandler expected, GvpHandler actual, bool compareSounds)
 		{
-			foreach (GvbIdentifier identifier in expected.IdentifierCollection)
+			foreach (GvpIdentifier identifier in expected.IdentifierCollection)
 			{
-				GvbIdentifier same = actual.IdentifierCollection[identifier.Text];
+				GvpIdentifier same = actual.IdentifierCollection[identifier.Text];
 				Assert.Equal(identifier.Count, same.Count);
 				for (int variation = 0; variation < identifier.Count; variation++)
 				{

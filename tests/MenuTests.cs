@@ -272,7 +272,7 @@ namespace EditVoicepack.Tests
 			GvpHandler original = new GvpHandler(originalGvp, folder);
 			GvpHandler updated = ReadAsSimulator(GvpFile, Path.Combine(folder, "view.gvp"));
 			Assert.Null(updated.IdentifierCollection["AIRLINE ZEPHYR"]);
-			GvbIdentifier added = updated.IdentifierCollection["AIRLINE NEWAIR"];
+			GvpIdentifier added = updated.IdentifierCollection["AIRLINE NEWAIR"];
 			for (int voiceIndex = 0; voiceIndex < 10; voiceIndex++)
 			{
 				Voice voice = included.Voices[original.VoiceCollection[voiceIndex]];
@@ -289,7 +289,7 @@ namespace EditVoicepack.Tests
 			string result = SoundFiles() + " " + MainForm.LocalDataStorage.UpdateVoicepackDirty;
 			UpdateVoicepack(run, true);
 			GvpHandler accelerated = ReadAsSimulator(Path.Combine(MainForm.FSDirectory, "SOUND/Evp_Accelerated.gvp"), "view.gvp");
-			GvbSoundAndPhrase added = accelerated.IdentifierCollection["AIRLINE NEWAIR"][0][0];
+			GvpSoundAndPhrase added = accelerated.IdentifierCollection["AIRLINE NEWAIR"][0][0];
 			// Format tag 1: plain PCM.
 			result += "|" + SoundFiles() + " " + added.Phrase + (BitConverter.ToInt16(added.WaveFileData, 20) == 1 ? " PCM" : " ADPCM");
 			UpdateVoicepack(run, false);

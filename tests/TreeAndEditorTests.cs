@@ -593,7 +593,7 @@ namespace EditVoicepack.Tests
 		/// </summary>
 		private static string SamePart(Modification m, string voiceName)
 		{
-			GvbIdentifier identifier = MainForm.GvpHandler.IdentifierCollection["AIRLINE LONGSHORT"];
+			GvpIdentifier identifier = MainForm.GvpHandler.IdentifierCollection["AIRLINE LONGSHORT"];
 			uint sourceLength = new WaveFile(identifier[0][0].WaveFileData).SampleLength;
 			uint targetLength = new WaveFile(identifier[0][MainForm.GvpHandler.VoiceCollection[voiceName]].WaveFileData).SampleLength;
 			SoundSegments segments = m.Voices[voiceName].SoundSegments;

@@ -112,12 +112,12 @@ namespace EditVoicepack
 
 		// This guy holds the Flightsim ID strings (filled in during the read)
 		// and has a routine to add new ones (created by the UpdateGvpFile operation)
-		private GvbIdentifierCollection identifierCollection;
-		public GvbIdentifierCollection IdentifierCollection	{ get { return identifierCollection; }}
+		private GvpIdentifierCollection identifierCollection;
+		public GvpIdentifierCollection IdentifierCollection	{ get { return identifierCollection; }}
 
 		// This guy holds the voices in the GVP file - filled in during the read.
-		private GvbVoiceCollection voiceCollection;
-		public GvbVoiceCollection VoiceCollection	{ get { return voiceCollection; }}
+		private GvpVoiceCollection voiceCollection;
+		public GvpVoiceCollection VoiceCollection	{ get { return voiceCollection; }}
 
 
 		private void ReadData(){
@@ -125,13 +125,13 @@ namespace EditVoicepack
 			br.BaseStream.Seek(ReadHeaderUInt(48), SeekOrigin.Begin);
 
 			// read ID list
-			identifierCollection = new GvbIdentifierCollection(br, IdentifierNumEntries);
+			identifierCollection = new GvpIdentifierCollection(br, IdentifierNumEntries);
 
 			// read names
 			br.BaseStream.Seek(ReadHeaderUInt(96), SeekOrigin.Begin);
-			voiceCollection = new GvbVoiceCollection(br, ReadHeaderUInt(52));
+			voiceCollection = new GvpVoiceCollection(br, ReadHeaderUInt(52));
 			
-			// Read gvb header (variable lookup + sound file lookup)
+			// Read gvp header (variable lookup + sound file lookup)
 			uint countOfIdentifiers = ReadHeaderUInt(56);
 
 			br.BaseStream.Seek(ReadHeaderUInt(64), SeekOrigin.Begin);
@@ -152,12 +152,12 @@ namespace EditVoicepack
 
 			for (int variableIndex = 0; variableIndex<countOfIdentifiers; variableIndex++){
 				int rowKey = variableIndex * 2 * VoiceCollection.Count;
-				GvbSoundAndPhrase[] row = new GvbSoundAndPhrase[VoiceCollection.Count];
+				GvpSoundAndPhrase[] row = new GvpSoundAndPhrase[VoiceCollection.Count];
 				for (int voiceCount = 0; voiceCount < VoiceCollection.Count; voiceCount++){
 					// The phrase offset may be zero, in which case ReadZeroTerminatedString sees
 					// position 0 and returns an empty phrase.
 					br.BaseStream.Seek(phraseArray[rowKey++], SeekOrigin.Begin);
-					row[voiceCount] = new GvbSoundAndPhrase(
+					row[voiceCount] = new GvpSoundAndPhrase(
 						ReadZeroTerminatedString(br),
 						phraseArray[rowKey++],
 						this);
@@ -204,14 +204,14 @@ namespace EditVoicepack
 			}
 
 		/// <summary>
-		/// Ahh GvbIdentifier ... sigh
+		/// Ahh GvpIdentifier ... sigh
 		/// 
 		/// Intended to allow you to find the wave file and corresponding data
 		/// for a single voice, in one single operation.
 		/// </summary>
 		public short[] GetSoundSegmentRawData(SoundSegment segment, string voiceName, 
 			ref uint samplesPerSecond){
-			GvbIdentifier identifier;
+			GvpIdentifier identifier;
 			identifier = MainForm.GvpHandler.IdentifierCollection[segment.Identifier];
 			if (identifier == null)
 				return new short[0];
@@ -259,7 +259,7 @@ namespace EditVoicepack
 			foreach (Modification modification in modifications){
 				// We add up from the baseline: to wit, the end of the last wave file
 				string textId = modification.Identifier.ToUpper().Trim();
-				GvbIdentifier identifier = IdentifierCollection[textId];
+				GvpIdentifier identifier = IdentifierCollection[textId];
 				if (identifier == null)
 					identifier = IdentifierCollection.Add(textId);
 				currentEndOfFile = PrepareDataStructureMerge(currentEndOfFile, identifier, 
@@ -274,7 +274,7 @@ namespace EditVoicepack
 				if (update.variation >= update.identifier.Count)
 					update.identifier.AddVariation(update.soundAndPhraseList);
 				else
-					update.identifier[update.variation] = new GvbVariation(update.soundAndPhraseList);
+					update.identifier[update.variation] = new GvpVariation(update.soundAndPhraseList);
 				}
 
 			FileStream fs = new FileStream(FileName, FileMode.Open, FileAccess.ReadWrite);
@@ -316,16 +316,16 @@ namespace EditVoicepack
 			Hashtable variablesToUpdate = new Hashtable();
 
 			uint startOfPhraseList = (uint)bw.BaseStream.Position;
-			foreach (GvbIdentifier identifier in IdentifierCollection){
+			foreach (GvpIdentifier identifier in IdentifierCollection){
 				for (int counter = 0; counter < identifier.Count; counter++){
-					GvbVariation variation = identifier[counter];
+					GvpVariation variation = identifier[counter];
 					// Only 16 variations fit in the 4-bit variation field; later ones are kept in
 					// memory but never written.
 					if (counter >= 16)
 						continue;
 					uint variable = (identifier.Id<<4) + (uint)counter;
 					variablesToUpdate[variable] = variation;
-					foreach (GvbSoundAndPhrase soundAndPhrase in variation){
+					foreach (GvpSoundAndPhrase soundAndPhrase in variation){
 						// Identical phrase texts are written once and shared by offset.
 						if (phrases[soundAndPhrase.Phrase] == null){
 							phrases[soundAndPhrase.Phrase] = (uint)bw.BaseStream.Position;
@@ -349,7 +349,7 @@ namespace EditVoicepack
 			ArrayList sortedIdentifiers = new ArrayList(IdentifierCollection.IdentifierTexts);
 			sortedIdentifiers.Sort(new LitteralComperer());
 			foreach (string identifierName in sortedIdentifiers){
-				GvbIdentifier identifier = IdentifierCollection[identifierName];
+				GvpIdentifier identifier = IdentifierCollection[identifierName];
 				bw.Write(identifier.Id);
 				WriteZeroTerminatedString(bw, identifier.Text);
 				}
@@ -380,8 +380,8 @@ namespace EditVoicepack
 			// Finally, we go through all of the identifier + variation combinations and 
 			// make an array of offsets to all of the phrase strings and sound offsets.
 			foreach (uint variable in sortedVariables){
-				GvbVariation variation = (GvbVariation)variablesToUpdate[variable];
-				foreach (GvbSoundAndPhrase sap in variation){
+				GvpVariation variation = (GvpVariation)variablesToUpdate[variable];
+				foreach (GvpSoundAndPhrase sap in variation){
 					bw.Write((uint)phrases[sap.Phrase]);
 					bw.Write(sap.SoundOffset);
 					}
@@ -424,17 +424,17 @@ namespace EditVoicepack
 
 		// This function's job is to figure out the offsets of all of the wave files that the user
 		// has specified, and then cache all of this information in the Hashtable pendingWrites.
-		private uint PrepareDataStructureMerge(uint currentEndOfFile, GvbIdentifier identifier, 
+		private uint PrepareDataStructureMerge(uint currentEndOfFile, GvpIdentifier identifier, 
 			Modification m, Hashtable pendingWrites, ArrayList pendingStructureUpdates){
-			GvbSoundAndPhrase[] soundAndPhraseList = 
-				new GvbSoundAndPhrase[VoiceCollection.Count];
+			GvpSoundAndPhrase[] soundAndPhraseList = 
+				new GvpSoundAndPhrase[VoiceCollection.Count];
 
 			for (int counter = 0; counter < VoiceCollection.Count; counter++){
 				Voice v = m.Voices[VoiceCollection[counter]];
 				byte[] waveFileData = GetAdpcmData(v.SoundSegments, v.Name);
 
 				// add this to our pending writes structure
-				soundAndPhraseList[counter] = new GvbSoundAndPhrase(v.Phrase, currentEndOfFile, this);
+				soundAndPhraseList[counter] = new GvpSoundAndPhrase(v.Phrase, currentEndOfFile, this);
 				// Keys are the file offsets where each clip will be written; clips follow one
 				// another in the order of modifications and voices.
 				pendingWrites.Add(currentEndOfFile, waveFileData);
@@ -451,23 +451,23 @@ namespace EditVoicepack
 		}
 
 	internal struct PendingVariationUpdate{
-		public GvbIdentifier identifier;
+		public GvpIdentifier identifier;
 		public int variation;
-		public GvbSoundAndPhrase[] soundAndPhraseList;
-		public PendingVariationUpdate(GvbIdentifier identifier, int variation, GvbSoundAndPhrase[] soundAndPhraseList){
+		public GvpSoundAndPhrase[] soundAndPhraseList;
+		public PendingVariationUpdate(GvpIdentifier identifier, int variation, GvpSoundAndPhrase[] soundAndPhraseList){
 			this.identifier = identifier;
 			this.variation = variation;
 			this.soundAndPhraseList = soundAndPhraseList;
 			}
 		}
 
-	public class GvbIdentifierCollection : IEnumerable {
+	public class GvpIdentifierCollection : IEnumerable {
 		Hashtable lookupFromId	= new Hashtable();
 		Hashtable lookupFromName = new Hashtable();
 
-		public GvbIdentifierCollection(BinaryReader br, uint numEntries){
+		public GvpIdentifierCollection(BinaryReader br, uint numEntries){
 			while(numEntries-- > 0){
-				GvbIdentifier identifier = new GvbIdentifier(br.ReadUInt32(), 
+				GvpIdentifier identifier = new GvpIdentifier(br.ReadUInt32(), 
 					GvpHandler.ReadZeroTerminatedString(br));
 				// A record with an id already read is another name (alias) of that identifier.
 				if (lookupFromId.Contains(identifier.Id)){
@@ -487,23 +487,23 @@ namespace EditVoicepack
 			return lookupFromId.Values.GetEnumerator();
 			}
 
-		public GvbIdentifier Add(string identifierText){
+		public GvpIdentifier Add(string identifierText){
 			// Ids are unique, but a text already present makes the name-table Add throw, so
 			// callers look up by text first.
 			while (this[nextAvailableId] != null)
 				nextAvailableId++;
-			GvbIdentifier result = new GvbIdentifier(nextAvailableId++, identifierText);
+			GvpIdentifier result = new GvpIdentifier(nextAvailableId++, identifierText);
 			lookupFromId.Add(result.Id, result);
 			lookupFromName.Add(result.Text.ToUpper(), result);
 			return result;
 			}
 
-		public GvbIdentifier this[uint id]		{ 
-			get { return (GvbIdentifier)lookupFromId[id]; }
+		public GvpIdentifier this[uint id]		{ 
+			get { return (GvpIdentifier)lookupFromId[id]; }
 			}
 
-		public GvbIdentifier this[string text]		{ 
-			get { return (GvbIdentifier)lookupFromName[text.ToUpper()];	}
+		public GvpIdentifier this[string text]		{ 
+			get { return (GvpIdentifier)lookupFromName[text.ToUpper()];	}
 			}
 
 		public ICollection IdentifierTexts { get { return lookupFromName.Keys;}}
@@ -511,49 +511,49 @@ namespace EditVoicepack
 		public int Count	{ get { return lookupFromId.Count; }}
 		}
 
-	public class GvbIdentifier : CollectionBase {
+	public class GvpIdentifier : CollectionBase {
 		uint id;
 		string text;
 		public uint Id		{ get { return id;		}}
 		public string Text	{ get { return text;	}}
 
-		public GvbIdentifier(uint id, string text){
+		public GvpIdentifier(uint id, string text){
 			this.id = id;
 			this.text = text;
 			}
 
-		public GvbVariation this[int index]{
-			get { return (GvbVariation)InnerList[index];	}
+		public GvpVariation this[int index]{
+			get { return (GvpVariation)InnerList[index];	}
 			set { InnerList[index] = value;					}
 			}
 
-		public void AddVariation(GvbSoundAndPhrase[] soundAndPhraseList){
+		public void AddVariation(GvpSoundAndPhrase[] soundAndPhraseList){
 			AddVariation((uint)Count, soundAndPhraseList);
 			}
 
-		public void AddVariation(uint variation, GvbSoundAndPhrase[] soundAndPhraseList){
+		public void AddVariation(uint variation, GvpSoundAndPhrase[] soundAndPhraseList){
 			// The stored variation number must equal the current count, so variations can only be
 			// added in sequence.
 			if (Count != variation)
 				throw new FileLoadException("Parse error in GVP file - the " +
 					"variations were not stored in order");
-			InnerList.Add(new GvbVariation(soundAndPhraseList));
+			InnerList.Add(new GvpVariation(soundAndPhraseList));
 			}
 
 		}
 
-	public class GvbVariation : CollectionBase {
-		public GvbSoundAndPhrase this[int voiceIdx]	{ 
-			get { return (GvbSoundAndPhrase)InnerList[voiceIdx]; }
+	public class GvpVariation : CollectionBase {
+		public GvpSoundAndPhrase this[int voiceIdx]	{ 
+			get { return (GvpSoundAndPhrase)InnerList[voiceIdx]; }
 			}
 
-		public GvbVariation(GvbSoundAndPhrase[] soundAndPhraseList){
-			foreach (GvbSoundAndPhrase sap in soundAndPhraseList)
+		public GvpVariation(GvpSoundAndPhrase[] soundAndPhraseList){
+			foreach (GvpSoundAndPhrase sap in soundAndPhraseList)
 				InnerList.Add(sap);
 			}
 		}
 
-	public class GvbSoundAndPhrase {
+	public class GvpSoundAndPhrase {
 		string		phrase;
 		uint		soundOffset;
 
@@ -561,14 +561,14 @@ namespace EditVoicepack
 
 		GvpHandler	gvpHandler;
 
-		public GvbSoundAndPhrase(string phrase, uint soundOffset, GvpHandler gvpHandler){
+		public GvpSoundAndPhrase(string phrase, uint soundOffset, GvpHandler gvpHandler){
 			this.phrase = phrase; 
 			this.soundOffset = soundOffset;
 			this.gvpHandler = gvpHandler;
 			waveFileData = null;
 			}
 
-		public GvbSoundAndPhrase(string phrase, byte[] waveFileData){
+		public GvpSoundAndPhrase(string phrase, byte[] waveFileData){
 			this.phrase = phrase;
 			this.waveFileData = waveFileData;
 			soundOffset = 0;
@@ -599,8 +599,8 @@ namespace EditVoicepack
 			}
 		}
 
-	public class GvbVoiceCollection : CollectionBase {
-		public GvbVoiceCollection(BinaryReader br, uint numEntries){
+	public class GvpVoiceCollection : CollectionBase {
+		public GvpVoiceCollection(BinaryReader br, uint numEntries){
 			for (int counter=0; counter<numEntries; counter++)
 				InnerList.Add(GvpHandler.ReadZeroTerminatedString(br));
 			}

@@ -1460,7 +1460,7 @@ namespace EditVoicepack
 			try
 			{
 				ArrayList airlines = new ArrayList();
-				foreach (GvbIdentifier ident in GvpHandler.IdentifierCollection)
+				foreach (GvpIdentifier ident in GvpHandler.IdentifierCollection)
 				{
 					if (ident.Text.ToUpper().StartsWith("AIRLINE "))
 					{

@@ -807,7 +807,7 @@ namespace EditVoicepack
 					{
 						SoundSegment targetSoundSegment = sourceSoundSegment.Clone();
 						targetVoice.SoundSegments.Add(targetSoundSegment);
-						GvbIdentifier identifier = MainForm.GvpHandler.IdentifierCollection[sourceSoundSegment.Identifier];
+						GvpIdentifier identifier = MainForm.GvpHandler.IdentifierCollection[sourceSoundSegment.Identifier];
 						WaveFile sourceWaveFile = new WaveFile(identifier[sourceSoundSegment.Variation][MainForm.GvpHandler.VoiceCollection[sourceVoice.Name]].WaveFileData);
 						WaveFile targetWaveFile = new WaveFile(identifier[sourceSoundSegment.Variation][MainForm.GvpHandler.VoiceCollection[targetVoice.Name]].WaveFileData);
 

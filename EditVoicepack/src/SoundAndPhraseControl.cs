@@ -353,7 +353,7 @@ namespace EditVoicepack
 
 		public bool AppendSegmentControl(SoundSegment segment)
 		{
-			GvbIdentifier identifier = MainForm.GvpHandler.IdentifierCollection[segment.Identifier];
+			GvpIdentifier identifier = MainForm.GvpHandler.IdentifierCollection[segment.Identifier];
 			if (identifier == null)
 				return false;
 

@@ -210,7 +210,7 @@ namespace EditVoicepack
 
 			string filter = textBoxFilter.Text.ToUpper();
 			ArrayList items = new ArrayList();
-			foreach(GvbIdentifier identifier in gvpHandler.IdentifierCollection)
+			foreach(GvpIdentifier identifier in gvpHandler.IdentifierCollection)
 			{
 				for(int variation = 0; variation < identifier.Count; variation++)
 				{
@@ -246,7 +246,7 @@ namespace EditVoicepack
 
 			ListViewItem item = listViewSounds.SelectedItems[0];
 			int variation = (int)item.Tag;
-			GvbIdentifier identifier = MainForm.GvpHandler.IdentifierCollection[item.Text];
+			GvpIdentifier identifier = MainForm.GvpHandler.IdentifierCollection[item.Text];
 			WaveFile waveFile = new WaveFile(identifier[variation][selectedVoice].WaveFileData);
 
 			SoundSegment segment = new SoundSegment();

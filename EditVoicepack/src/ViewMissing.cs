@@ -254,10 +254,10 @@ namespace EditVoicepack
 			}
 
 			string similar = "";
-			GvbIdentifier gvbIdentifier = MainForm.GvpHandler.LookupIdentifierNoSpace(identifier);
-			if (gvbIdentifier != null)
+			GvpIdentifier gvpIdentifier = MainForm.GvpHandler.LookupIdentifierNoSpace(identifier);
+			if (gvpIdentifier != null)
 			{
-				similar = NameOf(gvbIdentifier.Text) + " (Flight Simulator)";
+				similar = NameOf(gvpIdentifier.Text) + " (Flight Simulator)";
 			}
 			else
 			{

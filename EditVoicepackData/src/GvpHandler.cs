@@ -61,8 +61,8 @@ namespace EditVoicepack
         /// the contents of the rest of the file.
         /// </summary>
         private byte[] headerData;
-        private GvbIdentifierCollection identifierCollection;
-        private GvbVoiceCollection voiceCollection;
+        private GvpIdentifierCollection identifierCollection;
+        private GvpVoiceCollection voiceCollection;
         private Hashtable existingEntriesFromIdentifier = new Hashtable();
 
         public GvpHandler(string gvpFileName, string fsDirectory)
@@ -79,7 +79,7 @@ namespace EditVoicepack
             ReadHeader();
             ReadData();
             string noSpaceKey;
-            foreach (GvbIdentifier identifier in IdentifierCollection)
+            foreach (GvpIdentifier identifier in IdentifierCollection)
             {
                 // Keys drop spaces and hyphens, so "K JFK" and "KJFK" collide. The first
                 // identifier enumerated keeps the key, and enumeration follows hashtable order,
@@ -89,12 +89,12 @@ namespace EditVoicepack
             }
         }
 
-        public GvbIdentifier LookupIdentifierNoSpace(string identifierText)
+        public GvpIdentifier LookupIdentifierNoSpace(string identifierText)
         {
             // Uses the same normalisation as the constructor and returns null when nothing
             // matches.
             string noSpaceKey = identifierText.Replace(" ", "").Replace("-", "");
-            return (GvbIdentifier) existingEntriesFromIdentifier[noSpaceKey];
+            return (GvpIdentifier) existingEntriesFromIdentifier[noSpaceKey];
         }
 
         private BinaryReader GetBinaryReader()
@@ -219,7 +219,7 @@ namespace EditVoicepack
         /// <summary>
         /// The collection of identifiers ('LEFR', 'DEP', 'KIAD' etc) 
         /// </summary>
-        public GvbIdentifierCollection IdentifierCollection 
+        public GvpIdentifierCollection IdentifierCollection 
         {
             get
             {
@@ -229,7 +229,7 @@ namespace EditVoicepack
         /// <summary>
         /// The voices that the VoicePack contains
         /// </summary>
-        public GvbVoiceCollection VoiceCollection 
+        public GvpVoiceCollection VoiceCollection 
         {
             get 
             {
@@ -245,11 +245,11 @@ namespace EditVoicepack
 
             // Read the identifiers ('LEFR', 'DEP', 'KIAD' etc)
             br.BaseStream.Seek(ReadHeaderUInt(48), SeekOrigin.Begin);
-            identifierCollection = new GvbIdentifierCollection(br, IdentifierNumEntries);
+            identifierCollection = new GvpIdentifierCollection(br, IdentifierNumEntries);
             
             // Read the voice names
             br.BaseStream.Seek(ReadHeaderUInt(96), SeekOrigin.Begin);
-            voiceCollection =  new GvbVoiceCollection(br, ReadHeaderUInt(52));
+            voiceCollection =  new GvpVoiceCollection(br, ReadHeaderUInt(52));
 
             /* The number of (different) identifiers (including the number 0 airport)    */
             uint numEntries = ReadHeaderUInt(56);
@@ -286,13 +286,13 @@ namespace EditVoicepack
             for (int soundIdentifier=0; soundIdentifier < numEntries; soundIdentifier++) {
                 int soundOffset   = 2*soundIdentifier*VoiceCollection.Count;
 
-                GvbSoundAndPhrase[] soundAndPhraseList = new GvbSoundAndPhrase[VoiceCollection.Count];
+                GvpSoundAndPhrase[] soundAndPhraseList = new GvpSoundAndPhrase[VoiceCollection.Count];
 
                 for (int voiceId = 0; voiceId < VoiceCollection.Count; voiceId++) {
                     br.BaseStream.Seek(offsetToSoundsArray[soundOffset++], SeekOrigin.Begin);
 
                     string phrase = ReadZeroTerminatedString(br);
-                    soundAndPhraseList[voiceId] = new GvbSoundAndPhrase(phrase, offsetToSoundsArray[soundOffset++],this);
+                    soundAndPhraseList[voiceId] = new GvpSoundAndPhrase(phrase, offsetToSoundsArray[soundOffset++],this);
                 }
                 // Each name entry packs the identifier id and the variation. For example, id 1024
                 // with variation 2 is stored as 16386. Variations must arrive in ascending order
@@ -347,7 +347,7 @@ namespace EditVoicepack
         /// </summary>
         public short[] GetSoundSegmentRawData(SoundSegment segment, string voiceName, ref uint samplesPerSecond)
         {
-            GvbIdentifier identifier = IdentifierCollection[segment.Identifier];
+            GvpIdentifier identifier = IdentifierCollection[segment.Identifier];
             // An unknown identifier yields no samples and leaves samplesPerSecond unchanged.
             if (identifier == null) return new short[] {};
 
@@ -537,7 +537,7 @@ namespace EditVoicepack
                 if (progress != null) progress("Updating voicepack...", i * 100 / modifications.Length);
                 try {
                     string identifierText = mod.Identifier.ToUpper().Trim();
-                    GvbIdentifier identifier = IdentifierCollection[identifierText];
+                    GvpIdentifier identifier = IdentifierCollection[identifierText];
                     if (identifier == null) identifier = IdentifierCollection.Add(identifierText);
                     // Variations are not changed yet. Later modifications that reuse recordings
                     // must still find the identifiers as loaded, whose sounds are already in the
@@ -568,7 +568,7 @@ namespace EditVoicepack
                 if (update.variation >= update.identifier.Count) {
                     update.identifier.AddVariation(update.soundAndPhraseList);
                 } else {
-                    update.identifier[update.variation] = new GvbVariation(update.soundAndPhraseList);
+                    update.identifier[update.variation] = new GvpVariation(update.soundAndPhraseList);
                 }
             }
 
@@ -612,9 +612,9 @@ namespace EditVoicepack
             // and write all the zero terminated strings, but more importantly - record the location of the strings
             Hashtable variations = new Hashtable();
             uint phraseListOffset = (uint)bw.BaseStream.Position;
-            foreach (GvbIdentifier identifier in IdentifierCollection) {
+            foreach (GvpIdentifier identifier in IdentifierCollection) {
                 for (int i = 0; i < identifier.Count; i++) {
-                    GvbVariation variation = identifier[i];
+                    GvpVariation variation = identifier[i];
                     if (i >= 16) continue;
                     // This is the same packing as on load, so a variation index above 15 cannot be
                     // stored and is skipped above. Sorting these keys later groups each
@@ -622,7 +622,7 @@ namespace EditVoicepack
                     uint combinedKey = identifier.Id<<4 | (uint) i;
                     variations[combinedKey] = variation;
 
-                    foreach (GvbSoundAndPhrase soundAndPhrase in variation) {
+                    foreach (GvpSoundAndPhrase soundAndPhrase in variation) {
                         if (phraseOffsets[soundAndPhrase.Phrase] != null) continue;
                         phraseOffsets[soundAndPhrase.Phrase] = (uint) bw.BaseStream.Position;
                         WriteZeroTerminatedString(bw, soundAndPhrase.Phrase);
@@ -643,7 +643,7 @@ namespace EditVoicepack
             // Records are sorted by their lower-cased text compared ordinally.
             identifierTexts.Sort(new LitteralComparer());
             foreach (string identifierText in identifierTexts) {
-                GvbIdentifier identifier = IdentifierCollection[identifierText];
+                GvpIdentifier identifier = IdentifierCollection[identifierText];
                 bw.Write(identifier.Id);
                 WriteZeroTerminatedString(bw, identifierText);
             }
@@ -667,8 +667,8 @@ namespace EditVoicepack
 
             /* And finalize the variations */
             foreach (uint index in variationXrefList) {
-                GvbVariation variation = (GvbVariation)variations[index];
-                foreach (GvbSoundAndPhrase soundAndPhrase in variation) {
+                GvpVariation variation = (GvpVariation)variations[index];
+                foreach (GvpSoundAndPhrase soundAndPhrase in variation) {
                     bw.Write((uint)phraseOffsets[soundAndPhrase.Phrase]);
                     bw.Write(soundAndPhrase.SoundOffset);
                 }
@@ -715,9 +715,9 @@ namespace EditVoicepack
             bw.Write(Encoding.Unicode.GetBytes(text));
         }
 
-        private uint PrepareDataStructureMerge(uint currentEndOfFile, GvbIdentifier identifier, Modification m, Hashtable pendingWrites, ArrayList pendingStructureUpdates, GvpHandler soundSource, bool useIncreasedSpeed)
+        private uint PrepareDataStructureMerge(uint currentEndOfFile, GvpIdentifier identifier, Modification m, Hashtable pendingWrites, ArrayList pendingStructureUpdates, GvpHandler soundSource, bool useIncreasedSpeed)
         {
-            GvbSoundAndPhrase[] soundAndPhraseList = new GvbSoundAndPhrase[VoiceCollection.Count];
+            GvpSoundAndPhrase[] soundAndPhraseList = new GvpSoundAndPhrase[VoiceCollection.Count];
             // Prepare the phrases and sound-file (or soundfile pointers) for all voices
             for (int voiceId = 0; voiceId < VoiceCollection.Count; voiceId++) {
                 Voice source = m.Voices[VoiceCollection[voiceId]];
@@ -733,7 +733,7 @@ namespace EditVoicepack
                     if (wav.StartSample == 0) {
                         // An unknown source identifier leaves id null, so the next line throws and
                         // the caller reports the modification.
-                        GvbIdentifier id = soundSource.IdentifierCollection[wav.Identifier];
+                        GvpIdentifier id = soundSource.IdentifierCollection[wav.Identifier];
                         WaveFile f;
                         try {
                             f = new WaveFile(id[wav.Variation][soundSource.VoiceCollection[source.Name]].WaveFileData);
@@ -749,7 +749,7 @@ namespace EditVoicepack
                 }
 
                 // if we couldn't 'just use' an existing wav file, then create a new one
-                soundAndPhraseList[voiceId] = new GvbSoundAndPhrase(source.Phrase, soundOffset!=0 ? soundOffset : currentEndOfFile, this);
+                soundAndPhraseList[voiceId] = new GvpSoundAndPhrase(source.Phrase, soundOffset!=0 ? soundOffset : currentEndOfFile, this);
                 if (soundOffset == 0) {
                     // New data goes at the running end of file, and the offset advances by its
                     // length so the next file follows directly.
@@ -817,7 +817,7 @@ namespace EditVoicepack
                     Hashtable byOffset = new Hashtable(nameOffsets.Count);
                     ArrayList missingIdentifiers = new ArrayList();
                     foreach (string text in airports.Keys) {
-                        GvbIdentifier identifier = identifierCollection[text];
+                        GvpIdentifier identifier = identifierCollection[text];
                         if (identifier != null) {
                             ulong offset = (ulong) airports[text];
                             if (!byOffset.Contains(offset)) byOffset.Add(offset, identifier);
@@ -830,7 +830,7 @@ namespace EditVoicepack
                     // that shares its 8-byte value. The first known airport seen for a value wins.
                     foreach (string text in missingIdentifiers) {
                         ulong offset = (ulong) airports[text];
-                        GvbIdentifier toId = (GvbIdentifier) byOffset[offset];
+                        GvpIdentifier toId = (GvpIdentifier) byOffset[offset];
                         if (toId != null) {
                             identifierCollection.AddAlias(text, toId);
                         }
@@ -848,11 +848,11 @@ namespace EditVoicepack
 
     internal struct PendingVariationUpdate
     {
-        public GvbIdentifier identifier;
+        public GvpIdentifier identifier;
         public int variation;
-        public GvbSoundAndPhrase[] soundAndPhraseList;
+        public GvpSoundAndPhrase[] soundAndPhraseList;
 
-        public PendingVariationUpdate(GvbIdentifier identifier, int variation, GvbSoundAndPhrase[] soundAndPhraseList)
+        public PendingVariationUpdate(GvpIdentifier identifier, int variation, GvpSoundAndPhrase[] soundAndPhraseList)
         {
             this.identifier = identifier;
             this.variation = variation;
@@ -882,7 +882,7 @@ namespace EditVoicepack
     /// Key is the numeric value of the identifier - a string isn't used because it could be one of
     /// hundreds of characters long
     /// </summary>
-    public class GvbIdentifierCollection : IEnumerable
+    public class GvpIdentifierCollection : IEnumerable
     {
         Hashtable lookupFromId = new Hashtable();
         Hashtable lookupFromName = new Hashtable();
@@ -896,10 +896,10 @@ namespace EditVoicepack
         /// </summary>
         /// <param name="br">The reader, positioned at the start of the identifier list</param>
         /// <param name="numEntries">The number of identifiers to read</param>
-        public GvbIdentifierCollection(BinaryReader br, uint numEntries)
+        public GvpIdentifierCollection(BinaryReader br, uint numEntries)
         {
             for (; numEntries-- > 0;) {
-                GvbIdentifier identifier = new GvbIdentifier(br.ReadUInt32(), GvpHandler.ReadZeroTerminatedString(br));
+                GvpIdentifier identifier = new GvpIdentifier(br.ReadUInt32(), GvpHandler.ReadZeroTerminatedString(br));
                 // A record with an id already read is an alias of that identifier, as the writer
                 // stores aliases. A duplicate upper-cased text in the file makes Hashtable.Add throw.
                 if (lookupFromId.Contains(identifier.Id)) {
@@ -919,10 +919,10 @@ namespace EditVoicepack
         /// <summary>
         /// Create a brand new identifier with the given text. Automatically positions it properly.
         /// </summary>
-        public GvbIdentifier Add(string identifierText)
+        public GvpIdentifier Add(string identifierText)
         {
             while (this[nextAvailableId] != null) nextAvailableId++;
-            GvbIdentifier retVal = new GvbIdentifier(nextAvailableId++, identifierText);
+            GvpIdentifier retVal = new GvpIdentifier(nextAvailableId++, identifierText);
             lookupFromId.Add(retVal.Id, retVal);
             lookupFromName.Add(retVal.Text.ToUpper(), retVal);
             return retVal;
@@ -933,7 +933,7 @@ namespace EditVoicepack
         /// </summary>
         public void AddAlias(string from, string to)
         {
-            GvbIdentifier id = this[to];
+            GvpIdentifier id = this[to];
             if (id == null) throw new ArgumentException("Trying to create an alias to an unknown identifier");
             AddAlias(from, id);
         }
@@ -941,7 +941,7 @@ namespace EditVoicepack
         /// <summary>
         /// Create a new alias name for an identifier
         /// </summary>
-        public void AddAlias(string from, GvbIdentifier to)
+        public void AddAlias(string from, GvpIdentifier to)
         {
 
             string text = from.ToUpper();
@@ -957,18 +957,18 @@ namespace EditVoicepack
         /// <summary>
         /// lookup using the numeric id
         /// </summary>
-        public GvbIdentifier this[uint id] {
+        public GvpIdentifier this[uint id] {
             get {
-                return (GvbIdentifier)lookupFromId[id];
+                return (GvpIdentifier)lookupFromId[id];
             }
         }
 
         /// <summary>
         /// lookup using the name
         /// </summary>
-        public GvbIdentifier this[string text] {
+        public GvpIdentifier this[string text] {
             get {
-                return (GvbIdentifier)lookupFromName[text.ToUpper()];
+                return (GvpIdentifier)lookupFromName[text.ToUpper()];
             }
         }
 
@@ -993,7 +993,7 @@ namespace EditVoicepack
     /// <summary>
     /// A singel identifier (like LEFR or DEP), combined with the number and identify of this identifier (the id)
     /// </summary>
-    public class GvbIdentifier : System.Collections.CollectionBase
+    public class GvpIdentifier : System.Collections.CollectionBase
     {
         private uint id;
 
@@ -1021,20 +1021,20 @@ namespace EditVoicepack
             }
 
         }
-        public GvbIdentifier(uint id, string text)
+        public GvpIdentifier(uint id, string text)
         {
             this.id = id;
             this.text = text;
 
         }
 
-        public GvbVariation this[int index]
+        public GvpVariation this[int index]
         {
             get
             {
                 try
                 {
-                    return (GvbVariation)InnerList[index];
+                    return (GvpVariation)InnerList[index];
 
                 }
                 catch (Exception e) {
@@ -1049,17 +1049,17 @@ namespace EditVoicepack
             }
         }
 
-        public void AddVariation(GvbSoundAndPhrase[] soundAndPhraseList)
+        public void AddVariation(GvpSoundAndPhrase[] soundAndPhraseList)
         {
             AddVariation((uint)Count, soundAndPhraseList);
         }
 
-        public void AddVariation(uint variation, GvbSoundAndPhrase[] soundAndPhraseList)
+        public void AddVariation(uint variation, GvpSoundAndPhrase[] soundAndPhraseList)
         {
             // Variations must be added as 0, 1, 2 and so on, so the index must equal the current
             // count.
             if (Count != variation) throw new FileLoadException("Parse error in GVP file - the variations were not stored in order");
-            InnerList.Add(new GvbVariation(soundAndPhraseList));
+            InnerList.Add(new GvpVariation(soundAndPhraseList));
         }
     }
 
@@ -1068,21 +1068,21 @@ namespace EditVoicepack
     /// don't store translation from identifier to wave file is that you can't record one voice at a time, but only record one variation across all voices.
     /// Don't confuse this with the actual phrase that the sentence is made up of - the variation is the index into the identifiers for the different phrases.
     /// </summary>
-    public class GvbVariation : CollectionBase
+    public class GvpVariation : CollectionBase
     {
-        #region GvbVariationCollection
+        #region GvpVariationCollection
 
-        public GvbSoundAndPhrase this[int voiceIdx]
+        public GvpSoundAndPhrase this[int voiceIdx]
         {
             get
             {
-                return (GvbSoundAndPhrase)InnerList[voiceIdx];
+                return (GvpSoundAndPhrase)InnerList[voiceIdx];
             }
         }
 
-        public GvbVariation(GvbSoundAndPhrase[] soundAndPhraseList)
+        public GvpVariation(GvpSoundAndPhrase[] soundAndPhraseList)
         {
-            foreach (GvbSoundAndPhrase soundAndPhrase in soundAndPhraseList)
+            foreach (GvpSoundAndPhrase soundAndPhrase in soundAndPhraseList)
             {
                 InnerList.Add(soundAndPhrase);
             }
@@ -1096,10 +1096,10 @@ namespace EditVoicepack
     /// <summary>
     /// This is just a simple structure - containing the sound (wav-file) used for something
     /// and the phrase text. One variation contains multiple sounds and multiple phrases.
-    /// The voice used is given in the gvb file, and are normally the same across a number of
+    /// The voice used is given in the gvp file, and are normally the same across a number of
     /// different variation
     /// </summary>
-    public class GvbSoundAndPhrase
+    public class GvpSoundAndPhrase
     {
         private string phrase;
         private uint soundOffset;
@@ -1107,7 +1107,7 @@ namespace EditVoicepack
 
         private GvpHandler gvpHandler;
 
-        public GvbSoundAndPhrase(string phrase, uint soundOffset, GvpHandler gvpHandler)
+        public GvpSoundAndPhrase(string phrase, uint soundOffset, GvpHandler gvpHandler)
         {
             this.phrase = phrase;
             this.soundOffset = soundOffset;
@@ -1115,7 +1115,7 @@ namespace EditVoicepack
             waveFileData = null;
         }
 
-        public GvbSoundAndPhrase(string phrase, byte[] waveFileData)
+        public GvpSoundAndPhrase(string phrase, byte[] waveFileData)
         {
             this.phrase = phrase;
             this.waveFileData = waveFileData;
@@ -1157,10 +1157,10 @@ namespace EditVoicepack
     /// <summary>
     /// The VoiceCollection is an ordered collection of strings
     /// </summary>
-    public class GvbVoiceCollection : CollectionBase
+    public class GvpVoiceCollection : CollectionBase
     {
         /// Read all the strings
-        public GvbVoiceCollection(BinaryReader br, uint numEntries)
+        public GvpVoiceCollection(BinaryReader br, uint numEntries)
         {
             for (; numEntries-- > 0;)
             {

@@ -41,7 +41,7 @@ namespace EditVoicepack
 			if ( m.UseVariation ) return null; // forced - no checking
 
 			// Check if it is already present
-			GvbIdentifier i = gvpHandler.LookupIdentifierNoSpace( m.Identifier );
+			GvpIdentifier i = gvpHandler.LookupIdentifierNoSpace( m.Identifier );
 			if ( i != null )
 			{
 				string existingIdentifier = i.Text;

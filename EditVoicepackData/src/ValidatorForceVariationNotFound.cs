@@ -50,7 +50,7 @@ namespace EditVoicepack
 
 			if ( !m.UseVariation ) return null;
 
-			GvbIdentifier identifier = gvpHandler.IdentifierCollection[ m.Identifier ];
+			GvpIdentifier identifier = gvpHandler.IdentifierCollection[ m.Identifier ];
 			if ( identifier == null )
 			{
 				v = new ValidatorForceVariationNotFound( false, 0 );
