@@ -536,10 +536,10 @@ namespace EditVoicepack
             w.Write((Int16)7); // Always 7 ADPCM ceofficients
 
             // Seven coefficient pairs in 1/256 units, matching the count written above.
-            Int16[] adpcmCoef = { 256, 0, 512, unchecked((Int16)(-256)),
+            Int16[] adpcmCoef = { 256, 0, 512, -256,
                     0, 0, 192, 64,
-                    240, 0, 460, unchecked((Int16)(-208)),
-                    392, unchecked((Int16)(-232))
+                    240, 0, 460, -208,
+                    392, -232
             };
 
             foreach (Int16 c in adpcmCoef)
